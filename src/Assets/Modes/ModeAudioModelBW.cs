@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelBlackWhite : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

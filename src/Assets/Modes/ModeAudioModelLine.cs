@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelLine : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

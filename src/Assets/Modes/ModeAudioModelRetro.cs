@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelRetro : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

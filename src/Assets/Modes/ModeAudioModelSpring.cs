@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelSpring : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

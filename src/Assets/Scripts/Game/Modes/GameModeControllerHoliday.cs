@@ -1,0 +1,6 @@
+using UnityEngine;
+using Tether;
+public class GameModeControllerHoliday : GameModeControllerLiteBrite {
+    public GameModeControllerHoliday() {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using Tether;
+using TetherExtensions = Tether.Extensions;
+
+namespace Tether {
+	public class SlidingAlertPanel : AlertDialog {
+
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum ChallengeRewardType
+{
+	Currency,
+	Other
+}

@@ -1,0 +1,222 @@
+using Tether;
+using UnityEngine;
+using System.Collections.Generic;
+
+///logic for laying out the items for the Ocean game mode, but upside down
+public class LevelLayoutDelegateOceanInvert : LevelLayoutDelegate
+{
+	/// initialise the ocean layout - only really useful for the editor, in game it uses reset
+	/*
+	 * Parameters:
+	 * 
+	 * isEditMode - true if being used for the editor
+	 */
+	private float       initPos = 7f;
+	protected float       startPos = 7f;
+	protected float       maxPos = 0f;
+	private Vector3     layoutDir = Vector3.up;
+	private List<Transform> alignObstacles = new List<Transform>();
+	public float         endlessObstacleBuffer = 5f;
+	protected bool editorMode;
+	public void init(bool isEditMode)
+	{
+		editorMode = isEditMode;
+		maxPos = initPos;
+		startPos = maxPos;
+	}
+
+	/// do a runtime update of the initial position, starts giving a bad pos until this is called
+	/*
+	 * Parameters:
+	 * 
+	 * newStart - new neg starting position
+	 */
+
+	public void setStartPosition(float newStart)
+	{
+		initPos = newStart;
+	}
+
+	/// collectible uses center pivot, everything else the bottom pivot
+	public bool usesBottomPivot(LevelItem forItem)
+	{
+		return !(forItem is Collectible);
+	}
+
+	/// not used by ocean mode
+	public bool usesLeftPivot(LevelItem forItem)
+	{
+		return false;
+	}
+
+	/// yes, sort up the food chain  and spread out
+	public bool shouldSortItemsByHeight()
+	{
+		return true;
+	}
+
+	/// yes, because we want to fall down the chain in height - not rise upwards as they do by default
+	public bool shouldSortItemsInverted()
+	{
+		return true;
+	}
+
+	public bool checkOutOfRangeObstacles()
+	{
+		return true;
+	}
+
+	public float outOfRangeTolerance()
+	{
+		return 3f;
+	}
+
+	/// switcher is placed automatically
+	public bool autoSpawnSwitcher()
+	{
+		return true;
+	}
+
+	/// don't auto add item splitting
+	public bool autoSpawnGaps()
+	{
+		return false;
+	}
+
+	/// user controls star placement, so don't auto add when empty
+	public bool autoSpawnStar()
+	{
+		return false;
+	}
+
+	/// position isn't overridden in builder, no forced save needed
+	public bool forceSavePos()
+	{
+		return false;
+	}
+
+	/// rotation isn't overridden in builder, no forced save needed
+	public bool forceSaveRot()
+	{
+		return false;
+	}
+
+	public bool updateInRangeEndless()
+	{
+		return false;
+	}
+
+	public void updateStartPos()
+	{
+		startPos = maxPos;
+	}
+
+	/// reset start position to initial position, for editor use:
+	public void resetToStart()
+	{
+		maxPos = startPos;
+	}
+
+	public void alignItem(LevelItem item)
+	{
+		item.mTransform.eulerAngles = item.startAngles;
+	}
+
+	/// position just places it where it would go in the next chain:
+	/// this mode places items from the top of the world space downwards
+	public void placeNextItem(LevelItem item, List<LevelItem> activeItems, int index, int total)
+	{
+		if (editorMode)
+		{
+			item.startScale = item.mTransform.localScale;
+		}
+
+		/// align needs to get done first as in game,
+		/// we haven't got any items positioned yet - we
+		/// need to make sure any random angle has been done
+		/// before we use the item
+		alignItem(item);
+
+		Vector3 curPos = layoutDir * maxPos;
+
+		bool alignToNext = false;
+
+		if (Mathf.Abs(item.size) > Mathf.Epsilon)
+		{
+			/// we pretty much ignore the difference in best pos between collectible
+			/// and items for this mode - it doesn't need that degree of accuracy
+			if (item is Collectible)
+			{
+				item.mTransform.localPosition = curPos - layoutDir * (item.size*0.5f);
+			}
+			else
+			{
+				item.mTransform.localPosition = curPos - layoutDir * item.size;
+			}
+			curPos -= layoutDir * item.size;
+		}
+		else
+		{
+			alignToNext = true;
+		}
+
+		/// store max Pos as the value we need to add to projected next pos, since
+		/// ocean mode goes down in height
+		maxPos = curPos.y;
+
+		/// check global obstacles, and parented obstacles to align to next "proper" page
+		updatePendingObstacles(item, alignToNext);
+	}
+
+	private void updatePendingObstacles(LevelItem item, bool alignToNext)
+	{
+		/// layout delegate defines whether we align collectibles to next item or not.
+		/// that way they don't have to be parented, and we can ignore that
+		/// here. If we align collectible to the next item, it can cause problems
+		/// with the gravity game modes requiring the parent item to have a certain
+		/// rotation to prevent motion
+		bool usePendingObstaclesList = true;
+		if (item is Collectible)
+		{
+			usePendingObstaclesList = false;
+		}
+
+		if (usePendingObstaclesList && alignObstacles.Count > 0)
+		{
+			foreach (Transform t in alignObstacles)
+			{
+				t.localPosition = item.mTransform.localPosition;
+			}
+			alignObstacles.Clear();
+		}
+
+		if (alignToNext)
+		{
+			alignObstacles.Add(item.mTransform);
+		}
+	}
+
+	/// current pos in chain - for fading cur color
+	public Vector3 getCurrentPos()
+	{
+		return layoutDir * maxPos;
+	}
+
+	/// endless: read for something new to be approaching?
+	public bool readyForNewEndlessItem(ColorSwitchCamera cam)
+	{
+		Vector2 bounds = cam.getVisibleBounds();
+		return maxPos > bounds.x - endlessObstacleBuffer;
+	}
+
+	public bool controlEndlessRemove()
+	{
+		return false;
+	}
+
+	/// endless: count items that have past cam range to remove:
+	public int countEndlessItemsToRemove(ColorSwitchCamera cam, List<LevelItem> items, ILevelLayoutGameDelegate gameDelegate)
+	{
+		return 0;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Tether;
+
+public class LevelItemAutumn : LevelItemLeftPivot
+{
+
+}

@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelFireworks : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelGravity : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

@@ -1,0 +1,7 @@
+using Tether;
+using UnityEngine;
+
+public class ModeAudioModelStar : ModeAudioModel
+{
+    public AudioSource tapBall;
+}

@@ -1,0 +1,9 @@
+using Tether;
+using UnityEngine;
+
+namespace Tether {
+public class ModeAudioModel : AudioModel
+{
+    public AudioSource modeMusic;
+}
+}

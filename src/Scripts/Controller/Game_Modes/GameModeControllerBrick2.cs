@@ -1,0 +1,7 @@
+using UnityEngine;
+using Tether;
+
+public class GameModeControllerBrick2 : GameModeControllerBrick
+{
+ 
+}
