@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using Tether;
-using Tether.Extensions;
+using static Tether.Extensions;
 using Tether.Assertions;
 using Tether.UI;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Tether;
-using Tether.Extensions;
+using static Tether.Extensions;
 using Tether.Assertions;
 
 public class RenderTextureToArray : MonoBehaviour {

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using System;
 using Tether;
-using Tether.Extensions;
+using static Tether.Extensions;
 using Tether.Assertions;
 using UnityEngine.UI;
 

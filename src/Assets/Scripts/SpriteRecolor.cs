@@ -1,6 +1,6 @@
 using UnityEngine;
 using Tether;
-using Tether.Extensions;
+using static Tether.Extensions;
 using Tether.UI;
 
 public class SpriteRecolor : MonoBehaviour, IColorControl, IFadeControl {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Tether;
-using Tether.Anim;
+using static Tether.Anim;
 
 public class GameModeControllerIce : GameModeController, IManagedUpdate, IBallWalkingDelegate {
 

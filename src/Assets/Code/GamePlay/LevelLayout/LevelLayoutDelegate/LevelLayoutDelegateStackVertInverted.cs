@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Tether.Anim;
+using static Tether.Anim;
 
 /// <summary>
 /// Level layout that stacks a series of items vertically. This layout does not use the time host,

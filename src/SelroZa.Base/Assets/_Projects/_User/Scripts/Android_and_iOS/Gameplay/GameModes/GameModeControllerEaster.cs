@@ -7,7 +7,7 @@ using UnityEngine;
 using Newtonsoft.Json;
 
 using Tether;
-using Tether.Anim;
+using static Tether.Anim;
 
 
 public class GameModeControllerEaster : GameModeController, 

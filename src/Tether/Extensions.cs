@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+namespace Tether {
+	// Helpers on GameObjects and components that the game's views and items call.
+	public static class Extensions {
+		public static void Activate(this GameObject obj) {
+			obj.SetActive(true);
+		}
+
+		public static void Deactivate(this GameObject obj) {
+			obj.SetActive(false);
+		}
+
+		public static void Activate(this Component c) {
+			c.gameObject.SetActive(true);
+		}
+
+		public static void Deactivate(this Component c) {
+			c.gameObject.SetActive(false);
+		}
+
+		public static void Hide(this GameObject obj) {
+			obj.SetActive(false);
+		}
+
+		// the alpha of every graphic and sprite under the object
+		public static void setAlpha(this GameObject obj, float alpha) {
+			foreach (Graphic g in obj.GetComponentsInChildren<Graphic>(true)) {
+				g.color = Colors.alpha(g.color, alpha);
+			}
+			foreach (SpriteRenderer s in obj.GetComponentsInChildren<SpriteRenderer>(true)) {
+				s.color = Colors.alpha(s.color, alpha);
+			}
+		}
+
+		public static T Choice<T>(IList<T> items) {
+			return items[RandomModel.Range(0, items.Count)];
+		}
+
+		// days since 1 Jan 2000, local time: one number a calendar day
+		public static int ScalarDay() {
+			return (int)(DateTime.Now.Date - new DateTime(2000, 1, 1)).TotalDays;
+		}
+	}
+}
