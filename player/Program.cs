@@ -1,0 +1,101 @@
+// The host's part of Unity: registers a builder for each scene, loads the first scene (or the one named
+// on the command line), runs frames and reads the player's commands from standard input.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Scenes.RegisterAll();
+		Host.LoadNow(args.Length > 0 ? args[0] : AppModel.HomeScene);
+		Host.Frame();
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			if (!Run(line.Trim())) break;
+		}
+		return 0;
+	}
+
+	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, quit. False on quit.</summary>
+	public static bool Run(string line)
+	{
+		var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 0) return true;
+		string arg = parts.Length > 1 ? parts[1].Trim() : "";
+		switch (parts[0])
+		{
+			case "tap":
+				var xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				Tap(xy.Length == 2 ? new Vector2(F(xy[0]), F(xy[1])) : new Vector2(Screen.width / 2f, Screen.height / 2f));
+				break;
+			case "wait":
+				Host.Run(arg.Length > 0 ? F(arg) : 1);
+				break;
+			case "click":
+				Click(arg);
+				break;
+			case "show":
+				Console.Write(Show());
+				break;
+			case "scene":
+				Host.LoadNow(arg);
+				Host.Frame();
+				break;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine($"unknown command: {parts[0]} (tap [x y], wait S, click NAME, show, scene NAME, quit)");
+				break;
+		}
+		return true;
+	}
+
+	static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+	/// <summary>A touch at a screen point: down for a frame, then lifted.</summary>
+	public static void Tap(Vector2 at)
+	{
+		Input.SetTouch(at);
+		Host.Frame();
+		Host.Frame();
+		Input.SetTouch(null);
+		Host.Frame();
+	}
+
+	/// <summary>Presses the button on the active GameObject of that name; then runs a frame.</summary>
+	public static bool Click(string name)
+	{
+		var button = Host.Roots().SelectMany(r => r.GetComponentsInChildren<Button>())
+			.FirstOrDefault(b => b.gameObject.name == name && b.isActiveAndEnabled);
+		if (button == null)
+		{
+			Console.WriteLine($"no active button '{name}'");
+			return false;
+		}
+		button.Press();
+		Host.Frame();
+		return true;
+	}
+
+	/// <summary>The active objects of the scene, indented by depth, with the text of each Text and the buttons marked.</summary>
+	public static string Show()
+	{
+		var sb = new System.Text.StringBuilder($"[scene {Host.ActiveScene}]\n");
+		void Walk(Transform t, int depth)
+		{
+			if (!t.gameObject.activeSelf) return;
+			sb.Append(new string(' ', depth * 2)).Append(t.name);
+			if (t.GetComponent<Button>() is Button b) sb.Append(b.interactable ? " [button]" : " [button, off]");
+			if (t.GetComponent<Text>() is Text txt) sb.Append($" \"{txt.text}\"");
+			sb.Append('\n');
+			foreach (Transform c in t) Walk(c, depth + 1);
+		}
+		foreach (var r in Host.Roots()) Walk(r.transform, 0);
+		return sb.ToString();
+	}
+}

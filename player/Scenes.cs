@@ -1,0 +1,10 @@
+// The scene builders, by scene name, as the Unity project's scenes would lay them out.
+using System;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	public static void RegisterAll()
+	{
+	}
+}
