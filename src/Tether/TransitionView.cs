@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tether {
+	// Moves between scenes: saves what needs saving, then loads the next scene. While a scene loads,
+	// a blocker keeps taps off the screen until the new scene hides it.
+	public class TransitionView : MonoBehaviour {
+		public static bool blockerShown;
+		public static Color flashColor;
+
+		public static void LoadScene(string sceneName) {
+			saveIfNeeded();
+			blockerShown = true;
+			Debug.Log("[transition] " + sceneName);
+			SceneManager.LoadScene(sceneName);
+		}
+
+		public static void saveIfNeeded() {
+			PlayerPrefs.Save();
+		}
+
+		public static void HideBlocker() {
+			blockerShown = false;
+		}
+
+		public static void showFlash(Color color) {
+			flashColor = color;
+		}
+	}
+}
