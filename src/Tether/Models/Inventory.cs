@@ -22,7 +22,6 @@ namespace Tether {
 		}
 
 		const string prefsKey = "inventory";
-		const string cloudSaveKey = "inventory";
 
 		static Inventory instance;
 		public static Inventory Instance {
@@ -46,10 +45,6 @@ namespace Tether {
 
 		public void save(bool toCloud) {
 			PlayerPrefs.SetString(prefsKey, Newtonsoft.Json.JsonConvert.SerializeObject(data));
-		}
-
-		public void saveToCloud(CloudSaveData csd) {
-			csd.addChunk(cloudSaveKey, data);
 		}
 
 		public int getCurrency(Currency currency) {
