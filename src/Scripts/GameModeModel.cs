@@ -13,6 +13,42 @@ public class GameModeModel {
 	}
 
 	public static GameModeModel Instance = new GameModeModel();
+	public static GameModeSettings Settings = new GameModeSettings();
+
+	// the level groups of a mode played by levels, in order
+	public static readonly LevelDifficulty[] ChallengeDifficulties = {
+		LevelDifficulty.Easy,
+		LevelDifficulty.Medium,
+		LevelDifficulty.Hard,
+		LevelDifficulty.Secret,
+	};
+
+	public static bool isProduction(AppModel.Mode mode) {
+		return Settings.isProductionMode(mode);
+	}
+
+	public int getLevelsForGroup(AppModel.Mode mode, LevelDifficulty difficulty) {
+		GameModeSettings.ModeRules rules = Settings.getRules(mode);
+		if (rules == null) return 0;
+		switch (difficulty) {
+			case LevelDifficulty.Easy: return rules.easyLevels;
+			case LevelDifficulty.Medium: return rules.mediumLevels;
+			case LevelDifficulty.Hard: return rules.hardLevels;
+			case LevelDifficulty.Secret: return rules.secretLevels;
+			default: return 0;
+		}
+	}
+
+	public int countLevels(AppModel.Mode mode, bool includeSecret) {
+		GameModeSettings.ModeRules rules = Settings.getRules(mode);
+		return rules == null ? 0 : rules.countLevels(includeSecret);
+	}
+
+	// a mode's secret levels open once a secret key of the mode is found (or the rules force them)
+	public bool AreSecretsUnlocked(AppModel.Mode mode) {
+		GameModeSettings.ModeRules rules = Settings.getRules(mode);
+		return rules != null && rules.secretLevels > 0 && (rules.forceSecrets || Tether.ProgressModel.Instance.countKey(mode) > 0);
+	}
 
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");

@@ -39,12 +39,12 @@ namespace Tether {
 
 		// 12345 -> "12,345"
 		public static string commaSep(this int value) {
-			return value.ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
+			return Formatter.commaSep(value);
 		}
 
 		// 7 -> "007" for width 3
 		public static string padLeft(this int value, int width) {
-			return value.ToString().PadLeft(width, '0');
+			return Formatter.padLeft(value, width);
 		}
 
 		public static T Choice<T>(IList<T> items) {

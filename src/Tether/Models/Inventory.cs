@@ -47,6 +47,10 @@ namespace Tether {
 			PlayerPrefs.SetString(prefsKey, Newtonsoft.Json.JsonConvert.SerializeObject(data));
 		}
 
+		public void saveToCloud(CloudSaveData csd) {
+			csd.addChunk("inventory", data);
+		}
+
 		public int getCurrency(Currency currency) {
 			int value;
 			return data.currencies.TryGetValue(currency.ToString(), out value) ? value : 0;
@@ -57,9 +61,9 @@ namespace Tether {
 			save(false);
 		}
 
-		// stars earned, as the player's items multiply them
+		// stars earned, doubled for a player who bought doubled stars
 		public int starMultiplier(int stars) {
-			return stars;
+			return checkItemOwned(IAPItem.DoubledStars.ToString()) ? stars * 2 : stars;
 		}
 
 		public bool checkItemOwned(string itemID) {

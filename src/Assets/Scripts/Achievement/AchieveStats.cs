@@ -5,7 +5,7 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Tether {
-  public class AchieveStats : ILifetime {
+  public class AchieveStats : ILifetime, IGoalLifetimeInterface {
     const string cloudSaveKeyRaw = "achievestats-raw";
     const string cloudSaveKeyBool = "achievestats-bool";
 
@@ -448,6 +448,14 @@ namespace Tether {
 
     public int getStarsSpent() {
       return getInt(AchieveStatsKey.StarsSpent, 0);
+    }
+
+    public int getMovesTotal() {
+      return getInt(AchieveStatsKey.Tap, 0);
+    }
+
+    public int getMovesMin() {
+      return 0;
     }
 
     public int getScoreTotalEndless() {

@@ -127,7 +127,7 @@ namespace Tether
 
 			foreach(KeyValuePair<int,Entry> pair in sessionEntries)
 			{
-				if(AchieveProgress.Instance.isComplete(pair.Key)) { continue; }
+				if(AchieveProgress.Instance.isComplete(pair.Key+"")) { continue; }
 
 				bool done = Goals.evaluate(del, pair.Value.expression);
 				if(done)
@@ -150,7 +150,7 @@ namespace Tether
 
 			foreach(KeyValuePair<int,Entry> pair in lifetimeEntries)
 			{
-				if(AchieveProgress.Instance.isComplete(pair.Key)) { continue; }
+				if(AchieveProgress.Instance.isComplete(pair.Key+"")) { continue; }
 
 				bool done = Goals.evaluate(del, pair.Value.expression);
 				if(done)

@@ -1,0 +1,4 @@
+namespace Tether {
+	// Whether an achievement's condition is met.
+	public delegate bool Evaluator();
+}

@@ -1,0 +1,6 @@
+namespace Tether {
+	// Told when the stats change, so that the achievements are evaluated again.
+	public interface IAchievementEvaluationDelegate {
+		void statsUpdated();
+	}
+}

@@ -1,0 +1,8 @@
+// Where a store item can be had.
+public enum Availability {
+	Store,
+	Prize,
+	Advent,
+	Exclusive,
+	Achievement,
+}
