@@ -50,6 +50,30 @@ public class GameModeModel {
 		return rules != null && rules.secretLevels > 0 && (rules.forceSecrets || Tether.ProgressModel.Instance.countKey(mode) > 0);
 	}
 
+	// the group of the mode's level counted over all groups, and the level within that group
+	public LevelDifficulty getTierLevel(AppModel.Mode mode, int level, out int tierLevel) {
+		tierLevel = level;
+		foreach (var tier in ChallengeDifficulties) {
+			int count = getLevelsForGroup(mode, tier);
+			if (tierLevel < count) {
+				return tier;
+			}
+			tierLevel -= count;
+		}
+		return LevelDifficulty.BeyondLast;
+	}
+
+	// the level's number counted over all groups
+	public int getDisplayLevel(AppModel.Mode mode, LevelDifficulty tier, int level) {
+		foreach (var t in ChallengeDifficulties) {
+			if (t == tier) {
+				break;
+			}
+			level += getLevelsForGroup(mode, t);
+		}
+		return level;
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}

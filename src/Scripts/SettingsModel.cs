@@ -16,7 +16,7 @@ public class SettingsModel {
 	public bool adTestMode;
 	public bool autoTest;
 	public bool debugConsoleEnabled;
-	public bool enableDebugFeatures;
+	bool debugFeatures;
 
 	SettingsModel() {
 		invincLevel = (InvincibleLevel)PlayerPrefs.GetInt("settings.invincible", 0);
@@ -25,7 +25,7 @@ public class SettingsModel {
 		adTestMode = PlayerPrefs.GetInt("settings.adtest", 0) == 1;
 		autoTest = PlayerPrefs.GetInt("settings.autotest", 0) == 1;
 		debugConsoleEnabled = PlayerPrefs.GetInt("settings.console", 0) == 1;
-		enableDebugFeatures = AppModel.ActiveEnv != AppModel.Environment.Production;
+		debugFeatures = AppModel.ActiveEnv != AppModel.Environment.Production;
 	}
 
 	// forget what is in memory and read the settings again (a new start)
@@ -34,7 +34,18 @@ public class SettingsModel {
 	}
 
 	public bool debugFeaturesAllowed() {
-		return enableDebugFeatures;
+		return debugFeatures;
+	}
+
+	// shows the debug or the production parents, as the debug features are allowed; says which
+	public bool enableDebugFeatures(GameObject[] debugParents, GameObject[] productionParents) {
+		foreach (var g in debugParents ?? new GameObject[0]) {
+			g.SetActive(debugFeatures);
+		}
+		foreach (var g in productionParents ?? new GameObject[0]) {
+			g.SetActive(!debugFeatures);
+		}
+		return debugFeatures;
 	}
 
 	public void setInvincibleLevel(InvincibleLevel level) {
@@ -67,9 +78,10 @@ public class SettingsModel {
 		PlayerPrefs.SetInt("settings.console", debugConsoleEnabled ? 1 : 0);
 	}
 
-	// a player who has not yet played a game
+	// a player on the day of the first start (the start is marked the first time this is asked)
 	public static bool newbie() {
-		return !checkCheckpoint("first-game-played");
+		checkCheckpoint("first-start", true);
+		return getCheckpointTime("first-start").Date == DateTime.Now.Date;
 	}
 
 	static string key(string checkpoint) {

@@ -47,6 +47,12 @@ namespace Tether {
 			return Formatter.padLeft(value, width);
 		}
 
+		public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) {
+			foreach (T item in items) {
+				action(item);
+			}
+		}
+
 		public static T Choice<T>(IList<T> items) {
 			return items[RandomModel.Range(0, items.Count)];
 		}

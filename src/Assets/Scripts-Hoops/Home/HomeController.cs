@@ -316,7 +316,7 @@ IManagedUpdate {
             AchieveStats.Instance.setValue(AchieveStatsKey.LastGameDay, newDay);
 
             if (newDay == lastDay + 1) {
-                AchieveStats.Instance.increment(AchieveStatsKey.ConsecGameDays);
+                AchieveStats.Instance.increment(AchieveStatsKey.ConsecGameDays, 1);
             }
             else {
                 AchieveStats.Instance.setValue(AchieveStatsKey.ConsecGameDays, 1);

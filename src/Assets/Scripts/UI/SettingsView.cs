@@ -211,7 +211,7 @@ public class SettingsView : MonoBehaviour {
 	public void doRestoreProgress() {
 		Debug.LogWarning("Starting progress restoration");
 
-		ProgressRestoration.CheckLostProgress();
+		Tether.ProgressRestoration.CheckLostProgress();
 
 		Debug.LogWarning("Finished progress restoration");
 	}

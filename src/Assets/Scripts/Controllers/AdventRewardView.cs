@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// One day's reward on the advent calendar's layout.
+public class AdventRewardView : MonoBehaviour {
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+// The mode select screen; another screen may ask it to open at a mode's level.
+public class GameModeSelectController : MonoBehaviour {
+	public static AppModel.Mode? jumpMode;
+	public static int jumpLevel;
+
+	public static void requestJumpTo(AppModel.Mode mode, int level) {
+		jumpMode = mode;
+		jumpLevel = level;
+	}
+}
