@@ -423,6 +423,15 @@ namespace Tether
 			}
 		}
 
+		// the corners of the space the item takes, for clearing passed items in endless
+		public virtual void getEndlessBounds(out Vector2 min, out Vector2 max)
+		{
+			Vector3 start = getPositionStart(Vector3.up);
+			Vector3 end = getPositionEnd(Vector3.up);
+			min = Vector2.Min(start, end);
+			max = Vector2.Max(start, end);
+		}
+
 		public virtual void checkVisibleBounds(ColorSwitchCamera cam, Vector2 camBounds, float tolerance)
 		{
 			float itemY = mTransform.position.y;

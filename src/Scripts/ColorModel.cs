@@ -77,6 +77,10 @@ public class ColorModel {
 		return gameColors[RandomModel.Range(0, instance.randomColorCount)];
 	}
 
+	public static Preset random3() {
+		return new[] { Preset.Blue, Preset.Pink, Preset.Purple }[RandomModel.Range(0, 3)];
+	}
+
 	public static Preset randomBlueGold() { return pick(Preset.Blue, Preset.Gold); }
 	public static Preset randomBluePink() { return pick(Preset.Blue, Preset.Pink); }
 	public static Preset randomBluePurple() { return pick(Preset.Blue, Preset.Purple); }

@@ -74,6 +74,11 @@ public class GameModeModel {
 		return level;
 	}
 
+	// every mode counts its stars on screen
+	public bool ShowScore(AppModel.Mode mode) {
+		return true;
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}

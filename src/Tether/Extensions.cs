@@ -38,6 +38,37 @@ namespace Tether {
 		}
 
 		// 12345 -> "12,345"
+		// tints the particles of the object and its children, keeping each one's alpha
+		public static void RecolorParticles(this GameObject obj, Color color) {
+			foreach (ParticleSystem ps in obj.GetComponentsInChildren<ParticleSystem>()) {
+				var main = ps.main;
+				var start = main.startColor;
+				start.color = color.alpha(start.color.a);
+				main.startColor = start;
+			}
+		}
+
+		public static Color alpha(this Color c, float a) {
+			c.a = a;
+			return c;
+		}
+
+		// the bounce off a surface; a velocity already leaving the surface is kept
+		public static Vector2 ReflectSafe(this Vector2 vel, Vector2 normal) {
+			if (Vector2.Dot(vel, normal) >= 0) {
+				return vel;
+			}
+			return Vector2.Reflect(vel, normal);
+		}
+
+		// the bounce turned by up to pct of a half turn either way, so bounces don't repeat forever
+		public static Vector2 ReflectWithNoise(this Vector2 vel, Vector2 normal, float pct) {
+			Vector2 r = vel.ReflectSafe(normal);
+			float angle = RandomModel.Range(-pct, pct) * Mathf.PI;
+			float cos = Mathf.Cos(angle), sin = Mathf.Sin(angle);
+			return new Vector2(r.x * cos - r.y * sin, r.x * sin + r.y * cos);
+		}
+
 		public static string commaSep(this int value) {
 			return Formatter.commaSep(value);
 		}

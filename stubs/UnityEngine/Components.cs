@@ -76,6 +76,7 @@ namespace UnityEngine
 		public bool isVisible => enabled && gameObject.activeInHierarchy;
 		public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
 	}
+	public class ParticleSystemRenderer : Renderer { }
 	public enum SpriteDrawMode { Simple, Sliced, Tiled }
 	public class SpriteRenderer : Renderer
 	{
@@ -166,8 +167,9 @@ namespace UnityEngine
 		{
 			public Color color;
 			public Gradient gradient;
-			public MinMaxGradient(Color c) { color = c; gradient = null; }
-			public MinMaxGradient(Gradient g) { color = Color.white; gradient = g; }
+			public Color colorMin, colorMax;
+			public MinMaxGradient(Color c) { color = colorMin = colorMax = c; gradient = null; }
+			public MinMaxGradient(Gradient g) { color = colorMin = colorMax = Color.white; gradient = g; }
 			public static implicit operator MinMaxGradient(Color c) => new MinMaxGradient(c);
 			public static implicit operator MinMaxGradient(Gradient g) => new MinMaxGradient(g);
 		}
@@ -180,10 +182,14 @@ namespace UnityEngine
 			public MinMaxGradient colorOverTrail = new MinMaxGradient(Color.white);
 			public float duration = 1;
 			public bool loop;
+			public MinMaxCurve startRotation;
 		}
+		public struct MinMaxCurve { public float constant, constantMin, constantMax; }
+		public class MainModule : Settings { }
+		public class EmissionModule : Settings { }
 		// Unity hands out module structs that write through to the system; classes do the same here.
-		public Settings main { get; } = new Settings();
-		public Settings emission { get; } = new Settings();
+		public MainModule main { get; } = new MainModule();
+		public EmissionModule emission { get; } = new EmissionModule();
 		public Settings trails { get; } = new Settings();
 		public Settings colorOverLifetime { get; } = new Settings();
 		bool playing;

@@ -226,6 +226,7 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+		public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 		public void Translate(Vector3 d) => position += rotation * d;
 		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 		public void Rotate(float x, float y, float z) => localRot = localRot * Quaternion.Euler(x, y, z);

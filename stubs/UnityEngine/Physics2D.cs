@@ -9,6 +9,9 @@ namespace UnityEngine
 {
 	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 	public enum ForceMode2D { Force, Impulse }
+	public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
+	public enum CollisionDetectionMode2D { Discrete, Continuous }
+	public struct ColliderDistance2D { public float distance; public bool isOverlapped => distance < 0; }
 
 	public class Rigidbody2D : Component
 	{
@@ -19,6 +22,8 @@ namespace UnityEngine
 		public float mass = 1;
 		public bool simulated = true;
 		public RigidbodyType2D bodyType;
+		public RigidbodyInterpolation2D interpolation;
+		public CollisionDetectionMode2D collisionDetectionMode;
 		public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
 		Vector2? moveTo;
 		public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
@@ -50,6 +55,10 @@ namespace UnityEngine
 		public abstract Bounds bounds { get; }
 		internal Vector2 center => transform.TransformPoint(offset);
 		public bool OverlapPoint(Vector2 p) => Physics2D.Distance(this, p, 0) <= 0;
+		public float bounciness;
+		// the gap between the two shapes (negative where they overlap)
+		public ColliderDistance2D Distance(Collider2D other) =>
+			new ColliderDistance2D { distance = Physics2D.Distance(this, other.center, other is CircleCollider2D c ? c.worldRadius : 0) };
 	}
 
 	public class CircleCollider2D : Collider2D

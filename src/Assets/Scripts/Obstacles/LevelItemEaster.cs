@@ -1,3 +1,4 @@
+using Tether;
 using UnityEngine;
 
 public class LevelItemEaster : LevelItemLeftPivot

@@ -303,7 +303,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
 
     for (int i=0; i<children.Length; ++i, off += inc) {
       // this will make them equal
-      float x = adjustedTime(off + curLocalTime, doInOut: false);
+      float x = adjustedTime(off + curLocalTime, false);
       x = Mathf.LerpUnclamped(-1f, 1f, x);
 
       float theta = 2f*Mathf.PI*(off + localOffsetTime) + clockAngle;
@@ -323,7 +323,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     for (int i=0; i<children.Length; ++i, off += inc) {
       //NOTE: we have to use linear mode here so in-out doesn't
       // move the clock speed, too.
-      float x = adjustedTime(off + curLocalTime, doInOut: false);
+      float x = adjustedTime(off + curLocalTime, false);
       x = Mathf.LerpUnclamped(-1f, 1f, x);
 
       float theta = 2f*Mathf.PI*(off + localOffsetTime) + clockAngle;
@@ -870,7 +870,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
 
       // this gives us -1..1
       float lerp = Mathf.LerpUnclamped(-1f, 1f, t);
@@ -883,7 +883,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
       t = Anim.getPct(t, 1f, Anim.Modes.CustomCurve, nonUniformPathSpeed);
 
       // this gives us -1..1
@@ -903,7 +903,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
 
       // this gives us -1..1
       float lerp = Mathf.LerpUnclamped(-1f, 1f, t);
@@ -916,7 +916,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
       t = Anim.getPct(t, 1f, Anim.Modes.CustomCurve, nonUniformPathSpeed);
 
       // this gives us -1..1
@@ -936,7 +936,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
 
       // this gives us -1..1
       float lerp = Mathf.LerpUnclamped(-1f, 1f, t);
@@ -959,7 +959,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
     float inc = 1f / children.Length;
     float off = 0f;
     for (int i=0; i<children.Length; ++i, off += inc) {
-      float t = adjustedTime(off + curLocalTime, doInOut: false);
+      float t = adjustedTime(off + curLocalTime, false);
       t = Anim.getPct(t, 1f, Anim.Modes.CustomCurve, nonUniformPathSpeed);
 
       // this gives us -1..1

@@ -248,7 +248,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 
 		if( timerView != null )
 		{
-			timerView.setScore( 0 );
+			timerView.setScore( 0, false );
 		}
 	}
 
@@ -660,7 +660,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 
 			ColorBall theBall = activeBalls [i];
 
-			if( theBall.getState() == ColorBall.State.Stuck )
+			if( theBall.getState() == ColorBall.BallState.Resting )
 			{
 				if( modeTutorial != null )
 				{

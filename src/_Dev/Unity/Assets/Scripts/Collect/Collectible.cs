@@ -24,6 +24,8 @@ namespace Tether
 		public enum Type
 		{
 			ColorSwitch,
+			Switcher = ColorSwitch,
+			Switch = ColorSwitch,
 			Star,
 			PhoenixFireball,
 			LaunchNode,

@@ -1,0 +1,4 @@
+// Told when a walking ball jumps.
+public interface IBallWalkingDelegate {
+	void ballDidJump(ColorBall ball);
+}

@@ -1,0 +1,4 @@
+// Told when a bouncing ball bounces.
+public interface IBounceGameDelegate {
+	void ballBounced(ColorBall ball);
+}

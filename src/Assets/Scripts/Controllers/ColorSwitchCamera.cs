@@ -1,0 +1,160 @@
+using UnityEngine;
+
+// The game camera: follows the tracked ball up the level (never back down), or along a ray, or
+// stays on a fixed frame. When kills are on, a tracked ball that falls out of the bottom of the
+// view dies; with the boundary on, the view keeps the level's width in frame.
+public class ColorSwitchCamera : MonoBehaviour {
+
+	public enum TrackingStyle {
+		Up,
+		Fixed,
+		Absolute,
+		AlongRay,
+		AlongVector,
+		Platformer,
+		Tower,
+	}
+
+	public static ColorSwitchCamera instance;
+
+	public Camera cam;
+	[Tooltip("Where the tracked object is kept, from the middle of the view")]
+	public Vector3 fixedOffset = Vector3.zero;
+	public float smoothTime = 0.1f;
+	[Tooltip("The world width the view keeps in frame while the boundary is on")]
+	public float fixedFrameWidth = 8f;
+	[Tooltip("The world height a fixed frame shows")]
+	public float fixedFrameHeight = 0f;
+
+	private TrackingStyle trackingStyle = TrackingStyle.Up;
+	private GameObject trackTarget;
+	private ColorBall trackBall;
+	private Vector3 startPos;
+	private Vector3 velocity;
+	private bool killEnabled;
+	private bool boundaryEnabled = true;
+	private Vector3 rayOrigin;
+	private Vector3 rayDir = Vector3.up;
+
+	void Awake() {
+		instance = this;
+		if (cam == null) {
+			cam = GetComponent<Camera>();
+		}
+		startPos = transform.position;
+	}
+
+	void OnDestroy() {
+		if (instance == this) {
+			instance = null;
+		}
+	}
+
+	public Camera getCamera() {
+		return cam;
+	}
+
+	public void setTrackingStyle(TrackingStyle style) {
+		trackingStyle = style;
+	}
+
+	// AlongRay: the view moves only along the ray, to where the target is across it
+	public void setTrackingRay(Vector3 origin, Vector3 dir) {
+		rayOrigin = origin;
+		rayDir = dir.normalized;
+	}
+
+	public void trackObject(GameObject target) {
+		trackTarget = target;
+		trackBall = target != null ? target.GetComponent<ColorBall>() : null;
+	}
+
+	public void snapToPosition(Vector3 pos) {
+		Vector3 p = transform.position;
+		p.y = pos.y + fixedOffset.y;
+		transform.position = p;
+		velocity = Vector3.zero;
+	}
+
+	public void moveToStart() {
+		transform.position = startPos;
+		velocity = Vector3.zero;
+	}
+
+	public void enableKill() {
+		killEnabled = true;
+	}
+
+	public void disableKill() {
+		killEnabled = false;
+	}
+
+	public void enableBoundary(bool enable) {
+		boundaryEnabled = enable;
+		requestBoundaryUpdate();
+	}
+
+	// sizes the view to the frame: the level's width with the boundary on, else a fixed frame's height
+	public void requestBoundaryUpdate() {
+		if (boundaryEnabled) {
+			cam.orthographicSize = fixedFrameWidth * 0.5f / cam.aspect;
+		} else if (fixedFrameHeight > 0) {
+			cam.orthographicSize = Mathf.Max(fixedFrameHeight * 0.5f, fixedFrameWidth * 0.5f / cam.aspect);
+		}
+		if (trackingStyle == TrackingStyle.Fixed) {
+			transform.position = new Vector3(fixedOffset.x, fixedOffset.y, transform.position.z);
+		}
+	}
+
+	// the bottom and top of the view in world units
+	public Vector2 getVisibleBounds() {
+		float y = transform.position.y;
+		return new Vector2(y - cam.orthographicSize, y + cam.orthographicSize);
+	}
+
+	// the left and right of the view in world units
+	public Vector2 getVisibleBoundsHorizontal() {
+		float x = transform.position.x;
+		float half = cam.orthographicSize * cam.aspect;
+		return new Vector2(x - half, x + half);
+	}
+
+	// the radius of a circle round the whole view
+	public float getVisibleRadius() {
+		return new Vector2(cam.orthographicSize * cam.aspect, cam.orthographicSize).magnitude;
+	}
+
+	public Vector3 worldPos(Vector2 screenPos) {
+		Vector3 w = cam.ScreenToWorldPoint(screenPos);
+		w.z = 0;
+		return w;
+	}
+
+	void LateUpdate() {
+		if (trackTarget == null || !trackTarget.activeInHierarchy) {
+			return;
+		}
+		Vector3 target = trackTarget.transform.position;
+		Vector3 pos = transform.position;
+		switch (trackingStyle) {
+		case TrackingStyle.Up:
+		case TrackingStyle.Absolute:
+			float wantY = target.y + fixedOffset.y;
+			if (wantY > pos.y || trackingStyle == TrackingStyle.Absolute) {
+				pos.y = Mathf.SmoothDamp(pos.y, wantY, ref velocity.y, smoothTime);
+			}
+			break;
+		case TrackingStyle.AlongRay:
+		case TrackingStyle.AlongVector:
+			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
+			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
+			break;
+		}
+		transform.position = pos;
+		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
+			if (target.y + trackBall.getSize() < getVisibleBounds().x) {
+				GameController.activeGameController.hitKill(trackBall, gameObject);
+			}
+		}
+	}
+}

@@ -1,0 +1,4 @@
+// Told when the ball enters a gravity switch.
+public interface IGravityGameDelegate {
+	void ballEnteredGravity(ColorBall ball, TriggerSwitchGravity grav);
+}

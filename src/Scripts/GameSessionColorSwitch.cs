@@ -1,0 +1,3 @@
+// One game of Color Switch.
+public class GameSessionColorSwitch : GameSession {
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+using Tether;
+
+// A rocket powerup: flies up from where it is launched and explodes on the first brick it meets.
+public class ColorRocket : MonoBehaviour {
+	public float speed = 12f;
+	public float lifeTime = 3f;
+
+	private ICollideGameDelegate gameDelegate;
+	private float timeLeft;
+
+	public void launch(ICollideGameDelegate del, Transform from) {
+		gameDelegate = del;
+		transform.position = new Vector3(from.position.x, from.position.y, transform.position.z);
+		timeLeft = lifeTime;
+	}
+
+	void Update() {
+		transform.position += Vector3.up * speed * Time.deltaTime;
+		timeLeft -= Time.deltaTime;
+		if (timeLeft <= 0) {
+			gameObject.Deactivate();
+		}
+	}
+
+	void OnTriggerEnter2D(Collider2D other) {
+		if (other.GetComponentInParent<LevelItemBrick>() == null) {
+			return;
+		}
+		if (gameDelegate != null) {
+			gameDelegate.rocketExploded(this);
+		}
+		gameObject.Deactivate();
+	}
+}
