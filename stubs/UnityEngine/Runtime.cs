@@ -90,7 +90,8 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 		internal static void Report(string s, LogType t) => logMessageReceived?.Invoke(s, "", t);
-		public static string persistentDataPath => Path.GetFullPath(Environment.GetEnvironmentVariable("COLORSWITCH_DATA") ?? ".data");
+		// the folder always exists, as on a device
+		public static string persistentDataPath => Directory.CreateDirectory(Path.GetFullPath(Environment.GetEnvironmentVariable("COLORSWITCH_DATA") ?? ".data")).FullName;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static bool isEditor => false;
 		public static bool isMobilePlatform => false;

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.UI;
 using Tether;
 
 // The game scene's controller: creates the game mode for AppModel.ActiveMode, spawns its level,
@@ -14,14 +13,12 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public TapInputController tapInput;
 	[Tooltip("The game mode prefabs; the one that supports the active mode is created")]
 	public GameModeController[] gameModes;
-	public Text scoreLabel;
-	public ScoreEffect scoreEffectPrefab;
+	public GameTimerView timerView;
 	public ColorSwitchAudioModel audioModel;
 
 	public GameModeController gameMode;
 	public GameSessionColorSwitch game;
 
-	private PrefabPool effectPool;
 
 	// one set of JSON settings for the game, which the level loader adds its own to
 	static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
@@ -47,8 +44,6 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	{
 		setupAudio();
 		game = new GameSessionColorSwitch();
-		effectPool = new PrefabPool(transform);
-		updateScore();
 
 		foreach (GameModeController prefab in gameModes)
 		{
@@ -67,6 +62,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		LevelLayoutModel layout = LevelLayoutModel.Instance;
 		layout.setGameDelegate(this);
 		gameMode.activate(this, gameCamera);
+		if (timerView != null)
+		{
+			timerView.reset();
+			gameMode.prepareTimer(timerView);
+		}
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			foreach (ModeLevelCatalog catalog in layout.allLevelCatalogs)
@@ -90,8 +90,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
-		gameMode.trackBall(true);
 		gameMode.beginGame();
+		gameMode.updateModeTitles();
 		inputStart();
 	}
 
@@ -197,21 +197,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public void collectStar(Collectible item, int count, bool fromMode)
 	{
 		game.score += count;
-		updateScore();
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, count);
 		play(audioModel != null ? audioModel.collectStar : null);
-		if (scoreEffectPrefab != null && item != null)
+		if (timerView != null)
 		{
-			GameObject fx = effectPool.getInstance(scoreEffectPrefab.gameObject);
-			fx.GetComponent<ScoreEffect>().play(item.getCollectPosition(), "+" + count);
-		}
-	}
-
-	void updateScore()
-	{
-		if (scoreLabel != null)
-		{
-			scoreLabel.text = game.score.ToString();
+			timerView.setScore(game.score, true);
 		}
 	}
 	#endregion
