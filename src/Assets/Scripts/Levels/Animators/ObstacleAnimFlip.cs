@@ -1,4 +1,5 @@
 using UnityEngine;
+using Tether;
 using System.Linq;
 
 public class ObstacleAnimFlip : ObstacleAnimScale {
