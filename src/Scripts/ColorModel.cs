@@ -25,8 +25,6 @@ public class ColorModel {
 
 	public class Colors : Tether.Colors { }
 
-	public static ColorModel instance = new ColorModel();
-
 	static readonly Preset[] gameColors = { Preset.Blue, Preset.Pink, Preset.Purple, Preset.Gold };
 	static readonly Color[] palette = {
 		Colors.white(),
@@ -39,6 +37,8 @@ public class ColorModel {
 		Colors.red(),
 		Colors.white(),
 	};
+
+	public static ColorModel instance = new ColorModel();
 
 	Preset[] scrambled = (Preset[])gameColors.Clone();
 	int randomColorCount = 4;
