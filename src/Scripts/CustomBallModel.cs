@@ -6,7 +6,6 @@ using Tether;
 // The balls the player can own: the catalog (price in stars, where each is had) and what is owned.
 public class CustomBallModel {
 	public class BallItem : Inventory.InventoryItem {
-		public Availability availability;
 		public bool isSpecial;
 		public bool tintTrail = true;
 		public Sprite sprite;
@@ -30,11 +29,22 @@ public class CustomBallModel {
 	};
 
 	static BallItem ball(string id, int cost, Availability availability, bool special = false) {
-		return new BallItem { itemID = id, cost = cost, availability = availability, isSpecial = special, sprite = new Sprite { name = id } };
+		return new BallItem { itemID = id, cost = cost, avail = availability, isSpecial = special, sprite = new Sprite { name = id } };
+	}
+
+	const string activeKey = "active-ball";
+
+	// the ball the player plays with, chosen in the store (the first ball until one is chosen)
+	public BallItem getActiveBall() {
+		return getItem(PlayerPrefs.GetString(activeKey)) ?? balls[0];
+	}
+
+	public void setActiveBall(BallItem ball) {
+		PlayerPrefs.SetString(activeKey, ball.itemID);
 	}
 
 	public List<BallItem> getBalls(Availability availability, bool useShuffles = false) {
-		return balls.Where(b => b.availability == availability).ToList();
+		return balls.Where(b => b.avail == availability).ToList();
 	}
 
 	public BallItem getItem(string itemID) {
@@ -47,7 +57,7 @@ public class CustomBallModel {
 	}
 
 	public bool isOwned(BallItem ball) {
-		return ball.cost == 0 && ball.availability == Availability.Store || Inventory.Instance.checkItemOwned(ball.itemID);
+		return ball.cost == 0 && ball.avail == Availability.Store || Inventory.Instance.checkItemOwned(ball.itemID);
 	}
 
 	public int spentOnBalls() {

@@ -74,6 +74,20 @@ public class GameModeModel {
 		return level;
 	}
 
+	// a mode's colours: its banner takes one of the game's four colours, its text is white
+	public Color getBgColor(AppModel.Mode mode) {
+		return ColorModel.getColor((ColorModel.Preset)(1 + (int)AppModel.BaseMode(mode) % 4));
+	}
+
+	public Color getFgColor(AppModel.Mode mode) {
+		return Tether.Colors.white();
+	}
+
+	public Color getShadedBgColor(AppModel.Mode mode) {
+		Color c = getBgColor(mode);
+		return new Color(c.r * 0.7f, c.g * 0.7f, c.b * 0.7f, c.a);
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}

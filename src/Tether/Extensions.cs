@@ -42,6 +42,14 @@ namespace Tether {
 			return Formatter.commaSep(value);
 		}
 
+		// short form, the number part in the given format: 12345 -> "12K" for "0"
+		public static string brief(this int value, string format) {
+			var inv = System.Globalization.CultureInfo.InvariantCulture;
+			if (value >= 1000000) return (value / 1000000f).ToString(format, inv) + "M";
+			if (value >= 1000) return (value / 1000f).ToString(format, inv) + "K";
+			return value.ToString(format, inv);
+		}
+
 		// 7 -> "007" for width 3
 		public static string padLeft(this int value, int width) {
 			return Formatter.padLeft(value, width);

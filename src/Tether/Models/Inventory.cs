@@ -13,6 +13,7 @@ namespace Tether {
 		public class InventoryItem {
 			public string itemID;
 			public int cost;
+			public Availability avail;
 		}
 
 		[Serializable]

@@ -1,6 +1,10 @@
-// Install attribution: each app start and each return to the app is reported as an analytics event.
+// Install attribution: each app start, each return to the app and each purchase is reported as an analytics event.
 public class Attribution {
 	public static void init(bool resumed) {
 		Analytics.track(resumed ? "AttributionResume" : "AttributionStart");
+	}
+
+	public static void trackPurchasedProduct(UnityEngine.Purchasing.Product product) {
+		Analytics.track("AttributionPurchase", "Product", product.definition.id);
 	}
 }
