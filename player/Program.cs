@@ -21,7 +21,7 @@ public static class Program
 		return 0;
 	}
 
-	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, quit. False on quit.</summary>
+	/// <summary>One command: tap [x y], wait S, click NAME (or OWNER/NAME), show, scene NAME, quit. False on quit.</summary>
 	public static bool Run(string line)
 	{
 		var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -67,11 +67,14 @@ public static class Program
 		Host.Frame();
 	}
 
-	/// <summary>Presses the button on the active GameObject of that name; then runs a frame.</summary>
+	/// <summary>Presses the button on the active GameObject of that name (or OWNER/NAME: the one inside an object named OWNER); then runs a frame.</summary>
 	public static bool Click(string name)
 	{
+		string owner = name.Contains('/') ? name.Substring(0, name.LastIndexOf('/')) : null;
+		string last = owner == null ? name : name.Substring(owner.Length + 1);
+		bool Inside(Transform t) => owner == null || t != null && (t.name == owner || Inside(t.parent));
 		var button = Host.Roots().SelectMany(r => r.GetComponentsInChildren<Button>())
-			.FirstOrDefault(b => b.gameObject.name == name && b.isActiveAndEnabled);
+			.FirstOrDefault(b => b.gameObject.name == last && Inside(b.transform.parent) && b.isActiveAndEnabled);
 		if (button == null)
 		{
 			Console.WriteLine($"no active button '{name}'");

@@ -76,7 +76,8 @@ public class GameModeModel {
 
 	// a mode's colours: its banner takes one of the game's four colours, its text is white
 	public Color getBgColor(AppModel.Mode mode) {
-		return ColorModel.getColor((ColorModel.Preset)(1 + (int)AppModel.BaseMode(mode) % 4));
+		Color[] colors = { Tether.Colors.switchBlue(), Tether.Colors.switchPink(), Tether.Colors.switchPurple(), Tether.Colors.switchGold() };
+		return colors[(int)AppModel.BaseMode(mode) % colors.Length];
 	}
 
 	public Color getFgColor(AppModel.Mode mode) {

@@ -159,6 +159,7 @@ namespace UnityEngine
 				{
 					object v = f.GetValue(c);
 					if (v is Object o && map.TryGetValue(o, out var m)) f.SetValue(c, m);
+					else if (v is UnityEngine.Events.UnityEvent ev) f.SetValue(c, ev.Remapped(map));
 					else if (v is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))
 					{
 						var copy = (Array)a.Clone();

@@ -43,6 +43,14 @@ namespace UnityEngine.Events
 		public void RemoveListener(Action a) => listeners.Remove(a);
 		public void RemoveAllListeners() => listeners.Clear();
 		public void Invoke() { foreach (var l in listeners.ToList()) l(); }
+		/// <summary>Instantiate's copy: a listener that is a method of an object inside the cloned hierarchy now calls the clone's (as a scene's persistent listener).</summary>
+		internal UnityEvent Remapped(System.Collections.Generic.Dictionary<Object, Object> map)
+		{
+			var copy = (UnityEvent)Activator.CreateInstance(GetType());
+			foreach (var l in listeners)
+				copy.listeners.Add(l.Target is Object o && map.TryGetValue(o, out var m) ? (Action)Delegate.CreateDelegate(typeof(Action), m, l.Method) : l);
+			return copy;
+		}
 	}
 	public class UnityEvent<T>
 	{

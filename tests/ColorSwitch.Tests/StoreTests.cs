@@ -1,0 +1,60 @@
+using System.Linq;
+using Tether;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class StoreTests
+{
+	static void OpenStore()
+	{
+		Host.Reset();
+		Scenes.RegisterAll();
+		Host.LoadNow(AppModel.StoreScene);
+		Host.Frame();
+	}
+
+	static int Stars => Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+
+	[Fact]
+	public void BuyingWithStarsTakesThemOwnsAndSelectsTheBall()
+	{
+		Inventory.Instance.earn(Inventory.Currency.Stars, 150);
+		int before = Stars;
+		OpenStore();
+
+		Program.Click("ball_eye/Buy");
+		Program.Click("ConfirmDialog/Yes");
+
+		Assert.Equal(before - 100, Stars);
+		Assert.True(Inventory.Instance.checkItemOwned("ball_eye"));
+		Assert.Equal("ball_eye", CustomBallModel.Instance.getActiveBall().itemID);
+		Assert.Equal(Stars.ToString(), GameObject.Find("Stars").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void TooFewStarsIsRefused()
+	{
+		OpenStore();
+		int before = Stars;
+		Assert.True(before < 500);
+
+		Program.Click("ball_planet/Buy");
+
+		Assert.Equal("You need more stars\n to purchase this ball.", GameObject.Find("Message").GetComponent<Text>().text);
+		Assert.False(GameObject.Find("ConfirmDialog")?.activeSelf ?? false);
+		Assert.Equal(before, Stars);
+		Assert.False(Inventory.Instance.checkItemOwned("ball_planet"));
+	}
+
+	[Fact]
+	public void TheUnpaidPurchaseGrantsNothing()
+	{
+		OpenStore();
+
+		Program.Click("NoAds");
+
+		Assert.False(Inventory.Instance.checkItemOwned(IAPItem.NoAds.ToString()));
+		Assert.True(GameObject.Find("PurchaseFailed").activeSelf);
+	}
+}
