@@ -1,0 +1,58 @@
+using Tether;
+using UnityEngine;
+using Xunit;
+
+public class HomeTests
+{
+	static void StartHome()
+	{
+		Host.Reset();
+		Scenes.RegisterAll();
+		Host.LoadNow(AppModel.HomeScene);
+		Host.Frame();
+	}
+
+	[Fact]
+	public void PlayOnHomeAsksForTheClassicGameScene()
+	{
+		StartHome();
+		string asked = null;
+		var missing = Host.MissingScene;
+		Host.MissingScene = n => asked = n;
+		try
+		{
+			Assert.True(Program.Click("Play"));
+			Host.Frame();
+		}
+		finally { Host.MissingScene = missing; }
+
+		Assert.Equal(AppModel.Mode.ClassicEndless, AppModel.ActiveMode);
+		Assert.Equal("GameClassic", asked ?? Host.ActiveScene);
+	}
+
+	[Fact]
+	public void TheSoundSwitchSurvivesAReloadOfTheModels()
+	{
+		StartHome();
+		Program.Click("Audio");
+		bool was = AudioModel.audioEnabled;
+		Program.Click("Sound");
+
+		PlayerPrefs.Reload();
+		AudioModel.audioEnabled = was;
+		AudioModel.loadSettings();
+
+		Assert.Equal(!was, AudioModel.audioEnabled);
+	}
+
+	[Fact]
+	public void OnlyTheMostImportantPopupShows()
+	{
+		string shown = "";
+		PopupManager.Instance.reset();
+		PopupManager.Instance.register("review", 605, () => shown += "review", () => shown += "-review");
+		PopupManager.Instance.register("feature", 610, () => shown += "feature", () => shown += "-feature");
+		PopupManager.Instance.show();
+		Assert.Equal("feature-review", shown);
+	}
+}
