@@ -74,6 +74,31 @@ public class GameModeModel {
 		return level;
 	}
 
+	// the groups of levels the mode shows (the secret one once it is open)
+	public int countGroups(AppModel.Mode mode) {
+		int groups = 0;
+		foreach (var tier in ChallengeDifficulties) {
+			if (getLevelsForGroup(mode, tier) > 0 && (tier != LevelDifficulty.Secret || AreSecretsUnlocked(mode))) {
+				groups++;
+			}
+		}
+		return groups;
+	}
+
+	public LevelDifficulty getDifficultyForLevel(AppModel.Mode mode, int level) {
+		int tierLevel;
+		return getTierLevel(mode, level, out tierLevel);
+	}
+
+	// the secret levels, once open, are revealed with a show the first time
+	public bool ShouldRevealSecret(AppModel.Mode mode) {
+		return AreSecretsUnlocked(mode) && !SettingsModel.checkCheckpoint(mode, "secret-revealed");
+	}
+
+	public void MarkRevealedSecret(AppModel.Mode mode) {
+		SettingsModel.checkCheckpoint(mode, "secret-revealed", true);
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}

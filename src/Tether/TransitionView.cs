@@ -26,5 +26,12 @@ namespace Tether {
 		public static void showFlash(Color color) {
 			flashColor = color;
 		}
+
+		// a rewarded video: completed once watched to the end, skipped if it fails or is closed early
+		public static void ShowRewardVideo(string placementName, System.Action completedListener, System.Action skipListener = null) {
+			AdModel.Instance.showRewardVideo(placementName, (currency, amount) => completedListener(), () => {
+				if (skipListener != null) skipListener();
+			});
+		}
 	}
 }
