@@ -6,5 +6,7 @@ public static partial class Scenes
 {
 	public static void RegisterAll()
 	{
+		Host.Scenes[AppModel.HomeScene] = BuildHome;
+		Host.Scenes[AppModel.StoreScene] = BuildStore;
 	}
 }
