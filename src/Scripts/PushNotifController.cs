@@ -34,6 +34,7 @@ public class PushNotifController : MonoBehaviour {
         }
         initOnce = true;
         StartCoroutine(delayedInit());
+        StartCoroutine(delayedPermissionCheck());
         if (initDelay + 1.0f > permissionCheckDelay) {
             Debug.LogWarning("PushNotifController: Permission check delay ought to be comfortably longer than init delay");
             Debug.LogWarning("(time to make synchronization explicit?)");
@@ -43,6 +44,16 @@ public class PushNotifController : MonoBehaviour {
     private IEnumerator delayedInit() {
         yield return new WaitForSeconds(initDelay);
         initOneSignal();
+    }
+
+    // asks for the push permission once, and again only after permissionCheckDays
+    private IEnumerator delayedPermissionCheck() {
+        yield return new WaitForSeconds(permissionCheckDelay);
+        int today = Tether.Extensions.ScalarDay();
+        if (!PlayerPrefs.HasKey(permissionCheckKey) || today - PlayerPrefs.GetInt(permissionCheckKey) >= permissionCheckDays) {
+            PlayerPrefs.SetInt(permissionCheckKey, today);
+            OneSignal.RegisterForPushNotifications();
+        }
     }
 
     private void initOneSignal() {
