@@ -21,7 +21,7 @@ public static class Program
 		return 0;
 	}
 
-	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, quit. False on quit.</summary>
+	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, notify TEXT, quit. False on quit.</summary>
 	public static bool Run(string line)
 	{
 		var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -46,10 +46,14 @@ public static class Program
 				Host.LoadNow(arg);
 				Host.Frame();
 				break;
+			case "notify":
+				OneSignal.OpenNotification(arg);
+				Host.Frame();
+				break;
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine($"unknown command: {parts[0]} (tap [x y], wait S, click NAME, show, scene NAME, quit)");
+				Console.WriteLine($"unknown command: {parts[0]} (tap [x y], wait S, click NAME, show, scene NAME, notify TEXT, quit)");
 				break;
 		}
 		return true;

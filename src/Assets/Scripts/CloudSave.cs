@@ -186,7 +186,7 @@ DebugConsoleView.writeLine( "CloudSaveData.load" );
             if( type.Assembly != typeof(object).Assembly ) {
                 return false;
             }
-            if( type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+            if( type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(object) || type == typeof(decimal)
                 || type == typeof(DateTime) || type == typeof(TimeSpan) ) {
                 return true;
             }

@@ -77,19 +77,24 @@ namespace Tether {
 			PlatformGameServices.DeleteSavedGame();
 		}
 
-		// a cloud save not yet merged on this install is merged in; then saving to the cloud starts
+		// a cloud save not yet merged on this install is merged in (progress and stats); one newer than this
+		// install's progress brings its progress in again (its stats were merged here once already). Then this
+		// install's progress is saved to the cloud, and locally after it, so the local save is not the older.
 		void loadGameData() {
 			byte[] raw = PlatformGameServices.ReadSavedGame();
 			if (raw != null) {
 				CloudSaveData csd = CloudSaveData.load(raw);
-				if (csd != null && csd.getMetadata().shouldMerge(getSaveId())) {
+				CloudSaveMetadata metadata = csd.getMetadata();
+				if (metadata.shouldMerge(getSaveId())) {
 					ProgressModel.Instance.mergeFromCloudSave(csd);
 					AchieveStats.Instance.mergeFromCloudSave(csd);
-					ProgressModel.Instance.startNewCloudSave(true);
-					return;
+				} else if (metadata.shouldOverwrite(ProgressModel.Instance.getProgressTimestamp())) {
+					ProgressModel.Instance.mergeFromCloudSave(csd);
 				}
 			}
-			ProgressModel.Instance.startNewCloudSave(false);
+			ProgressModel.Instance.startNewCloudSave(true);
+			ProgressModel.Instance.save(true);
+			AchieveStats.Instance.save(true);
 		}
 	}
 }

@@ -38,25 +38,24 @@ namespace Tether {
 
 		// the best of both: the higher score and counters, every level flag either side has
 		public void mergeTo(ProgressModel.ModeData md) {
+			ProgressModel.debugMode = id.ToString();
 			md.topScore = Math.Max(md.topScore, topScore);
 			md.cookieCounter = Math.Max(md.cookieCounter, cookieCounter);
-			merge(md.easy, easy);
-			merge(md.med, med);
-			merge(md.hard, hard);
-			merge(md.secret, secret);
+			merge(md, md.easy, easy, "easy");
+			merge(md, md.med, med, "medium");
+			merge(md, md.hard, hard, "hard");
+			merge(md, md.secret, secret, "secret");
 			foreach (var pair in markers) {
 				int mine;
 				md.markers[pair.Key] = md.markers.TryGetValue(pair.Key, out mine) ? Math.Max(mine, pair.Value) : pair.Value;
 			}
 		}
 
-		static void merge(List<ProgressModel.LevelStatus> local, List<ProgressModel.LevelStatus> incoming) {
+		// each level's flags ORed in, logged to the debug console where they change
+		static void merge(ProgressModel.ModeData md, List<ProgressModel.LevelStatus> local, List<ProgressModel.LevelStatus> incoming, string tier) {
+			ProgressModel.debugTier = tier;
 			for (int i = 0; i < incoming.Count; i++) {
-				if (i < local.Count) {
-					local[i] |= incoming[i];
-				} else {
-					local.Add(incoming[i]);
-				}
+				md.mergeStatusValue(local, i, (int)incoming[i]);
 			}
 		}
 	}
