@@ -78,10 +78,12 @@ namespace Tether {
 		}
 
 		// a cloud save not yet merged on this install is merged in (progress and stats); one newer than this
-		// install's progress brings its progress in again (its stats were merged here once already). Then this
-		// install's progress is saved to the cloud, and locally after it, so the local save is not the older.
+		// install's progress brings its progress in again (its stats were merged here once already). Then the
+		// progress is saved to the cloud, unless the cloud save is already merged here and not newer, and
+		// locally after it, so the local save is not the older.
 		void loadGameData() {
 			byte[] raw = PlatformGameServices.ReadSavedGame();
+			bool saveNow = true;
 			if (raw != null) {
 				CloudSaveData csd = CloudSaveData.load(raw);
 				CloudSaveMetadata metadata = csd.getMetadata();
@@ -90,9 +92,11 @@ namespace Tether {
 					AchieveStats.Instance.mergeFromCloudSave(csd);
 				} else if (metadata.shouldOverwrite(ProgressModel.Instance.getProgressTimestamp())) {
 					ProgressModel.Instance.mergeFromCloudSave(csd);
+				} else {
+					saveNow = false;
 				}
 			}
-			ProgressModel.Instance.startNewCloudSave(true);
+			ProgressModel.Instance.startNewCloudSave(saveNow);
 			ProgressModel.Instance.save(true);
 			AchieveStats.Instance.save(true);
 		}
