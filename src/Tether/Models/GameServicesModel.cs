@@ -77,19 +77,28 @@ namespace Tether {
 			PlatformGameServices.DeleteSavedGame();
 		}
 
-		// a cloud save not yet merged on this install is merged in; then saving to the cloud starts
+		// a cloud save not yet merged on this install is merged in (progress and stats); one newer than this
+		// install's progress brings its progress in again (its stats were merged here once already). Then the
+		// progress is saved to the cloud, unless the cloud save is already merged here and not newer, and
+		// locally after it, so the local save is not the older.
 		void loadGameData() {
 			byte[] raw = PlatformGameServices.ReadSavedGame();
+			bool saveNow = true;
 			if (raw != null) {
 				CloudSaveData csd = CloudSaveData.load(raw);
-				if (csd != null && csd.getMetadata().shouldMerge(getSaveId())) {
+				CloudSaveMetadata metadata = csd.getMetadata();
+				if (metadata.shouldMerge(getSaveId())) {
 					ProgressModel.Instance.mergeFromCloudSave(csd);
 					AchieveStats.Instance.mergeFromCloudSave(csd);
-					ProgressModel.Instance.startNewCloudSave(true);
-					return;
+				} else if (metadata.shouldOverwrite(ProgressModel.Instance.getProgressTimestamp())) {
+					ProgressModel.Instance.mergeFromCloudSave(csd);
+				} else {
+					saveNow = false;
 				}
 			}
-			ProgressModel.Instance.startNewCloudSave(false);
+			ProgressModel.Instance.startNewCloudSave(saveNow);
+			ProgressModel.Instance.save(true);
+			AchieveStats.Instance.save(true);
 		}
 	}
 }
