@@ -21,7 +21,7 @@ public static class Program
 		return 0;
 	}
 
-	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, quit. False on quit.</summary>
+	/// <summary>One command: tap [x y], wait S, click NAME, show, scene NAME, date YYYY-MM-DD, quit. False on quit.</summary>
 	public static bool Run(string line)
 	{
 		var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -46,13 +46,24 @@ public static class Program
 				Host.LoadNow(arg);
 				Host.Frame();
 				break;
+			case "date":
+				SetDate(DateTime.ParseExact(arg, "yyyy-MM-dd", CultureInfo.InvariantCulture));
+				break;
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine($"unknown command: {parts[0]} (tap [x y], wait S, click NAME, show, scene NAME, quit)");
+				Console.WriteLine($"unknown command: {parts[0]} (tap [x y], wait S, click NAME, show, scene NAME, date YYYY-MM-DD, quit)");
 				break;
 		}
 		return true;
+	}
+
+	/// <summary>Plays as on that day: sets ChallengeModel's own test shift of the day (TESTshiftDay) and picks that day's challenges.</summary>
+	public static void SetDate(DateTime day)
+	{
+		typeof(ChallengeModel).GetField("TESTshiftDay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(ChallengeModel.Instance, (float)(day.Date - DateTime.UtcNow.Date).TotalDays);
+		ChallengeModel.Instance.updateChallenge();
 	}
 
 	static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);

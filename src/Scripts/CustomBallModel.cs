@@ -26,6 +26,11 @@ public class CustomBallModel {
 		ball("ball_clover", 0, Availability.Prize),
 		ball("ball_heart", 0, Availability.Prize),
 		ball("ball_snowflake", 0, Availability.Advent),
+		ball("ball174", 0, Availability.Advent),
+		ball("ball175", 0, Availability.Advent),
+		ball("ball176", 0, Availability.Advent),
+		ball("ball177", 0, Availability.Advent),
+		ball("ball178", 0, Availability.Advent),
 		ball("ball_trophy", 0, Availability.Achievement),
 	};
 
