@@ -64,6 +64,19 @@ public static partial class Scenes
 
 		// the settings panel (test settings)
 		var settings = HomeDialog("SettingsDialog", ui, "SETTINGS");
+		var view = SceneKit.Add<SettingsView>(settings.gameObject, v =>
+		{
+			var t = v.transform;
+			v.invincSettingValue = SettingRow(t, "Invincible", () => v.toggleInvincLevel());
+			v.showFpsSettingValue = SettingRow(t, "ShowFps", () => v.toggleShowFpsCounter());
+			v.screenshotSettingValue = SettingRow(t, "Screenshot", () => v.toggleScreenshotMode());
+			v.starValue = SettingRow(t, "AddStars", () => v.AddStars());
+			v.adsValue = SettingRow(t, "RemoveAdsSetting", () => v.toggleRemoveAds());
+			v.autoTestValue = SettingRow(t, "AutoTest", () => v.toggleAutoTest());
+			v.adTestingValue = SettingRow(t, "AdTesting", () => v.toggleAdTesting());
+			v.debugConsoleValue = SettingRow(t, "DebugConsole", () => v.toggleDebugConsole());
+			v.unlockValue = SettingRow(t, "Unlock", () => v.toggleUnlockLevels());
+		});
 		SceneKit.Button("CloseSettings", settings.transform, () => settings.hide(true));
 		SceneKit.Button("Settings", ui, () => settings.show(true));
 

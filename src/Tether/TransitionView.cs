@@ -15,6 +15,14 @@ namespace Tether {
 			SceneManager.LoadScene(sceneName);
 		}
 
+		// animated: the scene fades (nothing is drawn here); done runs once the load is asked for
+		public static void LoadScene(string sceneName, bool animated, System.Action done = null) {
+			LoadScene(sceneName);
+			if (done != null) {
+				done();
+			}
+		}
+
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
 		}

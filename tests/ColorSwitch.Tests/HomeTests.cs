@@ -31,18 +31,23 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void TheSoundSwitchSurvivesAReloadOfTheModels()
+	public void TheSwitchesSurviveAReloadOfTheModels()
 	{
 		StartHome();
+		bool sound = AudioModel.audioEnabled, fps = SettingsModel.Instance.showFpsCounter;
 		Program.Click("Audio");
-		bool was = AudioModel.audioEnabled;
 		Program.Click("Sound");
+		Program.Click("CloseAudio");
+		Program.Click("Settings");
+		Program.Click("ShowFps");
 
 		PlayerPrefs.Reload();
-		AudioModel.audioEnabled = was;
+		AudioModel.audioEnabled = sound;
 		AudioModel.loadSettings();
+		SettingsModel.reload();
 
-		Assert.Equal(!was, AudioModel.audioEnabled);
+		Assert.Equal(!sound, AudioModel.audioEnabled);
+		Assert.Equal(!fps, SettingsModel.Instance.showFpsCounter);
 	}
 
 	[Fact]

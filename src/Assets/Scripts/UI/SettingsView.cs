@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Tether;
 
 public class SettingsView : MonoBehaviour {
 	public Text invincSettingValue;
