@@ -6,6 +6,7 @@ public static partial class Scenes
 {
 	public static void RegisterAll()
 	{
+		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
 	}
 }

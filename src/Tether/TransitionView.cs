@@ -15,6 +15,14 @@ namespace Tether {
 			SceneManager.LoadScene(sceneName);
 		}
 
+		// animated: the scene fades (nothing is drawn here); done runs once the load is asked for
+		public static void LoadScene(string sceneName, bool animated, System.Action done = null) {
+			LoadScene(sceneName);
+			if (done != null) {
+				done();
+			}
+		}
+
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
 		}
@@ -25,6 +33,13 @@ namespace Tether {
 
 		public static void showFlash(Color color) {
 			flashColor = color;
+		}
+
+		// a rewarded video: completed once watched to the end, skipped if it fails or is closed early
+		public static void ShowRewardVideo(string placementName, System.Action completedListener, System.Action skipListener = null) {
+			AdModel.Instance.showRewardVideo(placementName, (currency, amount) => completedListener(), () => {
+				if (skipListener != null) skipListener();
+			});
 		}
 	}
 }
