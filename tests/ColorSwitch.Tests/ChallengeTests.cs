@@ -24,6 +24,7 @@ public class ChallengeTests
 	{
 		LoadChallenge(new DateTime(2020, 6, 15));
 		var daily = ChallengeModel.Instance.getCurrentDailyChallenge();
+		Assert.Equal("Control Medium 13 (37)", daily.ToString());   // the day's pick is the same in every run
 		Assert.Equal($"{AppModel.ModeName(daily.challengeMode)} LEVEL {daily.challengeDisplayLevel + 1}", Find("Daily").GetComponent<ChallengeRewardView>().titleLabel.text);
 		Assert.False(Find("Done").activeSelf);
 

@@ -135,7 +135,7 @@ public class ChallengeModel
 		{
 		   hash = sha.ComputeHash(hash);
 		}
-		uint hashCode = (uint)BitConverter.ToString(hash).GetHashCode();
+		uint hashCode = BitConverter.ToUInt32(hash, 0);
 
 		return hashCode;
 	}
