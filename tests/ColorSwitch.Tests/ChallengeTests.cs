@@ -36,6 +36,8 @@ public class ChallengeTests
 		ChallengeModel.Instance.dailySlot.setCompleted(true);
 		Assert.Equal(stars + 50, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
 
+		PlayerPrefs.Save();
+		PlayerPrefs.Reload();   // a new run: still done today
 		LoadChallenge(new DateTime(2020, 6, 15));
 		Assert.True(Find("Done").activeSelf);
 
