@@ -8,5 +8,6 @@ public static partial class Scenes
 	{
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;
+		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
 	}
 }
