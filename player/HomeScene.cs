@@ -48,6 +48,7 @@ public static partial class Scenes
 		var debugParent = SceneKit.Make("DebugFeatures", ui);
 		SceneKit.Button("Test", debugParent.transform, () => home.playTestMode());
 		var version = SceneKit.Label("Version", debugParent.transform);
+		HomeServices.Build(ui, debugParent.transform);
 
 		// the audio panel: sound and music switches
 		var panel = SceneKit.Add<AudioPanel>(SceneKit.Make("AudioPanel", ui), p =>
