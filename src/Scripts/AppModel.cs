@@ -125,6 +125,7 @@ public class AppModel {
 
 	public static string AppTrackingLink() { return site + "/app"; }
 	public static string MerchUrl() { return site + "/merch"; }
+	public static string MerchUrl(string couponCode) { return MerchUrl() + "?code=" + couponCode; }
 	public static string InstagramUrl() { return "instagram://user?username=colorswitch"; }
 	public static string FacebookNativeUrl() { return "fb://page/colorswitch"; }
 	public static string FacebookHttpUrl() { return site + "/facebook"; }

@@ -27,6 +27,8 @@ public class CustomBallModel {
 		ball("ball_heart", 0, Availability.Prize),
 		ball("ball_snowflake", 0, Availability.Advent),
 		ball("ball_trophy", 0, Availability.Achievement),
+		ball("ball_mode_star", 0, Availability.Achievement),
+		ball("ball_mode_phoenix", 0, Availability.Achievement),
 	};
 
 	static BallItem ball(string id, int cost, Availability availability, bool special = false) {

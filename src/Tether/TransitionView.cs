@@ -19,6 +19,15 @@ namespace Tether {
 			PlayerPrefs.Save();
 		}
 
+		// plays a rewarded video; completedListener when it was watched to the end, skipListener when it failed or was skipped
+		public static void ShowRewardVideo(string placementName, System.Action completedListener, System.Action skipListener = null) {
+			AdModel.Instance.showRewardVideo(placementName, (currency, amount) => completedListener(), () => {
+				if (skipListener != null) {
+					skipListener();
+				}
+			});
+		}
+
 		public static void HideBlocker() {
 			blockerShown = false;
 		}

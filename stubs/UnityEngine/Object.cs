@@ -45,6 +45,8 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object =>
 			Host.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
+		public static Object[] FindObjectsOfType(Type type) =>
+			Host.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
 	}
 
 	public class ScriptableObject : Object
