@@ -7,5 +7,6 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
+		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 	}
 }
