@@ -8,5 +8,6 @@ public static partial class Scenes
 	{
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
+		Host.Scenes[AppModel.StoreScene] = BuildStore;
 	}
 }

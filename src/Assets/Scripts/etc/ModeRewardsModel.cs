@@ -5,9 +5,9 @@ namespace Tether {
 	public class ModeRewardsModel {
 		public static ModeRewardsModel Instance = new ModeRewardsModel();
 
-		public List<ModeRewardEntry> entries = new List<ModeRewardEntry> {
+		readonly List<ModeRewardEntry> entries = new List<ModeRewardEntry> {
 			new ModeRewardEntry(AppModel.Mode.Star, Cfg.LevelTier.Easy, new RewardDef("ball_mode_star")),
-			new ModeRewardEntry(AppModel.Mode.Phoenix, Cfg.LevelTier.Easy, new RewardDef("ball_mode_phoenix")),
+			new ModeRewardEntry(AppModel.Mode.ClassicChallenge, Cfg.LevelTier.Easy, new RewardDef("ball_trophy")),
 		};
 
 		public void touch() { }
