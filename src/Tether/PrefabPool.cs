@@ -2,45 +2,68 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace Tether {
-	// Copies of prefabs made once under a parent and used again: an inactive copy is handed out before a new one is made.
+	// Reuses instances of prefabs: an instance that was deactivated is handed out again
+	// instead of cloning the prefab anew.
 	public class PrefabPool {
 		Transform parent;
-		Dictionary<GameObject, List<GameObject>> instances = new Dictionary<GameObject, List<GameObject>>();
+		Dictionary<GameObject, List<GameObject>> pools = new Dictionary<GameObject, List<GameObject>>();
 
-		public PrefabPool(Transform parent) {
-			this.parent = parent;
+		public PrefabPool(Transform newParent) {
+			parent = newParent;
 		}
 
-		List<GameObject> copies(GameObject prefab) {
-			List<GameObject> list;
-			if (!instances.TryGetValue(prefab, out list)) {
-				list = new List<GameObject>();
-				instances[prefab] = list;
+		List<GameObject> poolFor(GameObject prefab) {
+			List<GameObject> pool;
+			if (!pools.TryGetValue(prefab, out pool)) {
+				pool = new List<GameObject>();
+				pools[prefab] = pool;
 			}
-			list.RemoveAll(g => g == null);
-			return list;
+			return pool;
 		}
 
-		GameObject make(GameObject prefab) {
-			GameObject g = Object.Instantiate(prefab, parent);
-			copies(prefab).Add(g);
-			return g;
+		GameObject create(GameObject prefab, List<GameObject> pool) {
+			GameObject obj = (GameObject)Object.Instantiate(prefab, parent, false);
+			obj.name = prefab.name;
+			pool.Add(obj);
+			return obj;
 		}
 
-		public void warmup(GameObject prefab, int count) {
-			for (int i = copies(prefab).Count; i < count; ++i) {
-				make(prefab).SetActive(false);
-			}
-		}
-
+		// an active instance of the prefab, reused if one lies idle
 		public GameObject getInstance(GameObject prefab) {
-			GameObject g = copies(prefab).Find(c => !c.activeSelf) ?? make(prefab);
-			g.SetActive(true);
-			return g;
+			if (prefab == null) {
+				return null;
+			}
+			List<GameObject> pool = poolFor(prefab);
+			pool.RemoveAll(o => o == null);
+			foreach (GameObject obj in pool) {
+				if (!obj.activeSelf) {
+					obj.SetActive(true);
+					return obj;
+				}
+			}
+			return create(prefab, pool);
 		}
 
-		public void deactivateAll(GameObject prefab) {
-			copies(prefab).ForEach(g => g.SetActive(false));
+		// makes sure count idle instances are ready
+		public void warmup(GameObject prefab, int count) {
+			if (prefab == null) {
+				return;
+			}
+			List<GameObject> pool = poolFor(prefab);
+			int idle = pool.FindAll(o => o != null && !o.activeSelf).Count;
+			for (int i = idle; i < count; i++) {
+				create(prefab, pool).SetActive(false);
+			}
+		}
+
+		public void deactivateAll() {
+			foreach (List<GameObject> pool in pools.Values) {
+				foreach (GameObject obj in pool) {
+					if (obj != null) {
+						obj.SetActive(false);
+					}
+				}
+			}
 		}
 	}
 }
