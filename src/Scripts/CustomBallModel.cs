@@ -31,6 +31,7 @@ public class CustomBallModel {
 		ball("ball177", 0, Availability.Advent),
 		ball("ball178", 0, Availability.Advent),
 		ball("ball_trophy", 0, Availability.Achievement),
+		ball("ball_mode_star", 0, Availability.Achievement),
 	};
 
 	static BallItem ball(string id, int cost, Availability availability, bool special = false) {
