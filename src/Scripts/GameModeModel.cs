@@ -74,6 +74,46 @@ public class GameModeModel {
 		return level;
 	}
 
+	// a mode's colours: its banner takes one of the game's four colours, its text is white
+	public Color getBgColor(AppModel.Mode mode) {
+		Color[] colors = { Tether.Colors.switchBlue(), Tether.Colors.switchPink(), Tether.Colors.switchPurple(), Tether.Colors.switchGold() };
+		return colors[(int)AppModel.BaseMode(mode) % colors.Length];
+	}
+
+	public Color getFgColor(AppModel.Mode mode) {
+		return Tether.Colors.white();
+	}
+
+	public Color getShadedBgColor(AppModel.Mode mode) {
+		Color c = getBgColor(mode);
+		return new Color(c.r * 0.7f, c.g * 0.7f, c.b * 0.7f, c.a);
+	}
+
+	// the groups of levels the mode shows (the secret one once it is open)
+	public int countGroups(AppModel.Mode mode) {
+		int groups = 0;
+		foreach (var tier in ChallengeDifficulties) {
+			if (getLevelsForGroup(mode, tier) > 0 && (tier != LevelDifficulty.Secret || AreSecretsUnlocked(mode))) {
+				groups++;
+			}
+		}
+		return groups;
+	}
+
+	public LevelDifficulty getDifficultyForLevel(AppModel.Mode mode, int level) {
+		int tierLevel;
+		return getTierLevel(mode, level, out tierLevel);
+	}
+
+	// the secret levels, once open, are revealed with a show the first time
+	public bool ShouldRevealSecret(AppModel.Mode mode) {
+		return AreSecretsUnlocked(mode) && !SettingsModel.checkCheckpoint(mode, "secret-revealed");
+	}
+
+	public void MarkRevealedSecret(AppModel.Mode mode) {
+		SettingsModel.checkCheckpoint(mode, "secret-revealed", true);
+	}
+
 	// every mode counts its stars on screen
 	public bool ShowScore(AppModel.Mode mode) {
 		return true;

@@ -65,5 +65,15 @@ namespace Tether {
 				}
 			}
 		}
+
+		public void deactivateAll() {
+			foreach (List<GameObject> pool in pools.Values) {
+				foreach (GameObject obj in pool) {
+					if (obj != null) {
+						obj.SetActive(false);
+					}
+				}
+			}
+		}
 	}
 }
