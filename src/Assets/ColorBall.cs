@@ -1254,7 +1254,7 @@ public class ColorBall : MonoBehaviour, IManagedFixedUpdate
 			// position near the stop mark. This saves us from having the user fail or
 			// have to move again.
 			if (false == moveToFoundSafe && distToMoveTo < moveToSafeDist) {
-				moveToFoundSafe = moveToDelegate.updateSafeDistance (this, out moveToPos);
+				moveToFoundSafe = moveToDelegate.updateSafeDistance (this, ref moveToPos);
 				// Get the dist along the original line to see if we are about to finish
 				// that line.
 				if (moveToFoundSafe) {
