@@ -35,6 +35,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private bool boundaryEnabled = true;
 	private Vector3 rayOrigin;
 	private Vector3 rayDir = Vector3.up;
+	private Vector3 moveDir = Vector3.up;
+	private bool allowBackOnce;
+	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
+	private float shakeTime;
+	public float shakeSize = 0.1f;
 
 	void Awake() {
 		instance = this;
@@ -69,6 +74,30 @@ public class ColorSwitchCamera : MonoBehaviour {
 		trackBall = target != null ? target.GetComponent<ColorBall>() : null;
 	}
 
+	// other things the view keeps in frame with the tracked object (it looks between them)
+	public void addSecondaryTarget(Transform target) {
+		secondaryTargets.Add(target);
+	}
+
+	public void clearSecondaryTargets() {
+		secondaryTargets.Clear();
+	}
+
+	// the way the view moves on (up for most modes); it doesn't come back
+	public void setMoveDirection(Vector3 dir) {
+		moveDir = dir.normalized;
+	}
+
+	// lets the view go back once, to a continued ball
+	public void temporarilyAllowDownwardTrack() {
+		allowBackOnce = true;
+	}
+
+	// a short shake; hard for a bigger one
+	public void startShake(bool hard) {
+		shakeTime = hard ? 0.5f : 0.25f;
+	}
+
 	public void snapToPosition(Vector3 pos) {
 		Vector3 p = transform.position;
 		p.y = pos.y + fixedOffset.y;
@@ -91,6 +120,24 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public void enableBoundary(bool enable) {
 		boundaryEnabled = enable;
+		requestBoundaryUpdate();
+	}
+
+	public void disableBoundary() {
+		enableBoundary(false);
+	}
+
+	public void updateBoundaries() {
+		requestBoundaryUpdate();
+	}
+
+	public void setCustomWidth(float width) {
+		fixedFrameWidth = width;
+		requestBoundaryUpdate();
+	}
+
+	public void setCustomHeight(float height) {
+		fixedFrameHeight = height;
 		requestBoundaryUpdate();
 	}
 
@@ -135,13 +182,29 @@ public class ColorSwitchCamera : MonoBehaviour {
 			return;
 		}
 		Vector3 target = trackTarget.transform.position;
+		Vector3 ballPos = target;
+		if (secondaryTargets.Count > 0) {
+			Vector3 others = Vector3.zero;
+			foreach (Transform t in secondaryTargets) {
+				others += t.position;
+			}
+			target = (target + others / secondaryTargets.Count) * 0.5f;
+		}
 		Vector3 pos = transform.position;
 		switch (trackingStyle) {
 		case TrackingStyle.Up:
 		case TrackingStyle.Absolute:
-			float wantY = target.y + fixedOffset.y;
-			if (wantY > pos.y || trackingStyle == TrackingStyle.Absolute) {
-				pos.y = Mathf.SmoothDamp(pos.y, wantY, ref velocity.y, smoothTime);
+			Vector3 want = target + fixedOffset;
+			float ahead = Vector3.Dot(want - pos, moveDir);
+			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
+				Vector3 step = moveDir * ahead;
+				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
+					step = new Vector3(0f, want.y - pos.y, 0f);
+				}
+				pos = Vector3.SmoothDamp(pos, pos + new Vector3(step.x, step.y, 0f), ref velocity, smoothTime);
+				if (Mathf.Abs(ahead) < 0.01f) {
+					allowBackOnce = false;
+				}
 			}
 			break;
 		case TrackingStyle.AlongRay:
@@ -150,9 +213,13 @@ public class ColorSwitchCamera : MonoBehaviour {
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
 			break;
 		}
+		if (shakeTime > 0f) {
+			shakeTime -= Time.deltaTime;
+			pos += (Vector3)(Random.insideUnitCircle * shakeSize);
+		}
 		transform.position = pos;
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
-			if (target.y + trackBall.getSize() < getVisibleBounds().x) {
+			if (Vector3.Dot(ballPos - pos, moveDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);
 			}
 		}
