@@ -5,7 +5,7 @@ using Tether;
 
 // The base of every game mode: the mode's ball, camera, layout and rules for taps, items and deaths.
 // The game scene's controller activates the one mode that supports AppModel.ActiveMode.
-public class GameModeController : MonoBehaviour
+public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 {
 	public static GameModeController activeGameMode;
 
@@ -31,6 +31,8 @@ public class GameModeController : MonoBehaviour
 	public ModeTitleView modeTitleEnd;
 	protected bool showTitleStart = true;
 	protected bool showTitleEnd = true;
+	public GameObject levelTitlePrefab;
+	public GameObject endlessTitlePrefab;
 	public GameObject modeTutorialPrefab;
 	public bool forceTutorial;
 	protected GameObject tutorialParent;
@@ -352,6 +354,16 @@ public class GameModeController : MonoBehaviour
 	}
 
 	public virtual void prepareTimer(GameTimerView newTimerView)
+	{
+	}
+	#endregion
+
+	#region Mode events
+	public virtual void ballEnteredModeTrigger(ColorBall ball, TriggerModeEvent trigger)
+	{
+	}
+
+	public virtual void ballExitedModeTrigger(ColorBall ball, TriggerModeEvent trigger)
 	{
 	}
 	#endregion
