@@ -6,11 +6,21 @@ public class FX : MonoBehaviour {
 	public static FX instance;
 
 	public GameObject levelDonePrefab;
+	public GameObject starsPrefab;
 	private PrefabPool pool;
 
 	void Awake() {
 		instance = this;
 		pool = new PrefabPool(transform);
+	}
+
+	// the sparkle of a collected star; inverted for a light background
+	public void spawnStars(Collectible item, bool inverted) {
+		GameObject fx = pool.getInstance(starsPrefab);
+		if (fx != null) {
+			fx.transform.position = item.getCollectPosition();
+			fx.RecolorParticles(inverted ? Colors.black() : Colors.white());
+		}
 	}
 
 	// the burst at the end of a level, where the given object is

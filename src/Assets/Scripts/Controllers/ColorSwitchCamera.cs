@@ -98,6 +98,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 		shakeTime = hard ? 0.5f : 0.25f;
 	}
 
+	// straight to between the two (an item and the ball)
+	public void snapToPosition(Vector3 pos, Vector3 trackPos) {
+		snapToPosition((pos + trackPos) * 0.5f);
+	}
+
 	public void snapToPosition(Vector3 pos) {
 		Vector3 p = transform.position;
 		p.y = pos.y + fixedOffset.y;

@@ -15,6 +15,11 @@ namespace Tether {
 			updateColor();
 		}
 
+		public void setColor(ColorModel.Preset newColor) {
+			colorType = newColor;
+			updateColor();
+		}
+
 		public void updateColor() {
 			if (sprite != null) {
 				sprite.color = Colors.alpha(ColorModel.getColor(colorType), sprite.color.a);

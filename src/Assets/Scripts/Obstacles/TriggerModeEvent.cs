@@ -24,6 +24,10 @@ public class TriggerModeEvent : MonoBehaviour {
 		}
 	}
 
+	public void setGameDelegate(IModeEventGameDelegate newDel) {
+		gameDelegate = newDel;
+	}
+
 	// every zone may fire again
 	public static void resetAll() {
 		foreach (TriggerModeEvent t in active) {

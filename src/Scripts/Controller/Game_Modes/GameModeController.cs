@@ -212,7 +212,24 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 		{
 			return false;
 		}
-		return activeBall.addForce();
+		if (activeBall.addForce())
+		{
+			spawnTapFX(activeBall);
+			return true;
+		}
+		return false;
+	}
+
+	// the ball's tap effect, where the ball is, in its colour
+	protected void spawnTapFX(ColorBall ball)
+	{
+		if (ball.tapFx == null)
+		{
+			return;
+		}
+		GameObject fx = prefabPool.getInstance(ball.tapFx);
+		fx.transform.position = ball.getPosition();
+		ball.recolorCustomBallTapFX(fx);
 	}
 
 	public virtual void endGame()
