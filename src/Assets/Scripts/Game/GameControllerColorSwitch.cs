@@ -257,6 +257,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		{
 			return;
 		}
+		gameMode.levelComplete();
 		gameMode.endGame();
 		inputPause();
 		play(audioModel != null ? audioModel.gameDoneComplete : null);

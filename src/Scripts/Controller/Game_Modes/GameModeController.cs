@@ -273,9 +273,9 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 		endGame();
 	}
 
+	// the mode's part at the end of a level, before the game ends (it may still score)
 	public virtual void levelComplete()
 	{
-		gameDone = true;
 	}
 
 	// after the end of a level the ball jumps by itself
