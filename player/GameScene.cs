@@ -23,7 +23,7 @@ public static partial class Scenes
 		var catalog = SceneKit.Add<ObstacleCatalog>(SceneKit.Make("Obstacle Catalog"), c => FillCatalog(c));
 		var levels = SceneKit.Add<ModeLevelCatalog>(SceneKit.Make(mode + " Levels"), c =>
 		{
-			c.supportedModes = new[] { mode, (AppModel.Mode)Enum.Parse(typeof(AppModel.Mode), mode + "Challenge") };
+			c.supportedModes = Family(mode);
 			c.easyLevels = LevelFiles(mode, "easy");
 			c.medLevels = LevelFiles(mode, "medium");
 			c.hardLevels = LevelFiles(mode, "hard");
@@ -63,7 +63,7 @@ public static partial class Scenes
 		var modeAudio = SceneKit.Add<ModeAudioModelClassic>(modePrefab, a => { a.tapBall = Sound(a, "tap"); a.collectStar = Sound(a, "star"); });
 		var classic = SceneKit.Add<GameModeControllerClassic>(modePrefab, m =>
 		{
-			m.supportedModes = new[] { AppModel.Mode.Classic, AppModel.Mode.ClassicEndless, AppModel.Mode.ClassicChallenge };
+			m.supportedModes = Family(AppModel.Mode.Classic);
 			m.ballPrefab = BallPrefab();
 			m.audioModel = modeAudio;
 		});
@@ -80,6 +80,10 @@ public static partial class Scenes
 		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
 		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
 	}
+
+	// the mode and its endless and challenge twins
+	static AppModel.Mode[] Family(AppModel.Mode mode) =>
+		Enum.GetValues(typeof(AppModel.Mode)).Cast<AppModel.Mode>().Where(m => AppModel.BaseMode(m) == mode).ToArray();
 
 	static AudioSource Sound(Component owner, string name)
 	{
