@@ -28,6 +28,11 @@ public class TriggerModeEvent : MonoBehaviour {
 		gameDelegate = newDel;
 	}
 
+	// this zone may fire again
+	public void reset() {
+		fired = false;
+	}
+
 	// every zone may fire again
 	public static void resetAll() {
 		foreach (TriggerModeEvent t in active) {
