@@ -181,7 +181,7 @@ public class GameModeControllerStar : GameModeController
 
 	private GameObject replaceThis(Collectible item)
 	{
-		if (item.levelFlag != ProgressModel.LevelStatus.None
+		if (item.levelFlag != ProgressModel.LevelStatus.Locked
 			&& ProgressModel.Instance.getLevelFlag(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel, item.levelFlag)
 			&& item.replaceIfCollected != null)
 		{

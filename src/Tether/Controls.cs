@@ -8,6 +8,7 @@ namespace Tether {
 		void reset();
 		void resetFromContinue();
 		void setSpeed(float speed);
+		void advanceByTime(float time);
 		float getHierarchyScore();
 	}
 

@@ -21,6 +21,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
+	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
+	public float moveThreshold = 0.5f;
+	[Tooltip("Sprites lit around the ball only (a dark cave)")]
+	public bool spriteLighting;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -113,6 +117,16 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public void moveToStart() {
 		transform.position = startPos;
 		velocity = Vector3.zero;
+	}
+
+	// straight to a start of the mode's own
+	public void moveToStart(Vector3 pos) {
+		transform.position = new Vector3(pos.x, pos.y, transform.position.z) + fixedOffset;
+		velocity = Vector3.zero;
+	}
+
+	public void enableSpriteLighting(bool enable) {
+		spriteLighting = enable;
 	}
 
 	public void enableKill() {
@@ -216,6 +230,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.AlongVector:
 			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
+			break;
+		case TrackingStyle.Tower:
+			float towerY = target.y + fixedOffset.y;
+			if (Mathf.Abs(towerY - pos.y) > moveThreshold) {
+				pos = Vector3.SmoothDamp(pos, new Vector3(pos.x, towerY, pos.z), ref velocity, smoothTime);
+			}
 			break;
 		}
 		if (shakeTime > 0f) {

@@ -1,3 +1,4 @@
+using Tether;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

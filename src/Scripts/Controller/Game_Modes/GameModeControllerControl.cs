@@ -34,7 +34,7 @@ public class GameModeControllerControl : GameModeController, IManagedFixedUpdate
 			return false;
 		}
 
-		if (activeBall.getState() == ColorBall.State.Neutral)
+		if (activeBall.getState() == ColorBall.BallState.Resting)
 		{
 			activeBall.cruiseTo(Vector3.up);
 		}

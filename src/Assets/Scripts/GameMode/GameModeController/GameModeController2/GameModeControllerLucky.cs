@@ -165,7 +165,7 @@ public class GameModeControllerLucky : GameModeController, IManagedUpdate
 
 	public override bool dragStart(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		if (activeBall.getState () == ColorBall.BallState.Respawning) {
+		if (activeBall.getState () == ColorBall.BallState.Resting) {
 			activeBall.cruiseTo (Vector3.up);
 		}
 
