@@ -48,6 +48,10 @@ namespace Tether {
 			}
 		}
 
+		public static void RecolorParticlesPreserveAlpha(this GameObject obj, Color color) {
+			obj.RecolorParticles(color);
+		}
+
 		public static Color alpha(this Color c, float a) {
 			c.a = a;
 			return c;

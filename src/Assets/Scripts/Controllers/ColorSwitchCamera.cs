@@ -21,6 +21,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
+	[Tooltip("AlongRay: where the view stays from the point on the ray")]
+	public Vector3 rayOffsets = Vector3.zero;
 	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
 	public float moveThreshold = 0.5f;
 	[Tooltip("Sprites lit around the ball only (a dark cave)")]
@@ -228,7 +230,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 			break;
 		case TrackingStyle.AlongRay:
 		case TrackingStyle.AlongVector:
-			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
+			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
 			break;
 		case TrackingStyle.Tower:

@@ -252,7 +252,7 @@ public class GameModeControllerBlackWhite : GameModeController, IManagedLateUpda
             gameTimer.setScoreColor(invertedColor);
         }
 
-        Collectible[] items = Collectible.ActiveSpawners;
+        var items = Collectible.ActiveSpawners;
 
         foreach (Collectible item in items)
         {
@@ -418,7 +418,7 @@ public class GameModeControllerBlackWhite : GameModeController, IManagedLateUpda
         Vector3 ballPos = activeBall.getPosition();
 
         // reenable item switchers
-        Collectible[] items = Collectible.ActiveSpawners;
+        var items = Collectible.ActiveSpawners;
         
         foreach (Collectible item in items)
         {
