@@ -25,8 +25,6 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public Vector3 rayOffsets = Vector3.zero;
 	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
 	public float moveThreshold = 0.5f;
-	[Tooltip("Sprites lit around the ball only (a dark cave)")]
-	public bool spriteLighting;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -125,10 +123,6 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public void moveToStart(Vector3 pos) {
 		transform.position = new Vector3(pos.x, pos.y, transform.position.z) + fixedOffset;
 		velocity = Vector3.zero;
-	}
-
-	public void enableSpriteLighting(bool enable) {
-		spriteLighting = enable;
 	}
 
 	public void enableKill() {
