@@ -1,0 +1,90 @@
+using System.Collections;
+using UnityEngine;
+using Tether;
+
+// While enabled, throws an item (Phoenix's fireball) up from below the tracked camera's view every
+// fireDelay seconds, so that it peaks at peakInView of the view's height, then falls away under gravity.
+public class BallisticSpawner : MonoBehaviour {
+	public GameObject itemPrefab;
+	public float fireDelay = 2f;
+	[Range(0f, 1f)]
+	public float peakInView = 0.6f;
+	public float lifeTime = 4f;
+	public float edgeMargin = 0.5f;
+
+	private IBallisticSpawnerDelegate spawnDelegate;
+	private ColorSwitchCamera trackedCamera;
+	private PrefabPool pool;
+	private bool active;
+	private float nextFire;
+
+	public void setDelegate(IBallisticSpawnerDelegate newDelegate) {
+		spawnDelegate = newDelegate;
+	}
+
+	public void trackCamera(ColorSwitchCamera cam) {
+		trackedCamera = cam;
+	}
+
+	public void enable() {
+		active = true;
+		nextFire = 0f;
+	}
+
+	public void disable() {
+		active = false;
+	}
+
+	public bool isActive() {
+		return active;
+	}
+
+	// stops firing and takes back every item in flight
+	public void reset() {
+		disable();
+		if (pool != null) {
+			pool.deactivateAll();
+		}
+	}
+
+	void Update() {
+		if (!active || trackedCamera == null || itemPrefab == null) {
+			return;
+		}
+		nextFire -= Time.deltaTime;
+		if (nextFire <= 0f) {
+			nextFire = fireDelay;
+			fire();
+		}
+	}
+
+	private void fire() {
+		Vector2 vert = trackedCamera.getVisibleBounds();
+		Vector2 horz = trackedCamera.getVisibleBoundsHorizontal();
+		float centre = (horz.x + horz.y) * 0.5f;
+		Vector3 pos = new Vector3(RandomModel.Range((horz.x + centre) * 0.5f, (horz.y + centre) * 0.5f), vert.x - edgeMargin, 0f);
+
+		if (pool == null) {
+			pool = new PrefabPool(transform);
+		}
+		GameObject item = pool.getInstance(itemPrefab);
+		item.transform.position = pos;
+		Rigidbody2D rb = item.GetComponent<Rigidbody2D>();
+		if (rb != null) {
+			// v^2 = 2gh to rise from below the view to its peak
+			float rise = edgeMargin + (vert.y - vert.x) * peakInView;
+			float gravity = Mathf.Abs(Physics2D.gravity.y * rb.gravityScale);
+			rb.position = pos;
+			rb.velocity = Vector2.up * Mathf.Sqrt(2f * gravity * rise);
+		}
+		StartCoroutine(despawnLater(item));
+		if (spawnDelegate != null) {
+			spawnDelegate.itemSpawned(this, item);
+		}
+	}
+
+	private IEnumerator despawnLater(GameObject item) {
+		yield return new WaitForSeconds(lifeTime);
+		item.Deactivate();
+	}
+}
