@@ -35,5 +35,9 @@ namespace Tether {
 			SpriteRenderer sr = obj.GetComponent<SpriteRenderer>();
 			if (sr != null) sr.sprite = sprite;
 		}
+
+		public static void setSprite(Component comp, Sprite sprite) {
+			setSprite(comp.gameObject, sprite);
+		}
 	}
 }

@@ -14,6 +14,21 @@ namespace UnityEngine
 		public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f), offsetMin, offsetMax;
 		public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
 		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+		public enum Edge { Left, Right, Top, Bottom }
+		// anchors the rect to one edge of its parent, inset from it, with that size away from it
+		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+		{
+			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+			bool far = edge == Edge.Top || edge == Edge.Right;
+			float a = far ? 1 : 0;
+			if (axis == 0) { anchorMin.x = anchorMax.x = a; sizeDelta.x = size; }
+			else { anchorMin.y = anchorMax.y = a; sizeDelta.y = size; }
+			float p = axis == 0 ? pivot.x : pivot.y;
+			float offset = far ? -inset - size * (1 - p) : inset + size * p;
+			var pos = anchoredPosition;
+			if (axis == 0) pos.x = offset; else pos.y = offset;
+			anchoredPosition = pos;
+		}
 		public void GetWorldCorners(Vector3[] corners)
 		{
 			var r = rect;

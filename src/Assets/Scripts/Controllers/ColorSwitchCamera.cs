@@ -40,6 +40,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
 	public float shakeSize = 0.1f;
+	[HideInInspector]
+	public bool spriteLighting;
 
 	void Awake() {
 		instance = this;
@@ -57,6 +59,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public Camera getCamera() {
 		return cam;
+	}
+
+	// the dark modes (Dungeon, Firefly) are seen lit by their SpriteLightSources only
+	public void enableSpriteLighting(bool enable) {
+		spriteLighting = enable;
 	}
 
 	public void setTrackingStyle(TrackingStyle style) {
