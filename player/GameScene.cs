@@ -15,6 +15,8 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
+		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -72,7 +74,9 @@ public static partial class Scenes
 		{
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic };
+			g.gameModes = new GameModeController[] { classic }
+				.Concat(ModesA())
+				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -128,6 +132,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesA(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 
