@@ -60,4 +60,46 @@ public class ModesATests
 		composer.resetToStart();
 		Assert.Same(entry.prefab, composer.getEndlessCompositionItem(10, 12, 0));
 	}
+
+	[Fact]
+	public void BlackWhiteSwapsItsColoursEveryOtherBarTheBackgroundFollowsTheBallAndStarsDontScore()
+	{
+		var game = Play(AppModel.Mode.BlackWhite);
+		var bars = Items<LevelItemBlackWhite>("bw-bar");
+		Assert.Equal(new[] { ColorModel.Preset.Blue, ColorModel.Preset.Gold, ColorModel.Preset.Blue }, bars.Select(b => b.endlessForceSwitch));
+		var cam = ColorSwitchCamera.instance.getCamera();
+		Assert.Equal(ColorModel.getColor(ColorModel.Preset.Blue), cam.backgroundColor);
+		((GameModeControllerBlackWhite)game.gameMode).colorFadeTimeMax = 0.2f;
+
+		while (!game.gameMode.gameDone && game.gameMode.activeBall.colorType == ColorModel.Preset.Blue) Taps(game, 1);
+		Taps(game, 1);
+
+		Assert.Equal(ColorModel.Preset.Gold, game.gameMode.activeBall.colorType);
+		Assert.Equal(ColorModel.getColor(ColorModel.Preset.Gold), cam.backgroundColor);
+		Taps(game, 20);
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.BlackWhite, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.Equal(0, game.game.score);
+	}
+
+	[Fact]
+	public void ControlObstaclesMoveOnlyForTheFramesAfterATapWhileTheBallRisesByItself()
+	{
+		var game = Play(AppModel.Mode.Control);
+		var ball = game.gameMode.activeBall;
+		var mover = LevelLayoutModel.Instance.GetComponentsInChildren<ObstacleAnimScale>()[0].transform;
+		var still = mover.localScale;
+
+		Program.Run("wait 1");
+		Assert.Equal(still, mover.localScale);
+
+		Program.Run("tap");
+		Program.Run("wait 1");
+		var moved = mover.localScale;
+		Assert.NotEqual(still, moved);
+		float y = ball.transform.position.y;
+		Program.Run("wait 0.5");
+		Assert.Equal(moved, mover.localScale);
+		Assert.True(ball.transform.position.y > y + 1f);
+		Assert.False(game.gameMode.gameDone);
+	}
 }
