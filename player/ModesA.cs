@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static IEnumerable<GameModeController> ModesA() => new[] { StarMode(), BlackWhiteMode(), ControlMode() };
+	static IEnumerable<GameModeController> ModesA() => new[] { StarMode(), TowerMode<GameModeControllerTower>(AppModel.Mode.Tower), TowerMode<GameModeControllerDungeon>(AppModel.Mode.Dungeon), BlackWhiteMode(), ControlMode() };
 
 	static GameModeController StarMode()
 	{
@@ -28,6 +28,30 @@ public static partial class Scenes
 			m.prefabsToWarmup = new GameObject[0];
 			m.starBackground = GameObject.CreatePrefab("star background");
 			m.endlessStarSchedule = new[] { entry };
+		});
+	}
+
+	// Tower, and Dungeon on it: the ball walks each floor and is teleported to the next one
+	static GameModeController TowerMode<T>(AppModel.Mode mode) where T : GameModeControllerTower
+	{
+		var prefab = GameObject.CreatePrefab("GameMode" + mode);
+		var audio = SceneKit.Add<ModeAudioModelTower>(prefab, a => { a.tapBall = Sound(a, "tap"); a.teleport = Sound(a, "teleport"); });
+		GameObject overlay = null;
+		if (mode == AppModel.Mode.Dungeon)
+		{
+			overlay = SceneKit.Make("cave overlay", prefab.transform);
+			overlay.AddComponent<SpriteRenderer>().sprite = SceneKit.BlankSprite("cave overlay");
+			overlay.transform.localScale = Vector3.one * 20f;
+		}
+		var ball = BallPrefab();
+		ball.GetComponent<ColorBall>().tapState = ColorBall.BallState.Walking;
+		return SceneKit.Add<T>(prefab, m =>
+		{
+			m.supportedModes = Family(mode);
+			m.ballPrefab = ball;
+			m.audioModel = audio;
+			m.prefabsToWarmup = new GameObject[0];
+			if (m is GameModeControllerDungeon d) d.backgroundOverlay = overlay;
 		});
 	}
 
@@ -91,6 +115,18 @@ public static partial class Scenes
 		Parts(bw.transform, 1.5f, "bw-bar", (ColorModel.Preset.Gold, -3f), (ColorModel.Preset.Gold, -1.5f), (ColorModel.Preset.Blue, 0f), (ColorModel.Preset.Gold, 1.5f));
 		add(bw);
 
+		// Tower and Dungeon: a start that puts the ball on the first floor, and floors of each colour
+		add(Item<LevelItemStart>("start-tower", 3f, s => s.ballOffset = new Vector3(-3.5f, 3.4f, 0f)));
+		add(Item<LevelItemStart>("start-dungeon", 3f, s => s.ballOffset = new Vector3(-3.5f, -2.6f, 0f)));
+		foreach (var color in gameColors)
+		{
+			add(TowerFloor<LevelItemTower>("tower-floor-" + color.ToString().ToLower(), color, t =>
+			{
+				t.ballStartPosition = new Vector3(-3.5f, 0.4f, 0f);
+				t.ballHeightTransferLimit = 0.4f;
+			}));
+		}
+
 		// Control: a bar whose parts grow and shrink only while the player taps
 		foreach (var color in gameColors)
 		{
@@ -103,6 +139,25 @@ public static partial class Scenes
 			Parts(mover.transform, 0f, name, (others[0], -3f), (others[1], -1.5f), (color, 0f), (others[2], 1.5f));
 			add(go);
 		}
+	}
+
+	// a floor of the tower: ground to walk, a hurdle of another colour to jump, and the teleport at its far end
+	static GameObject TowerFloor<T>(string name, ColorModel.Preset color, Action<T> wire) where T : LevelItem
+	{
+		var go = Item<T>(name, 3f, li => { li.endlessForceSwitch = color; wire(li); });
+		var floor = SceneKit.Make("floor", go.transform);
+		floor.layer = (int)LayerModel.Presets.Obstacles;
+		floor.AddComponent<BoxCollider2D>().size = new Vector2(8f, 0.3f);
+		var hurdle = Array.Find(gameColors, x => x != color);
+		Parts(go.transform, 0.45f, name, (hurdle, 0f));
+		go.transform.Find(hurdle.ToString()).GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.6f);
+		var teleport = SceneKit.Make("teleport", go.transform);
+		teleport.transform.localPosition = new Vector3(3.6f, 1f, 0f);
+		var box = teleport.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(0.4f, 2f);
+		box.isTrigger = true;
+		SceneKit.Add<TriggerModeEvent>(teleport, t => t.eventName = "tower-teleport-next");
+		return go;
 	}
 
 	// coloured obstacle parts across a level item, at height y

@@ -102,4 +102,65 @@ public class ModesATests
 		Assert.True(ball.transform.position.y > y + 1f);
 		Assert.False(game.gameMode.gameDone);
 	}
+
+	// walks the floors, jumping each hurdle; the colours the ball takes on the way
+	static ColorModel.Preset[] WalkTheFloors(GameControllerColorSwitch game, bool jump = true)
+	{
+		var ball = game.gameMode.activeBall;
+		var colours = new System.Collections.Generic.List<ColorModel.Preset> { ball.colorType };
+		Program.Run("tap");
+		for (int f = 0; f < 600 && !game.gameMode.gameDone; f++)
+		{
+			float x = ball.transform.position.x;
+			if (jump && x > -0.9f && x < -0.7f && ball.getWalkingOnGround()) Program.Run("tap");
+			else Host.Frame();
+			if (ball.colorType != colours[colours.Count - 1]) colours.Add(ball.colorType);
+		}
+		return colours.ToArray();
+	}
+
+	[Fact]
+	public void TowerBallWalksJumpsHurdlesAndIsTeleportedFloorToFloorInEachFloorsColour()
+	{
+		var game = Play(AppModel.Mode.Tower);
+
+		var colours = WalkTheFloors(game);
+
+		Assert.Equal(new[] { ColorModel.Preset.Blue, ColorModel.Preset.Pink }, colours.Take(2));
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Tower, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void TowerHurdleOfAnotherColourKillsTheWalkingBall()
+	{
+		var game = Play(AppModel.Mode.Tower);
+
+		WalkTheFloors(game, false);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Tower, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.InRange(game.gameMode.activeBall.transform.position.x, -0.8f, 0f);
+	}
+
+	[Fact]
+	public void DungeonGoesDownItsFloorsInTheDarkWhoseSightShrinksAndStarsWiden()
+	{
+		var game = Play(AppModel.Mode.Dungeon);
+		var dungeon = (GameModeControllerDungeon)game.gameMode;
+		var overlay = dungeon.backgroundOverlay.transform;
+		float start = game.gameMode.activeBall.transform.position.y;
+
+		var colours = WalkTheFloors(game);
+
+		Assert.Equal(new[] { ColorModel.Preset.Blue, ColorModel.Preset.Pink }, colours.Take(2));
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Dungeon, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.True(game.gameMode.activeBall.transform.position.y < start - 5f);
+		Assert.Equal((Vector2)game.gameMode.activeBall.transform.position, (Vector2)overlay.position);
+		Assert.Equal(dungeon.minMaxSightRadius.x, overlay.localScale.x);
+
+		var star = Object.Instantiate(Object.FindObjectOfType<ObstacleCatalog>().prefabCollectStar).GetComponent<Collectible>();
+		dungeon.itemCollected(star, game.gameMode.activeBall, null);
+		Host.Frame();
+		Assert.Equal(dungeon.minMaxSightRadius.x + dungeon.starScaleIncrease, overlay.localScale.x);
+	}
 }
