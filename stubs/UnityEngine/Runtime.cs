@@ -63,12 +63,20 @@ namespace UnityEngine
 			get
 			{
 				if (values == null)
-					values = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : new Dictionary<string, object>();
+					values = File.Exists(file) ? json.Deserialize<Dictionary<string, object>>(new JsonTextReader(new StringReader(File.ReadAllText(file)))) : new Dictionary<string, object>();
 				return values;
 			}
 		}
 		static void Set(string k, object v) { Values[k] = v; Save(); }
-		public static void Save() { Directory.CreateDirectory(Application.persistentDataPath); File.WriteAllText(file, JsonConvert.SerializeObject(Values)); }
+		// its own settings, whatever the game sets as JsonConvert's defaults
+		static readonly JsonSerializer json = JsonSerializer.Create(new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+		public static void Save()
+		{
+			Directory.CreateDirectory(Application.persistentDataPath);
+			var w = new StringWriter();
+			json.Serialize(w, Values);
+			File.WriteAllText(file, w.ToString());
+		}
 		/// <summary>Stand-in only: forget what is in memory, so the next read comes from the file.</summary>
 		public static void Reload() => values = null;
 		public static bool HasKey(string k) => Values.ContainsKey(k);
