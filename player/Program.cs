@@ -21,7 +21,7 @@ public static class Program
 		return 0;
 	}
 
-	/// <summary>One command: tap [x y], wait S, click NAME (or OWNER/NAME), show, scene NAME, notify TEXT, date YYYY-MM-DD, quit. False on quit.</summary>
+	/// <summary>One command: tap [x y], wait S, click NAME (or OWNER/NAME, NAME#K), show, scene NAME, notify TEXT, date YYYY-MM-DD, quit. False on quit.</summary>
 	public static bool Run(string line)
 	{
 		var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -82,14 +82,16 @@ public static class Program
 		Host.Frame();
 	}
 
-	/// <summary>Presses the button on the active GameObject of that name (or OWNER/NAME: the one inside an object named OWNER); then runs a frame.</summary>
+	/// <summary>Presses the button on the active GameObject of that name (or OWNER/NAME: the one inside an object named OWNER; NAME#K: the K-th of them); then runs a frame.</summary>
 	public static bool Click(string name)
 	{
 		string owner = name.Contains('/') ? name.Substring(0, name.LastIndexOf('/')) : null;
 		string last = owner == null ? name : name.Substring(owner.Length + 1);
+		int nth = 1, hash = last.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(last.Substring(hash + 1), out nth)) last = last.Substring(0, hash); else nth = 1;
 		bool Inside(Transform t) => owner == null || t != null && (t.name == owner || Inside(t.parent));
 		var button = Host.Roots().SelectMany(r => r.GetComponentsInChildren<Button>())
-			.FirstOrDefault(b => b.gameObject.name == last && Inside(b.transform.parent) && b.isActiveAndEnabled);
+			.Where(b => b.gameObject.name == last && Inside(b.transform.parent) && b.isActiveAndEnabled).Skip(nth - 1).FirstOrDefault();
 		if (button == null)
 		{
 			Console.WriteLine($"no active button '{name}'");

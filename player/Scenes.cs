@@ -11,5 +11,7 @@ public static partial class Scenes
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;
 		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
+		Host.Scenes[AppModel.ModeSelectScene] = BuildModeSelect;
+		Host.Scenes[AppModel.EndlessModeSelectScene] = BuildEndlessSelect;
 	}
 }

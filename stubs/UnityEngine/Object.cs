@@ -103,6 +103,17 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObjectRef = this;
+			if (c is Transform rt)
+			{
+				// a RectTransform takes the place of the Transform, as in Unity
+				var old = transform;
+				rt.parentRef = old.parentRef;
+				if (old.parentRef != null) old.parentRef.children[old.parentRef.children.IndexOf(old)] = rt;
+				foreach (var ch in old.children) { ch.parentRef = rt; rt.children.Add(ch); }
+				rt.localPosition = old.localPosition; rt.localRotation = old.localRotation; rt.localScale = old.localScale;
+				components[0] = rt;
+				return c;
+			}
 			components.Add(c);
 			Host.ComponentAdded(c);
 			return c;
