@@ -34,6 +34,7 @@ public class GameTests
 	[Fact]
 	public void EndlessEndsWhenTheBallTouchesAnotherColour()
 	{
+		float best = ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless);
 		var game = Play(AppModel.Mode.ClassicEndless);
 		var ball = game.gameMode.activeBall;
 		var bar = FirstBar();
@@ -43,7 +44,7 @@ public class GameTests
 
 		Assert.True(game.gameMode.gameDone);
 		Assert.InRange(ball.transform.position.y, bar.transform.position.y - 1f, bar.transform.position.y + 0.5f);
-		Assert.Equal(game.game.score, ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless));
+		Assert.Equal(Mathf.Max(best, game.game.score), ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless));
 	}
 
 	[Fact]
