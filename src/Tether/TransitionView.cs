@@ -15,6 +15,13 @@ namespace Tether {
 			SceneManager.LoadScene(sceneName);
 		}
 
+		// the older form: whether the blocker keeps taps off while loading, and what to run once the load is asked for
+		public static void LoadScene(string sceneName, bool showBlocker, System.Action onLoading = null) {
+			LoadScene(sceneName);
+			blockerShown = showBlocker;
+			if (onLoading != null) onLoading();
+		}
+
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
 		}

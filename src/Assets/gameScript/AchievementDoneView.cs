@@ -29,7 +29,7 @@ public class AchievementDoneView : MonoBehaviour
 		background.color = Colors.random(1.0f);
 
 		float progress = 1.0f;
-		bool done = AchieveProgress.Instance.isComplete(entry.id);
+		bool done = AchieveProgress.Instance.isComplete(entry.id+"");
 		if(!done)
 		{
 			progress = Goals.getPct(AchieveStats.Instance, entry.expression);
@@ -59,7 +59,7 @@ public class AchievementDoneView : MonoBehaviour
 		desc.text = entry.ToString();
 		background.color = Colors.random(1.0f);
 
-		bool done = AchieveProgress.Instance.isComplete(entry.id);
+		bool done = AchieveProgress.Instance.isComplete(entry.id+"");
 		if(done)
 		{
 			iconDone.Activate();
