@@ -92,6 +92,7 @@ public static class Program
 			sb.Append(new string(' ', depth * 2)).Append(t.name);
 			if (t.GetComponent<Button>() is Button b) sb.Append(b.interactable ? " [button]" : " [button, off]");
 			if (t.GetComponent<Text>() is Text txt) sb.Append($" \"{txt.text}\"");
+			if (t.GetComponent<Slider>() is Slider sl) sb.Append($" [{sl.value:0.##} of {sl.maxValue:0.##}]");
 			sb.Append('\n');
 			foreach (Transform c in t) Walk(c, depth + 1);
 		}

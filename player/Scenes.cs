@@ -6,5 +6,6 @@ public static partial class Scenes
 {
 	public static void RegisterAll()
 	{
+		Host.Scenes[AppModel.StatsScene] = BuildStats;
 	}
 }

@@ -24,6 +24,7 @@ namespace Tether {
 
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
+			AchieveStats.Instance.save();
 		}
 
 		public static void HideBlocker() {

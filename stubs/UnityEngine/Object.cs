@@ -99,6 +99,12 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type t)
 		{
+			// as in Unity, a RectTransform takes the place of the (new) object's Transform
+			if (t == typeof(RectTransform) && transform.GetType() == typeof(Transform) && transform.parent == null && transform.childCount == 0)
+			{
+				components[0] = new RectTransform { gameObjectRef = this };
+				return components[0];
+			}
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObjectRef = this;
 			components.Add(c);
