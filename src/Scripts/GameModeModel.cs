@@ -50,6 +50,55 @@ public class GameModeModel {
 		return rules != null && rules.secretLevels > 0 && (rules.forceSecrets || Tether.ProgressModel.Instance.countKey(mode) > 0);
 	}
 
+	// the group of the mode's level counted over all groups, and the level within that group
+	public LevelDifficulty getTierLevel(AppModel.Mode mode, int level, out int tierLevel) {
+		tierLevel = level;
+		foreach (var tier in ChallengeDifficulties) {
+			int count = getLevelsForGroup(mode, tier);
+			if (tierLevel < count) {
+				return tier;
+			}
+			tierLevel -= count;
+		}
+		return LevelDifficulty.BeyondLast;
+	}
+
+	// the level's number counted over all groups
+	public int getDisplayLevel(AppModel.Mode mode, LevelDifficulty tier, int level) {
+		foreach (var t in ChallengeDifficulties) {
+			if (t == tier) {
+				break;
+			}
+			level += getLevelsForGroup(mode, t);
+		}
+		return level;
+	}
+
+	// the groups of levels the mode shows (the secret one once it is open)
+	public int countGroups(AppModel.Mode mode) {
+		int groups = 0;
+		foreach (var tier in ChallengeDifficulties) {
+			if (getLevelsForGroup(mode, tier) > 0 && (tier != LevelDifficulty.Secret || AreSecretsUnlocked(mode))) {
+				groups++;
+			}
+		}
+		return groups;
+	}
+
+	public LevelDifficulty getDifficultyForLevel(AppModel.Mode mode, int level) {
+		int tierLevel;
+		return getTierLevel(mode, level, out tierLevel);
+	}
+
+	// the secret levels, once open, are revealed with a show the first time
+	public bool ShouldRevealSecret(AppModel.Mode mode) {
+		return AreSecretsUnlocked(mode) && !SettingsModel.checkCheckpoint(mode, "secret-revealed");
+	}
+
+	public void MarkRevealedSecret(AppModel.Mode mode) {
+		SettingsModel.checkCheckpoint(mode, "secret-revealed", true);
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}
