@@ -24,6 +24,7 @@ namespace Tether {
 
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
+			ProgressModel.Instance.save();
 			AchieveStats.Instance.save();
 		}
 

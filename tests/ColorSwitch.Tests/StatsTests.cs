@@ -98,8 +98,10 @@ public class StatsTests
 		TransitionView.saveIfNeeded();
 
 		typeof(AchieveStats).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
 		Assert.Equal(1, AchieveStats.Instance.getGamesPlayed());
 		Assert.Equal(3, AchieveStats.Instance.getStarsEarned());
+		Assert.Equal(12f, ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless));
 	}
 }
