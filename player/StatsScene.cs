@@ -1,6 +1,5 @@
 // The stats scene: meters of levels done, balls owned and achievements, the counted stats, and the
 // achievements panel (the in-game list that stands beside the platform's own achievements screen).
-using System;
 using Tether;
 using UnityEngine;
 using UnityEngine.UI;
