@@ -7,6 +7,9 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
+		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
+		Host.Scenes[AppModel.StoreScene] = BuildStore;
+		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
 		Host.Scenes[AppModel.StatsScene] = BuildStats;
 	}
 }

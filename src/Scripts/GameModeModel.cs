@@ -74,6 +74,21 @@ public class GameModeModel {
 		return level;
 	}
 
+	// a mode's colours: its banner takes one of the game's four colours, its text is white
+	public Color getBgColor(AppModel.Mode mode) {
+		Color[] colors = { Tether.Colors.switchBlue(), Tether.Colors.switchPink(), Tether.Colors.switchPurple(), Tether.Colors.switchGold() };
+		return colors[(int)AppModel.BaseMode(mode) % colors.Length];
+	}
+
+	public Color getFgColor(AppModel.Mode mode) {
+		return Tether.Colors.white();
+	}
+
+	public Color getShadedBgColor(AppModel.Mode mode) {
+		Color c = getBgColor(mode);
+		return new Color(c.r * 0.7f, c.g * 0.7f, c.b * 0.7f, c.a);
+	}
+
 	// the groups of levels the mode shows (the secret one once it is open)
 	public int countGroups(AppModel.Mode mode) {
 		int groups = 0;

@@ -15,11 +15,12 @@ namespace Tether {
 			SceneManager.LoadScene(sceneName);
 		}
 
-		// the older form: whether the blocker keeps taps off while loading, and what to run once the load is asked for
-		public static void LoadScene(string sceneName, bool showBlocker, System.Action onLoading = null) {
+		// animated: the scene fades (nothing is drawn here); done runs once the load is asked for
+		public static void LoadScene(string sceneName, bool animated, System.Action done = null) {
 			LoadScene(sceneName);
-			blockerShown = showBlocker;
-			if (onLoading != null) onLoading();
+			if (done != null) {
+				done();
+			}
 		}
 
 		public static void saveIfNeeded() {
