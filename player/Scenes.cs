@@ -6,6 +6,7 @@ public static partial class Scenes
 {
 	public static void RegisterAll()
 	{
+		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;

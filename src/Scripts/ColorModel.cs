@@ -38,6 +38,7 @@ public class ColorModel {
 		Colors.white(),
 	};
 
+	// after the tables above, which it copies from
 	public static ColorModel instance = new ColorModel();
 
 	Preset[] scrambled = (Preset[])gameColors.Clone();
@@ -75,6 +76,10 @@ public class ColorModel {
 
 	public static Preset random() {
 		return gameColors[RandomModel.Range(0, instance.randomColorCount)];
+	}
+
+	public static Preset random3() {
+		return new[] { Preset.Blue, Preset.Pink, Preset.Purple }[RandomModel.Range(0, 3)];
 	}
 
 	public static Preset randomBlueGold() { return pick(Preset.Blue, Preset.Gold); }

@@ -114,6 +114,11 @@ public class GameModeModel {
 		SettingsModel.checkCheckpoint(mode, "secret-revealed", true);
 	}
 
+	// every mode counts its stars on screen
+	public bool ShowScore(AppModel.Mode mode) {
+		return true;
+	}
+
 	public static bool isEndless(AppModel.Mode mode) {
 		return mode.ToString().EndsWith("Endless");
 	}

@@ -56,6 +56,16 @@ namespace Tether {
 			}
 		}
 
+		public void deactivateAll(GameObject prefab) {
+			if (prefab != null && pools.ContainsKey(prefab)) {
+				foreach (GameObject obj in pools[prefab]) {
+					if (obj != null) {
+						obj.SetActive(false);
+					}
+				}
+			}
+		}
+
 		public void deactivateAll() {
 			foreach (List<GameObject> pool in pools.Values) {
 				foreach (GameObject obj in pool) {
