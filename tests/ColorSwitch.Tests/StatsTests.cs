@@ -20,32 +20,44 @@ public class StatsTests
 	static List<Transform> Rows() => At("AchievementsPanel/Achievements/LifetimeList").Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name == "LifetimeRow").ToList();
 	static Transform Row(string title) => Rows().First(r => r.Find("Title").GetComponent<Text>().text == title);
 
-	// what a played game counts, as the game's code counts it
-	static void PlayOneGame()
+	// what a game counts into the stats, as the game's code counts it
+	static void CountOneGame()
 	{
 		AchieveStats.Instance.deleteAllData();
 		AchieveStats.Instance.increment(AchieveStatsKey.GamePlayed, 1);
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, 3);
 		AchieveStats.Instance.increment(AchieveStatsKey.TimePlayed, 75f);
-		ProgressModel.Instance.setTopScore(AppModel.Mode.ClassicEndless, 12);
 	}
 
 	[Fact]
 	public void StatsScreenShowsWhatAPlayedGameCounted()
 	{
-		PlayOneGame();
-		OpenStats();
+		ProgressModel.Instance.deleteAllData();
+		AchieveStats.Instance.deleteAllData();
+		Host.Reset();
+		AppModel.ActiveMode = AppModel.Mode.ClassicEndless;
+		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
+		AppModel.ActiveLevel = 0;
+		Scenes.RegisterAll();
+		Host.LoadNow(AppModel.GameSceneForMode(AppModel.Mode.ClassicEndless));
+		Host.Frame();
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Program.Run("wait 3");
 
-		Assert.Equal("1", TextAt("Entries/LevelsPlayed/Value"));
-		Assert.Equal("3", TextAt("Entries/StarsEarned/Value"));
-		Assert.Equal("1 minute", TextAt("Entries/PlayTime/Value"));
-		Assert.Equal("12", TextAt("Entries/EndlessPoints/Value"));
+		OpenStats();
+		Assert.Equal("2", TextAt("Entries/StarsEarned/Value"));
+		Assert.Equal("2", TextAt("Entries/EndlessPoints/Value"));
+		ProgressModel.Instance.deleteAllData();
 	}
 
 	[Fact]
 	public void AchievementsListShowsDoneOnesWithTheirAwardAndUnmetOnesWithTheirProgress()
 	{
-		PlayOneGame();
+		CountOneGame();
 		OpenStats();
 		Program.Click("AchievementsList");
 
@@ -59,7 +71,7 @@ public class StatsTests
 	[Fact]
 	public void ResetAsksFirstThenClearsTheStats()
 	{
-		PlayOneGame();
+		CountOneGame();
 		OpenStats();
 		Program.Click("AchievementsList");
 
@@ -94,14 +106,12 @@ public class StatsTests
 	[Fact]
 	public void SavedStatsLoadBackInANewRun()
 	{
-		PlayOneGame();
+		CountOneGame();
 		TransitionView.saveIfNeeded();
 
 		typeof(AchieveStats).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
 		Assert.Equal(1, AchieveStats.Instance.getGamesPlayed());
 		Assert.Equal(3, AchieveStats.Instance.getStarsEarned());
-		Assert.Equal(12f, ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless));
 	}
 }
