@@ -13,5 +13,6 @@ public static partial class Scenes
 		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
 		Host.Scenes[AppModel.ModeSelectScene] = BuildModeSelect;
 		Host.Scenes[AppModel.EndlessModeSelectScene] = BuildEndlessSelect;
+		Host.Scenes[AppModel.StatsScene] = BuildStats;
 	}
 }
