@@ -15,6 +15,7 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -37,6 +38,7 @@ public static partial class Scenes
 		});
 
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
+		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
 		{
 			a.tapBall = Sound(a, "tap"); a.hitObstacle = Sound(a, "hit"); a.collectStar = Sound(a, "star");
@@ -72,7 +74,8 @@ public static partial class Scenes
 		{
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic };
+			g.dragInput = drag;
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -128,6 +131,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesC(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

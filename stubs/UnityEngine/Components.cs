@@ -187,10 +187,11 @@ namespace UnityEngine
 		public struct MinMaxCurve { public float constant, constantMin, constantMax; }
 		public class MainModule : Settings { }
 		public class EmissionModule : Settings { }
+		public class TrailModule : Settings { }
 		// Unity hands out module structs that write through to the system; classes do the same here.
 		public MainModule main { get; } = new MainModule();
 		public EmissionModule emission { get; } = new EmissionModule();
-		public Settings trails { get; } = new Settings();
+		public TrailModule trails { get; } = new TrailModule();
 		public Settings colorOverLifetime { get; } = new Settings();
 		bool playing;
 		public bool isPlaying => playing;

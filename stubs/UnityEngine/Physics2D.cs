@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's 2D physics, and nothing more: a Rigidbody2D moves by its velocity and
 // gravity each fixed step; overlaps of circle and box colliders send OnTriggerEnter2D/Exit2D (and
-// OnCollisionEnter2D/Exit2D where neither is a trigger); ray, circle casts and overlaps test the same shapes.
+// OnCollisionEnter2D/Exit2D where neither is a trigger, and a moving circle is kept out of solid world colliders); ray, circle casts and overlaps test the same shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -188,10 +188,26 @@ namespace UnityEngine
 					var ra = a.attachedRigidbody;
 					var rb = b.attachedRigidbody;
 					if (ra == null && rb == null || ra != null && ra == rb) continue;
-					if (Overlap(a, b)) now.Add((a, b));
+					if (Overlap(a, b)) { now.Add((a, b)); Solid(a, ra, b, rb); }
 				}
 			foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) { touching.Remove(p); Notify(p, false); }
 			foreach (var p in now.Where(p => !touching.Contains(p)).ToList()) { touching.Add(p); Notify(p, true); }
+		}
+
+		// a moving circle that sinks into a solid collider of the world is pushed back out and loses the
+		// speed it had into it (it bounces back by the collider's bounciness): the ball stands on ground
+		static void Solid(Collider2D a, Rigidbody2D ra, Collider2D b, Rigidbody2D rb)
+		{
+			if (a.isTrigger || b.isTrigger) return;
+			if (rb != null && rb.bodyType == RigidbodyType2D.Dynamic) { (a, b, ra, rb) = (b, a, rb, ra); }
+			if (ra == null || ra.bodyType != RigidbodyType2D.Dynamic || !ra.simulated || !(a is CircleCollider2D c)) return;
+			if (rb != null && rb.bodyType == RigidbodyType2D.Dynamic) return;
+			float d = Distance(b, c.center, c.worldRadius);
+			if (d >= 0) return;
+			Vector2 n = Normal(b, c.center);
+			ra.position -= n * d;
+			float into = Vector2.Dot(ra.velocity, n);
+			if (into < 0) ra.velocity -= n * into * (1 + b.bounciness);
 		}
 
 		static void Notify((Collider2D a, Collider2D b) p, bool enter)

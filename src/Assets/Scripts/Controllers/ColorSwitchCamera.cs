@@ -21,6 +21,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
+	[Tooltip("How far the target may get from where the view keeps it before the view follows")]
+	public float moveThreshold = 0f;
+	[Tooltip("Smoothing of the view's turns")]
+	public float smoothTimeAng = 0.5f;
+	[Tooltip("AlongRay: where the view sits from the point on the ray")]
+	public Vector3 rayOffsets = Vector3.zero;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -40,6 +46,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
 	public float shakeSize = 0.1f;
+	private Vector2 extraMargins;
 
 	void Awake() {
 		instance = this;
@@ -141,6 +148,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 		requestBoundaryUpdate();
 	}
 
+	// room kept in view beyond the frame on each side
+	public void setExtraBoundaryMargins(Vector2 margins) {
+		extraMargins = margins;
+		requestBoundaryUpdate();
+	}
+
 	public void setCustomHeight(float height) {
 		fixedFrameHeight = height;
 		requestBoundaryUpdate();
@@ -149,7 +162,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 	// sizes the view to the frame: the level's width with the boundary on, else a fixed frame's height
 	public void requestBoundaryUpdate() {
 		if (boundaryEnabled) {
-			cam.orthographicSize = fixedFrameWidth * 0.5f / cam.aspect;
+			cam.orthographicSize = (fixedFrameWidth * 0.5f + extraMargins.x) / cam.aspect;
 		} else if (fixedFrameHeight > 0) {
 			cam.orthographicSize = Mathf.Max(fixedFrameHeight * 0.5f, fixedFrameWidth * 0.5f / cam.aspect);
 		}
@@ -201,7 +214,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
-			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
+			if (ahead > moveThreshold || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 				Vector3 step = moveDir * ahead;
 				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 					step = new Vector3(0f, want.y - pos.y, 0f);
@@ -214,7 +227,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 			break;
 		case TrackingStyle.AlongRay:
 		case TrackingStyle.AlongVector:
-			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
+			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
 			break;
 		}

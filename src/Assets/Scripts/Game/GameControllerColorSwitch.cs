@@ -4,13 +4,14 @@ using Tether;
 
 // The game scene's controller: creates the game mode for AppModel.ActiveMode, spawns its level,
 // passes taps to it, and keeps the score, the progress and the end of the game.
-public class GameControllerColorSwitch : GameController, ITapGameController, ICollectibleDelegate, ILevelLayoutGameDelegate
+public class GameControllerColorSwitch : GameController, ITapGameController, IDragDropGameController, ICollectibleDelegate, ILevelLayoutGameDelegate
 {
 	public static GameControllerColorSwitch instance;
 
 	[Header("Scene")]
 	public ColorSwitchCamera gameCamera;
 	public TapInputController tapInput;
+	public DragDropInputController dragInput;
 	[Tooltip("The game mode prefabs; the one that supports the active mode is created")]
 	public GameModeController[] gameModes;
 	public GameTimerView timerView;
@@ -82,6 +83,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		{
 			tapInput.setDelegate(this);
 		}
+		if (dragInput != null)
+		{
+			dragInput.setDelegate(this);
+		}
 		StartCoroutine(beginWhenSpawned());
 	}
 
@@ -90,7 +95,12 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		gameMode.spawnFXPrefabs();
 		gameMode.beginGame();
+		if (gameMode.activeBall != null)
+		{
+			gameCamera.trackObject(gameMode.activeBall.gameObject);
+		}
 		gameMode.updateModeTitles();
 		inputStart();
 	}
@@ -118,6 +128,30 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public bool tapStart(GameObject obj, Vector3 tapPos, Vector2 tapPos2D)
 	{
 		return tapStart(tapPos2D);
+	}
+
+	// holds and drags go to the mode (those that steer by holding take them)
+	public bool isDragInputActive()
+	{
+		return isInputActive();
+	}
+
+	public bool startDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		return gameMode != null && gameMode.dragStart(obj, dragPos, dragPos2D);
+	}
+
+	public bool updateDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		return gameMode != null && gameMode.dragUpdate(obj, dragPos, dragPos2D);
+	}
+
+	public void stopDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		if (gameMode != null)
+		{
+			gameMode.dragEnd(obj, dragPos, dragPos2D);
+		}
 	}
 	#endregion
 

@@ -144,7 +144,7 @@ public class GameModeControllerEscape : GameModeController
         activeBall.clearBoost();
 
         // If we're stopped (nothing has started us moving yet), tapping anywhere begins ballistic motion
-        if (activeBall.getState() == ColorBall.BallState.Normal)
+        if (activeBall.getState() == ColorBall.BallState.Resting)
         {
             activeBall.setEscapeBallistic();
             

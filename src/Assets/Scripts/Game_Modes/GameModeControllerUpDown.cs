@@ -136,7 +136,7 @@ public class GameModeControllerUpDown : GameModeController, IBallWalkingDelegate
             return false;
         }
 
-        if (activeBall.getState() == ColorBall.State.Resting)
+        if (activeBall.getState() == ColorBall.BallState.Resting)
         {
             this.activeBall.setWalkingGravityFlip(this.gravityReverse);
             audioModel.Play(audioModel.tapBall);
@@ -529,7 +529,7 @@ public class GameModeControllerUpDown : GameModeController, IBallWalkingDelegate
      * */
     GameObject replaceThis(Collectible item)
     {
-        if (item.levelFlag != Collectible.LevelFlag.None
+        if (item.levelFlag != ProgressModel.LevelStatus.Locked
             && ProgressModel.Instance.getLevelFlag(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel, item.levelFlag)
             && item.replaceIfCollected != null)
         {
@@ -657,8 +657,8 @@ public class GameModeControllerUpDown : GameModeController, IBallWalkingDelegate
         if (GameModeModel.isEndless(AppModel.ActiveMode))
         {
             float topScore = ProgressModel.Instance.getTopScore(AppModel.ActiveMode);
-            if (game.score >= GameModeController.endlessContinueMinScore 
-                && game.score >= topScore * GameModeController.endlessContinueScoreTarget * 0.01f)
+            if (game.score >= this.endlessContinueMinScore 
+                && game.score >= topScore * this.endlessContinueScoreTarget * 0.01f)
             {
                 return true;
             }
@@ -678,8 +678,8 @@ public class GameModeControllerUpDown : GameModeController, IBallWalkingDelegate
                 levelProgress = LevelLayoutModel.Instance.calculateItemProgress(fromObstacle);
             }
 
-            if (game.score >= GameModeController.levelContinueMinScore
-                && levelProgress >= GameModeController.levelContinueScoreTarget * 0.01f)
+            if (game.score >= this.levelContinueMinScore
+                && levelProgress >= this.levelContinueScoreTarget * 0.01f)
             {
                 return true;
             }

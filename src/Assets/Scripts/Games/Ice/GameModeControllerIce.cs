@@ -86,7 +86,7 @@ public class GameModeControllerIce : GameModeController, IManagedUpdate, IBallWa
 			return false;
 		}
 
-		if (activeBall.getState () == ColorBall.State.Dead) {
+		if (activeBall.getState () == ColorBall.BallState.Resting) {
 			// start the ball moving
 			activeBall.setWalkingGravityFlip (false, false);
 			activeBall.startWalking (true, this);

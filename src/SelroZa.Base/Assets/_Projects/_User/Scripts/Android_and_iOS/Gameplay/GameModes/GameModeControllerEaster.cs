@@ -192,7 +192,7 @@ public class GameModeControllerEaster : GameModeController,
             return false;
         }
 
-        if (activeBall.getState() == ColorBall.State.Resting)
+        if (activeBall.getState() == ColorBall.BallState.Resting)
         {
             activeBall.setWalkingGravityFlip(gravityReverse, false);
 

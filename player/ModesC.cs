@@ -1,0 +1,171 @@
+// The sideways modes (issue 8): Autumn (hold to fly), Ice (walk and double jump), UpDown (flip gravity),
+// Escape (climb by air jumps). Each mode's controller prefab with its audio and its tuned ball, and the
+// level pieces their levels name: a start and a finish laid out left to right, ground, and coloured walls
+// whose part at the ball's height has the piece's colour.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Tether;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static readonly AppModel.Mode[] sidewaysModes = { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown };
+
+	static ModeAudioModelClassic ClassicAudio(GameObject prefab) =>
+		SceneKit.Add<ModeAudioModelClassic>(prefab, a => { a.tapBall = Sound(a, "tap"); a.collectStar = Sound(a, "star"); });
+
+	static GameObject TunedBall(Action<ColorBall> tune)
+	{
+		var ball = BallPrefab();
+		tune(ball.GetComponent<ColorBall>());
+		return ball;
+	}
+
+	static GameModeController AutumnMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeAutumn");
+		var background = SceneKit.Make("Autumn Background", prefab.transform);
+		var fx = GameObject.CreatePrefab("Autumn Leaves");
+		fx.AddComponent<ParticleSystem>();
+		return SceneKit.Add<GameModeControllerAutumn>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Autumn);
+			m.audioModel = ClassicAudio(prefab);
+			m.activeBackgrounds = new[] { background };
+			m.backgroundSizes = new[] { 20f };
+			m.fxPrefabs = new[] { fx };
+			m.jumpFXDefault = GameObject.CreatePrefab("Autumn Jump");
+			// holding thrusts the ball up to its top speed at once; let go, it sinks; it flies right all the time
+			m.ballPrefab = TunedBall(b => { b.tapState = ColorBall.BallState.Thrusting; b.thrustUpPerFrame = 600f; b.thrustSpeedMax = 5f; b.thrustSpeedMin = -6f; b.thrustWalkSpeed = 3f; b.gravityUp = b.gravityDown = 2f; });
+		});
+	}
+
+	static GameObject WalkingBall() => TunedBall(b => { b.tapState = ColorBall.BallState.Walking; b.walkSpeed = 3f; b.tapForce = 7f; });
+
+	static GameModeController IceMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeIce");
+		return SceneKit.Add<GameModeControllerIce>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Ice);
+			m.audioModel = ClassicAudio(prefab);
+			m.ballPrefab = WalkingBall();
+		});
+	}
+
+	static GameModeController UpDownMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeUpDown");
+		return SceneKit.Add<GameModeControllerUpDown>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.UpDown);
+			m.audioModel = ClassicAudio(prefab);
+			m.prefabsToWarmup = new GameObject[0];
+			m.ballPrefab = WalkingBall();
+		});
+	}
+
+	// the pieces of the active sideways mode; its endless run starts on the sideways start and draws only its own walls
+	static void FillCatalogModesC(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	{
+		var mode = AppModel.BaseMode(AppModel.ActiveMode);
+		if (!sidewaysModes.Contains(mode)) return;
+		entries.ForEach(e => e.prefab.GetComponent<LevelItem>().endlessAvailable = false);
+		c.prefabStart = SideStart();
+		c.prefabEnd = SideEnd();
+		entries.Add(new ObstacleCatalog.Entry { name = "start-side", prefab = c.prefabStart });
+		entries.Add(new ObstacleCatalog.Entry { name = "end-side", prefab = c.prefabEnd });
+		foreach (var color in gameColors)
+		{
+			string name = color.ToString().ToLower();
+			if (mode == AppModel.Mode.Autumn) entries.Add(Entry("gate-" + name, Wall<LevelItemAutumn>("gate-" + name, color, false, -0.75f)));
+			if (mode == AppModel.Mode.Ice) entries.Add(Entry("ice-" + name, Wall<LevelItemIce>("ice-" + name, color, true, -0.5f)));
+			if (mode == AppModel.Mode.UpDown) entries.Add(Entry("updown-" + name, UpDownWall(color)));
+		}
+		if (mode == AppModel.Mode.Ice) entries.Add(Entry("ice-gap", IceGap()));
+	}
+
+	static ObstacleCatalog.Entry Entry(string name, GameObject prefab) => new ObstacleCatalog.Entry { name = name, prefab = prefab };
+
+	// solid ground (no colour, it doesn't kill) from x0 to x1 of its item, its top at y (a ceiling: its bottom at y-0.5)
+	static void Ground(GameObject item, float x0, float x1, float y, string name = "ground")
+	{
+		var g = SceneKit.Make(name, item.transform);
+		g.layer = (int)LayerModel.Presets.Obstacles;
+		g.transform.localPosition = new Vector3((x0 + x1) / 2f, y - 0.25f, 0f);
+		g.AddComponent<BoxCollider2D>().size = new Vector2(x1 - x0, 0.5f);
+	}
+
+	static void Part(GameObject item, ColorModel.Preset color, Vector2 at, Vector2 size)
+	{
+		var part = SceneKit.Make(color.ToString(), item.transform);
+		part.layer = (int)LayerModel.Presets.Obstacles;
+		part.transform.localPosition = at;
+		var box = part.AddComponent<BoxCollider2D>();
+		box.size = size;
+		box.isTrigger = true;
+		var sprite = part.AddComponent<SpriteRenderer>();
+		sprite.sprite = SceneKit.BlankSprite(item.name);
+		SceneKit.Add<ColorObstacle>(part, o => { o.colorType = color; o.sprite = sprite; });
+	}
+
+	static GameObject SideStart()
+	{
+		var go = Item<LevelItemStartLeftPivot>("start-side", 4f, s => s.ballOffset = new Vector3(1f, 0f, 0f));
+		Ground(go, 0f, 4f, -0.5f);
+		Ground(go, 0f, 4f, 3f, "ceiling");
+		return go;
+	}
+
+	// the finish: a line up the level the ball completes it by crossing
+	static GameObject SideEnd()
+	{
+		var go = Item<LevelItemEndHorizontal>("end-side", 4f, null);
+		Ground(go, 0f, 4f, -0.5f);
+		Ground(go, 0f, 4f, 3f, "ceiling");
+		var line = SceneKit.Make("finish line", go.transform);
+		line.transform.localPosition = new Vector3(1f, 0f, 0f);
+		var box = line.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(0.2f, 12f);
+		line.AddComponent<TriggerEndGoal>();
+		go.GetComponent<LevelItemEndHorizontal>().finishLine = line.transform;
+		return go;
+	}
+
+	// a wall across the way in four coloured parts; the part from `low` up to 2.5 above it, where the ball passes, has its colour
+	static GameObject Wall<T>(string name, ColorModel.Preset color, bool ground, float low) where T : LevelItem
+	{
+		var go = Item<T>(name, 4f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; li.endlessForceStar = true; });
+		if (ground) Ground(go, 0f, 4f, -0.5f);
+		var others = gameColors.Where(c => c != color).ToArray();
+		Part(go, color, new Vector2(2f, low + 1.25f), new Vector2(0.3f, 2.5f));
+		Part(go, others[0], new Vector2(2f, low + 3.5f), new Vector2(0.3f, 2f));
+		Part(go, others[1], new Vector2(2f, low - 2f), new Vector2(0.3f, 3f));
+		Part(go, others[2], new Vector2(2f, low + 6f), new Vector2(0.3f, 3f));
+		return go;
+	}
+
+	// ice with a hole in the middle the ball has to jump
+	static GameObject IceGap()
+	{
+		var go = Item<LevelItemIce>("ice-gap", 6f, li => li.endlessAvailable = true);
+		Ground(go, 0f, 2f, -0.5f);
+		Ground(go, 4f, 6f, -0.5f);
+		return go;
+	}
+
+	// a floor and a ceiling; on the floor a block of another colour, under the ceiling one of the piece's colour:
+	// the ball gets by on the ceiling
+	static GameObject UpDownWall(ColorModel.Preset color)
+	{
+		string name = "updown-" + color.ToString().ToLower();
+		var go = Item<LevelItemUpDown>(name, 6f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; li.endlessForceStar = true; li.obstacleHeight = 3f; });
+		Ground(go, 0f, 6f, -0.5f);
+		Ground(go, 0f, 6f, 3f, "ceiling");
+		Part(go, gameColors.First(c => c != color), new Vector2(3f, 0f), new Vector2(0.3f, 1f));
+		Part(go, color, new Vector2(3f, 2f), new Vector2(0.3f, 1f));
+		return go;
+	}
+}
