@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static IEnumerable<GameModeController> ModesA() => new[] { StarMode(), TowerMode<GameModeControllerTower>(AppModel.Mode.Tower), TowerMode<GameModeControllerDungeon>(AppModel.Mode.Dungeon), BlackWhiteMode(), ControlMode() };
+	static IEnumerable<GameModeController> ModesA() => new[] { StarMode(), TowerMode<GameModeControllerTower>(AppModel.Mode.Tower), TowerMode<GameModeControllerDungeon>(AppModel.Mode.Dungeon), BlackWhiteMode(), ControlMode(), LuckyMode() };
 
 	static GameModeController StarMode()
 	{
@@ -89,6 +89,36 @@ public static partial class Scenes
 		});
 	}
 
+	// Lucky: the ball rises by itself and follows the finger sideways
+	static GameModeController LuckyMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeLucky");
+		var audio = SceneKit.Add<ModeAudioModelClassic>(prefab, a => { a.tapBall = Sound(a, "tap"); a.collectStar = Sound(a, "star"); });
+		var ball = BallPrefab();
+		ball.GetComponent<ColorBall>().tapState = ColorBall.BallState.DragSlide;
+		var entry = new EndlessObstacleScheduleEntry { itemModulus = 4, prefab = Collect("leaf", Collectible.Type.KeyPiece), repeats = 8 };
+		return SceneKit.Add<GameModeControllerLucky>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Lucky);
+			m.ballPrefab = ball;
+			m.audioModel = audio;
+			m.endlessCloverSchedule = new[] { entry };
+			m.fullClover = Clover();
+		});
+	}
+
+	// the full clover: four leaves, those already found showing
+	static GameObject Clover()
+	{
+		var go = Collect("clover", Collectible.Type.Unlockable);
+		SceneKit.Add<UnlockableCollectible>(go, u =>
+		{
+			u.sprites = new GameObject[4];
+			for (int i = 0; i < 4; i++) u.sprites[i] = SceneKit.Make("leaf " + (i + 1), go.transform);
+		});
+		return go;
+	}
+
 	static void FillCatalogModesA(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		void add(GameObject prefab) => entries.Add(new ObstacleCatalog.Entry { name = prefab.name, prefab = prefab });
@@ -126,6 +156,19 @@ public static partial class Scenes
 				t.ballHeightTransferLimit = 0.4f;
 			}));
 		}
+
+		// Lucky: its start (the ball's speed), bars whose way through is at the left, a leaf and the clover
+		add(Item<LevelItemStartLucky>("start-lucky", 4f, s => s.ballSpeed = 4f));
+		foreach (var color in gameColors)
+		{
+			string name = "lucky-bar-" + color.ToString().ToLower();
+			var go = Item<LevelItemLucky>(name, 3f, li => li.endlessForceSwitch = color);
+			var others = Array.FindAll(gameColors, x => x != color);
+			Parts(go.transform, 0f, name, (color, -3f), (others[0], -1.5f), (others[1], 0f), (others[2], 1.5f));
+			add(go);
+		}
+		add(Collect("leaf", Collectible.Type.KeyPiece));
+		add(Clover());
 
 		// Control: a bar whose parts grow and shrink only while the player taps
 		foreach (var color in gameColors)

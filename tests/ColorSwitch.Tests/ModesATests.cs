@@ -163,4 +163,63 @@ public class ModesATests
 		Host.Frame();
 		Assert.Equal(dungeon.minMaxSightRadius.x + dungeon.starScaleIncrease, overlay.localScale.x);
 	}
+
+	// a touch where the world point x (at the ball's height) shows on screen
+	static void TouchAt(float x)
+	{
+		var cam = ColorSwitchCamera.instance.getCamera();
+		var p = cam.WorldToScreenPoint(new Vector3(x, ColorSwitchCamera.instance.transform.position.y, 0f));
+		Program.Run($"tap {p.x.ToString(System.Globalization.CultureInfo.InvariantCulture)} {p.y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+	}
+
+	[Fact]
+	public void LuckyBallRisesByItselfFollowsTheFingerThroughTheGapAndKeepsItsLeaf()
+	{
+		var game = Play(AppModel.Mode.Lucky);
+		var ball = game.gameMode.activeBall;
+		float barY = Items<LevelItemLucky>("lucky-bar")[0].transform.position.y;
+
+		TouchAt(-3f);
+		while (ball.transform.position.y < barY) Host.Frame();
+		Assert.InRange(ball.transform.position.x, -3.5f, -2.5f);
+		Program.Run("wait 0.3");
+		TouchAt(0f);
+		Program.Run("wait 3");
+
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Lucky, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.Equal(1, game.game.score);
+		Assert.Equal(1, ProgressModel.Instance.getLevelMarker(AppModel.Mode.Lucky, "clover0"));
+	}
+
+	[Fact]
+	public void LuckyBallThatIsntSteeredHitsTheBar()
+	{
+		var game = Play(AppModel.Mode.Lucky);
+		float barY = Items<LevelItemLucky>("lucky-bar")[0].transform.position.y;
+
+		TouchAt(0f);
+		Program.Run("wait 3");
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.InRange(game.gameMode.activeBall.transform.position.y, barY - 0.5f, barY);
+	}
+
+	[Fact]
+	public void LuckyEndlessBringsLeavesOnScheduleAndTheFullCloverAfterFour()
+	{
+		var leaf = new GameObject("leaf");
+		var clover = new GameObject("clover");
+		var composer = new LevelCompositionDelegateLucky();
+		composer.setSchedule(new[] { new EndlessObstacleScheduleEntry { itemModulus = 3, prefab = leaf, repeats = 5 } });
+		composer.setFullClover(clover);
+		composer.init(null, false);
+
+		Assert.Null(composer.getEndlessCompositionItem(0, 2, 0));
+		Assert.Same(leaf, composer.getEndlessCompositionItem(0, 3, 0));
+		for (int i = 0; i < 3; i++) composer.collectCloverLeaf();
+		Assert.Null(composer.getEndlessCompositionItem(0, 4, 0));
+		composer.collectCloverLeaf();
+		Assert.Same(clover, composer.getEndlessCompositionItem(0, 5, 0));
+		Assert.Same(leaf, composer.getEndlessCompositionItem(0, 6, 0));
+	}
 }
