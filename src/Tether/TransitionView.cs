@@ -25,6 +25,8 @@ namespace Tether {
 
 		public static void saveIfNeeded() {
 			PlayerPrefs.Save();
+			ProgressModel.Instance.save();
+			AchieveStats.Instance.save();
 		}
 
 		public static void HideBlocker() {

@@ -101,8 +101,25 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type t)
 		{
+			// as in Unity, a RectTransform takes the place of the (new) object's Transform
+			if (t == typeof(RectTransform) && transform.GetType() == typeof(Transform) && transform.parent == null && transform.childCount == 0)
+			{
+				components[0] = new RectTransform { gameObjectRef = this };
+				return components[0];
+			}
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObjectRef = this;
+			if (c is Transform rt)
+			{
+				// a RectTransform takes the place of the Transform, as in Unity
+				var old = transform;
+				rt.parentRef = old.parentRef;
+				if (old.parentRef != null) old.parentRef.children[old.parentRef.children.IndexOf(old)] = rt;
+				foreach (var ch in old.children) { ch.parentRef = rt; rt.children.Add(ch); }
+				rt.localPosition = old.localPosition; rt.localRotation = old.localRotation; rt.localScale = old.localScale;
+				components[0] = rt;
+				return c;
+			}
 			components.Add(c);
 			Host.ComponentAdded(c);
 			return c;

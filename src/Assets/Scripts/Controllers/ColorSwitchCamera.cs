@@ -21,12 +21,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
-	[Tooltip("How far the target may get from where the view keeps it before the view follows")]
-	public float moveThreshold = 0f;
+	[Tooltip("AlongRay: where the view stays from the point on the ray")]
+	public Vector3 rayOffsets = Vector3.zero;
+	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
+	public float moveThreshold = 0.5f;
 	[Tooltip("Smoothing of the view's turns")]
 	public float smoothTimeAng = 0.5f;
-	[Tooltip("AlongRay: where the view sits from the point on the ray")]
-	public Vector3 rayOffsets = Vector3.zero;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -47,6 +47,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private float shakeTime;
 	public float shakeSize = 0.1f;
 	private Vector2 extraMargins;
+	[HideInInspector]
+	public bool spriteLighting;
 
 	void Awake() {
 		instance = this;
@@ -64,6 +66,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public Camera getCamera() {
 		return cam;
+	}
+
+	// the dark modes (Dungeon, Firefly) are seen lit by their SpriteLightSources only
+	public void enableSpriteLighting(bool enable) {
+		spriteLighting = enable;
 	}
 
 	public void setTrackingStyle(TrackingStyle style) {
@@ -119,6 +126,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public void moveToStart() {
 		transform.position = startPos;
+		velocity = Vector3.zero;
+	}
+
+	// straight to a start of the mode's own
+	public void moveToStart(Vector3 pos) {
+		transform.position = new Vector3(pos.x, pos.y, transform.position.z) + fixedOffset;
 		velocity = Vector3.zero;
 	}
 
@@ -214,7 +227,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
-			if (ahead > moveThreshold || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
+			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 				Vector3 step = moveDir * ahead;
 				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 					step = new Vector3(0f, want.y - pos.y, 0f);
@@ -229,6 +242,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.AlongVector:
 			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
+			break;
+		case TrackingStyle.Tower:
+			float towerY = target.y + fixedOffset.y;
+			if (Mathf.Abs(towerY - pos.y) > moveThreshold) {
+				pos = Vector3.SmoothDamp(pos, new Vector3(pos.x, towerY, pos.z), ref velocity, smoothTime);
+			}
 			break;
 		}
 		if (shakeTime > 0f) {
