@@ -134,7 +134,8 @@ public static partial class Scenes
 		return go;
 	}
 
-	// a wall across the way in four coloured parts; the part from `low` up to 2.5 above it, where the ball passes, has its colour
+	// a wall across the way in four coloured parts; the part from `low` up to 2.5 above it, where the ball passes, has its colour;
+	// a star just past it
 	static GameObject Wall<T>(string name, ColorModel.Preset color, bool ground, float low) where T : LevelItem
 	{
 		var go = Item<T>(name, 4f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; li.endlessForceStar = true; });
@@ -144,6 +145,9 @@ public static partial class Scenes
 		Part(go, others[0], new Vector2(2f, low + 3.5f), new Vector2(0.3f, 2f));
 		Part(go, others[1], new Vector2(2f, low - 2f), new Vector2(0.3f, 3f));
 		Part(go, others[2], new Vector2(2f, low + 6f), new Vector2(0.3f, 3f));
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(2.5f, low + 1.25f, 0f);
 		return go;
 	}
 

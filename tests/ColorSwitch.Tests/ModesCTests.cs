@@ -31,7 +31,7 @@ public class ModesCTests
 		}
 
 		Assert.True(LevelDone(AppModel.Mode.Autumn));
-		Assert.Equal(1, game.game.score);
+		Assert.Equal(3, game.game.score);
 	}
 
 	[Fact]
