@@ -77,7 +77,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode() }
 				.Concat(ModesA())
 				.ToArray();
 			g.timerView = timer;

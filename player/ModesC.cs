@@ -10,7 +10,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static readonly AppModel.Mode[] sidewaysModes = { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown };
+	static readonly AppModel.Mode[] sidewaysModes = { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown, AppModel.Mode.Easter };
 
 	static ModeAudioModelClassic ClassicAudio(GameObject prefab) =>
 		SceneKit.Add<ModeAudioModelClassic>(prefab, a => { a.tapBall = Sound(a, "tap"); a.collectStar = Sound(a, "star"); });
@@ -66,6 +66,26 @@ public static partial class Scenes
 		});
 	}
 
+	static GameModeController EasterMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeEaster");
+		var audio = SceneKit.Add<ModeAudioModelPlatformer>(prefab, a =>
+		{
+			a.tapBall = Sound(a, "tap"); a.collectStar = Sound(a, "star"); a.ballBounceBlock = Sound(a, "block bounce");
+			a.blockCrack = Sound(a, "block crack"); a.blockBreak = Sound(a, "block break");
+		});
+		var blockBreak = GameObject.CreatePrefab("Block Break");
+		blockBreak.AddComponent<ParticleSystem>();
+		return SceneKit.Add<GameModeControllerEaster>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Easter);
+			m.audioModel = audio;
+			m.blockBreakPrefab = blockBreak;
+			m.endlessGapsSchedule = new EndlessObstacleScheduleEntry[0];
+			m.ballPrefab = WalkingBall();
+		});
+	}
+
 	// the pieces of the active sideways mode; its endless run starts on the sideways start and draws only its own walls
 	static void FillCatalogModesC(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
@@ -82,8 +102,10 @@ public static partial class Scenes
 			if (mode == AppModel.Mode.Autumn) entries.Add(Entry("gate-" + name, Wall<LevelItemAutumn>("gate-" + name, color, false, -0.75f)));
 			if (mode == AppModel.Mode.Ice) entries.Add(Entry("ice-" + name, Wall<LevelItemIce>("ice-" + name, color, true, -0.5f)));
 			if (mode == AppModel.Mode.UpDown) entries.Add(Entry("updown-" + name, UpDownWall(color)));
+			if (mode == AppModel.Mode.Easter) entries.Add(Entry("easter-" + name, Wall<LevelItemEaster>("easter-" + name, color, true, -0.5f)));
 		}
 		if (mode == AppModel.Mode.Ice) entries.Add(Entry("ice-gap", IceGap()));
+		if (mode == AppModel.Mode.Easter) entries.Add(Entry("easter-block", EasterBlock()));
 	}
 
 	static ObstacleCatalog.Entry Entry(string name, GameObject prefab) => new ObstacleCatalog.Entry { name = name, prefab = prefab };
@@ -157,6 +179,24 @@ public static partial class Scenes
 		var go = Item<LevelItemIce>("ice-gap", 6f, li => li.endlessAvailable = true);
 		Ground(go, 0f, 2f, -0.5f);
 		Ground(go, 4f, 6f, -0.5f);
+		return go;
+	}
+
+	// ground with a block over it, a jump high, holding a star: bumped from below it breaks and hands the star out
+	static GameObject EasterBlock()
+	{
+		var go = Item<LevelItemEaster>("easter-block", 4f, li => li.endlessAvailable = true);
+		Ground(go, 0f, 4f, -0.5f);
+		var holder = SceneKit.Make("block", go.transform);
+		holder.transform.localPosition = new Vector3(2f, 0.85f, 0f);
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(holder.transform, false);
+		star.transform.localPosition = new Vector3(0f, 1f, 0f);
+		var solid = SceneKit.Make("brick", holder.transform);
+		solid.layer = (int)LayerModel.Presets.Obstacles;
+		solid.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.5f);
+		var block = SceneKit.Add<LevelItemPlatformerBlock>(holder, b => { b.size = 0f; b.block = solid; b.collectOnHit = star.GetComponent<Collectible>(); });
+		SceneKit.Add<LevelItemCollider>(solid, c => { c.overrideBallTriggers = true; c.parent = block; });
 		return go;
 	}
 

@@ -9,7 +9,7 @@ public static partial class Scenes
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
 		foreach (var mode in new[] { AppModel.Mode.Star, AppModel.Mode.Tower, AppModel.Mode.Dungeon, AppModel.Mode.BlackWhite, AppModel.Mode.Control, AppModel.Mode.Lucky })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
-		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
+		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown, AppModel.Mode.Easter }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;

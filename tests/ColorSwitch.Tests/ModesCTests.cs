@@ -98,4 +98,34 @@ public class ModesCTests
 
 		Assert.True(LevelDone(AppModel.Mode.UpDown));
 	}
+
+	[Fact]
+	public void EasterWalksAndJumpsItsWayToTheEnd()
+	{
+		var game = Play(AppModel.Mode.Easter);
+		for (int i = 0; i < 40 && !game.gameMode.gameDone; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+
+		Assert.True(LevelDone(AppModel.Mode.Easter));
+	}
+
+	[Fact]
+	public void EasterBlockBumpedFromBelowBreaksAndHandsOutItsStar()
+	{
+		var game = Play(AppModel.Mode.Easter);
+		var ball = game.gameMode.activeBall.transform;
+		var brick = GameObject.Find("brick");
+		Program.Run("tap");
+		while (ball.position.x < 6.75f) Program.Run("wait 0.05");
+		int score = game.game.score;
+
+		Program.Run("tap");
+		Program.Run("wait 0.6");
+
+		Assert.False(brick.activeInHierarchy);
+		Assert.Equal(score + 1, game.game.score);
+	}
 }

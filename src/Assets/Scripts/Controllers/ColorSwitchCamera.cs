@@ -27,6 +27,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public float moveThreshold = 0.5f;
 	[Tooltip("Smoothing of the view's turns")]
 	public float smoothTimeAng = 0.5f;
+	[Tooltip("Platformer: where the view sits from the target")]
+	public Vector3 platformerOffsets = Vector3.zero;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -47,6 +49,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private float shakeTime;
 	public float shakeSize = 0.1f;
 	private Vector2 extraMargins;
+	// Platformer: the jump-axis smoothing (slowest, fastest), the box the target moves in before the view
+	// follows (where it starts, where it is fastest), and the limits on each axis (0: none)
+	private Vector2 jumpAxisSmooth = new Vector2(1f, 0.01f);
+	private Vector2 boundingBox = new Vector2(1f, 3f);
+	private Vector2 moveAxisRange;
+	private Vector2 jumpAxisRange;
 	[HideInInspector]
 	public bool spriteLighting;
 
@@ -161,6 +169,32 @@ public class ColorSwitchCamera : MonoBehaviour {
 		requestBoundaryUpdate();
 	}
 
+	public void setSmoothTimeOnJumpAxisRange(Vector2 range) {
+		jumpAxisSmooth = range;
+	}
+
+	public void setBoundingBoxRange(Vector2 range) {
+		boundingBox = range;
+	}
+
+	public void setCameraMoveAxisRange(Vector2 range) {
+		moveAxisRange = range;
+	}
+
+	public void setCameraJumpAxisRange(Vector2 range) {
+		jumpAxisRange = range;
+	}
+
+	static float limit(float v, Vector2 range) {
+		if (range.x != 0f) {
+			v = Mathf.Max(v, range.x);
+		}
+		if (range.y != 0f) {
+			v = Mathf.Min(v, range.y);
+		}
+		return v;
+	}
+
 	// room kept in view beyond the frame on each side
 	public void setExtraBoundaryMargins(Vector2 margins) {
 		extraMargins = margins;
@@ -243,6 +277,19 @@ public class ColorSwitchCamera : MonoBehaviour {
 			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
 			break;
+		case TrackingStyle.Platformer:
+			// it keeps up along the way; up and down it waits while the target is inside the box, then
+			// follows the faster the further out it is
+			Vector3 wantP = target + platformerOffsets;
+			float py = pos.y;
+			float dy = wantP.y - pos.y;
+			float outside = Mathf.Abs(dy) - boundingBox.x;
+			if (outside > 0f) {
+				float t = Mathf.Clamp01(outside / Mathf.Max(boundingBox.y - boundingBox.x, 0.01f));
+				py = Mathf.SmoothDamp(pos.y, wantP.y - Mathf.Sign(dy) * boundingBox.x, ref velocity.y, Mathf.Lerp(jumpAxisSmooth.x, jumpAxisSmooth.y, t));
+			}
+			pos = new Vector3(limit(wantP.x, moveAxisRange), limit(py, jumpAxisRange), pos.z);
+			break;
 		case TrackingStyle.Tower:
 			float towerY = target.y + fixedOffset.y;
 			if (Mathf.Abs(towerY - pos.y) > moveThreshold) {
@@ -256,7 +303,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 		}
 		transform.position = pos;
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
-			if (Vector3.Dot(ballPos - pos, moveDir) + trackBall.getSize() < -cam.orthographicSize) {
+			Vector3 killDir = trackingStyle == TrackingStyle.Platformer ? Vector3.up : moveDir;
+			if (Vector3.Dot(ballPos - pos, killDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);
 			}
 		}
