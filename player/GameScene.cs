@@ -15,7 +15,8 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
-		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
+		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -76,7 +77,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode() }
 				.Concat(ModesA())
 				.ToArray();
 			g.timerView = timer;
