@@ -76,9 +76,7 @@ public static partial class Scenes
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
-		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
-		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
-		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
+		BuildEndGame(ui.transform, game);
 	}
 
 	// the mode and its endless and challenge twins

@@ -16,6 +16,16 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public GameTimerView timerView;
 	public ColorSwitchAudioModel audioModel;
 
+	[Header("End of a game")]
+	public GameContinueViewColorSwitch continueView;
+	[Tooltip("Stars an instant continue costs")]
+	public int continueCost = 25;
+	public GameSummaryViewColorSwitch summaryView;
+	public GameModeOutroView outroView;
+	public GameModeOutroDialog outroDialog;
+	public AchievementEarnedView achievementView;
+	public ModeRewardsController modeRewards;
+
 	public GameModeController gameMode;
 	public GameSessionColorSwitch game;
 
@@ -198,6 +208,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	{
 		game.score += count;
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, count);
+		Inventory.Instance.earn(Inventory.Currency.Stars, Inventory.Instance.starMultiplier(count));
 		play(audioModel != null ? audioModel.collectStar : null);
 		if (timerView != null)
 		{
@@ -215,7 +226,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		}
 		Debug.LogFormat("Hit {0}", obstacle != null ? obstacle.name : "an obstacle");
 		play(audioModel != null ? audioModel.hitObstacle : null);
-		gameOver();
+		gameOver(obstacle);
 	}
 
 	public override void hitKill(ColorBall ball, GameObject killObject)
@@ -225,29 +236,97 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 			return;
 		}
 		Debug.Log("Fell off");
-		gameOver();
+		gameOver(null);
 	}
 
 	public override void levelFailed()
 	{
-		gameOver();
+		gameOver(null);
 	}
 
-	// no summary view yet: the result is logged, and restartGame / exitGame / nextLevel go on from here
-	void gameOver()
+	// a death: the continue offer when the mode allows one, else the game is lost
+	void gameOver(LevelItem obstacle)
 	{
 		gameMode.endGame();
 		inputPause();
 		play(audioModel != null ? audioModel.gameDoneFailed : null);
+		if (continueView != null && gameMode.shouldContinue(game, obstacle))
+		{
+			offerContinue(obstacle);
+		}
+		else
+		{
+			gameLost();
+		}
+	}
+
+	void offerContinue(LevelItem obstacle)
+	{
+		continueView.show(() => continueByVideo(obstacle), gameLost, () => continueByStars(obstacle), continueCost);
+	}
+
+	void continueByVideo(LevelItem obstacle)
+	{
+		TransitionView.ShowRewardVideo("Continue", () =>
+		{
+			AdModel.Instance.loadRewardVideo();
+			AchieveStats.Instance.increment(AchieveStatsKey.ContinueByAd, 1);
+			resumeGame(obstacle);
+		}, gameLost);
+	}
+
+	// too few stars: nothing is paid and the offer stays
+	void continueByStars(LevelItem obstacle)
+	{
+		Inventory.InventoryItem item = new Inventory.InventoryItem();
+		item.itemID = "continue";
+		item.cost = continueCost;
+		if (!Inventory.Instance.buyItem(item, Inventory.Currency.Stars, "convenience", false))
+		{
+			Debug.LogFormat("Continue refused: {0} stars needed", continueCost);
+			StartCoroutine(offerContinueAgain(obstacle));
+			return;
+		}
+		AchieveStats.Instance.increment(AchieveStatsKey.StarsSpent, continueCost);
+		resumeGame(obstacle);
+	}
+
+	// once the view has closed itself
+	IEnumerator offerContinueAgain(LevelItem obstacle)
+	{
+		yield return null;
+		offerContinue(obstacle);
+	}
+
+	// the ball back at its last safe place, in play again
+	void resumeGame(LevelItem obstacle)
+	{
+		AchieveStats.Instance.increment(AchieveStatsKey.ContinueAny, 1);
+		gameMode.continueGame(obstacle);
+		gameMode.gameContinued(false);
+		inputStart();
+	}
+
+	void gameLost()
+	{
+		AppSession.Instance.levelLost();
+		int stars = Inventory.Instance.starMultiplier(game.score);
+		showSummary();
 		if (GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			bool best = ProgressModel.Instance.setTopScore(AppModel.ActiveMode, game.score);
 			ProgressModel.Instance.save();
+			if (AppModel.ActiveMode == ChallengeModel.Instance.getCurrentEndlessChallenge())
+			{
+				ChallengeModel.Instance.setEndlessProgress(game.score);
+			}
 			Debug.LogFormat("Game over: score {0}{1}", game.score, best ? " (best)" : "");
+			summaryView.showEndless(this, stars, game.score, (int)ProgressModel.Instance.getTopScore(AppModel.ActiveMode));
 		}
 		else
 		{
 			Debug.LogFormat("Level {0} failed", AppModel.ActiveLevel + 1);
+			summaryView.showLevel(this, stars, false);
 		}
 	}
 
@@ -263,7 +342,62 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		play(audioModel != null ? audioModel.gameDoneComplete : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
+		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
+		if (ChallengeModel.Instance.isChallengeLevelActive())
+		{
+			ChallengeModel.Instance.dailySlot.setCompleted(true);
+		}
+		if (ChallengeModel.Instance.isEventChallengeLevelActive())
+		{
+			ChallengeModel.Instance.eventSlot.setCompleted(true);
+		}
+		ChallengeModel.Instance.incrementStreakProgress();
 		Debug.LogFormat("Level {0} complete: score {1}", AppModel.ActiveLevel + 1, game.score);
+		StartCoroutine(showOutro(summaryDelayTime));
+	}
+
+	// the level's outro, then the mode's reward if one was earned, and the summary
+	IEnumerator showOutro(float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		int stars = Inventory.Instance.starMultiplier(game.score);
+		bool isLast = AppModel.ActiveLevel >= GameModeModel.Instance.getLevelsForGroup(AppModel.ActiveMode, AppModel.ActiveDifficulty) - 1;
+		outroView.gameObject.Activate();
+		outroView.show(true, isLast, () =>
+		{
+			if (isLast)
+			{
+				outroDialog.show(true, true, stars, string.Format("{0} {1} LEVELS COMPLETE", AppModel.ModeName(AppModel.ActiveMode), AppModel.ActiveDifficulty.ToString().ToUpper()));
+			}
+			var reward = ModeRewardsModel.Instance.claimEarnedReward(AppModel.ActiveMode);
+			if (reward != null)
+			{
+				modeRewards.show(reward);
+			}
+			showSummary();
+			summaryView.showLevel(this, stars, true);
+		});
+	}
+
+	void showSummary()
+	{
+		if (timerView != null)
+		{
+			timerView.hide();
+		}
+		summaryView.gameObject.Activate();
+		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) =>
+		{
+			achievementView.updateView(entry);
+			achievementView.gameObject.Activate();
+			onComplete(true);
+		});
+	}
+
+	// the summary's next: the level after this one
+	public override void newGame()
+	{
+		nextLevel();
 	}
 
 	public override void restartGame()

@@ -146,6 +146,7 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	{
 		GameObject obj = prefabPool.getInstance(ballPrefab);
 		ColorBall ball = obj.GetComponent<ColorBall>();
+		ball.customize(CustomBallModel.Instance.getActiveBall());
 		ball.Activate();
 		activeBalls.Add(ball);
 		return ball;
@@ -322,9 +323,17 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	#endregion
 
 	#region Continue
+	// endless: enough score, near the top score; a level: enough score, far enough up the level
 	public virtual bool shouldContinue(GameSession game, LevelItem fromObstacle)
 	{
-		return false;
+		if (GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			float topScore = ProgressModel.Instance.getTopScore(AppModel.ActiveMode);
+			return game.score >= endlessContinueMinScore && game.score >= topScore * endlessContinueScoreTarget * 0.01f;
+		}
+		LevelItem reached = lastCollectedItem != null ? lastCollectedItem : fromObstacle;
+		float progress = reached != null ? LevelLayoutModel.Instance.calculateItemProgress(reached) : 0f;
+		return game.score >= levelContinueMinScore && progress >= levelContinueScoreTarget * 0.01f;
 	}
 
 	public virtual Vector3 getSafeLocation(LevelItem hitObstacle)

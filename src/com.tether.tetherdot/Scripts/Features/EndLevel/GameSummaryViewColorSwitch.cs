@@ -128,7 +128,7 @@ public class GameSummaryViewColorSwitch : MonoBehaviour {
                     float thisf = Mathf.Lerp(startf, endf, pct);
                     starLabel.text = Mathf.RoundToInt(thisf).commaSep();
                 },
-                endedManually: () => {
+                onDone: () => {
                     // Just in case - sometimes it ends exactly on one off when time 
                     // isn't an even multiple of float rounding errors, so let's not
                     // risk leaving it at an incorrect value.
