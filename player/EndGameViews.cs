@@ -63,6 +63,7 @@ public static partial class Scenes
 		game.outroView = SceneKit.Add<GameModeOutroView>(SceneKit.Make("Outro", ui), o =>
 		{
 			o.displayParent = SceneKit.Make("Display", o.transform, false);
+			o.displayParent.AddComponent<CanvasGroup>();
 			var d = o.displayParent.transform;
 			o.doneLabel = SceneKit.Label("LevelDone", d, "LEVEL COMPLETE").gameObject;
 			o.nextLabel = SceneKit.Label("NextPage", d, "NEXT").gameObject;
@@ -74,6 +75,7 @@ public static partial class Scenes
 
 		game.outroDialog = SceneKit.Add<GameModeOutroDialog>(SceneKit.Make("OutroDialog", ui, false), o =>
 		{
+			o.gameObject.AddComponent<CanvasGroup>();
 			o.dialogTransform = o.transform;
 			o.goalSummary = SceneKit.Label("Goal", o.transform);
 			o.balanceParent = SceneKit.Make("Balance", o.transform).transform;

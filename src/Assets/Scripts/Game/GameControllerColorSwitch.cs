@@ -54,6 +54,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	{
 		setupAudio();
 		game = new GameSessionColorSwitch();
+		// ready for a continue by video
+		AdModel.Instance.loadRewardVideo();
 
 		foreach (GameModeController prefab in gameModes)
 		{
