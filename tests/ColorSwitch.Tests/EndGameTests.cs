@@ -1,0 +1,109 @@
+using System.Reflection;
+using Tether;
+using UnityEngine;
+using Xunit;
+
+public class EndGameTests
+{
+	static GameControllerColorSwitch Play(AppModel.Mode mode, int topScore)
+	{
+		ProgressModel.Instance.setTopScore(mode, topScore);
+		ProgressModel.Instance.save();
+		// a new run: the best score comes back from the saved progress
+		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		PlayerPrefs.Reload();
+		Host.Reset();
+		AppModel.ActiveMode = mode;
+		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
+		AppModel.ActiveLevel = 0;
+		Scenes.RegisterAll();
+		Host.LoadNow(AppModel.GameSceneForMode(mode));
+		Program.Run("wait 0.1");
+		return GameControllerColorSwitch.instance;
+	}
+
+	// enough stars for the continue offer, then the ball falls off
+	static GameControllerColorSwitch DieWithContinueOffer()
+	{
+		var game = Play(AppModel.Mode.ClassicEndless, 0);
+		game.game.score = (int)ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless) + 6;
+		Program.Run("tap");
+		Program.Run("wait 3");
+		Assert.True(game.continueView.gameObject.activeSelf);
+		return game;
+	}
+
+	[Fact]
+	public void ADeathShowsTheSummaryWithTheScoreAndTheBestOfEarlierRuns()
+	{
+		var game = Play(AppModel.Mode.ClassicEndless, 400);
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Program.Run("wait 3");
+
+		Assert.False(game.continueView.gameObject.activeSelf);
+		Assert.True(game.summaryView.gameObject.activeSelf);
+		Assert.Equal("2", game.summaryView.scoreLabel.text);
+		Assert.Equal("400", game.summaryView.highScoreLabel.text);
+		Assert.True(Program.Click("Replay"));
+		Program.Run("wait 0.1");
+		Assert.NotSame(game, GameControllerColorSwitch.instance);
+	}
+
+	[Fact]
+	public void DecliningTheContinueShowsTheSummaryAndContinuingPutsTheBallBackInPlay()
+	{
+		var game = DieWithContinueOffer();
+		Assert.True(Program.Click("NoThanks"));
+		Assert.True(game.summaryView.gameObject.activeSelf);
+		Assert.Equal(game.game.score.ToString(), game.summaryView.highScoreLabel.text);
+
+		game = DieWithContinueOffer();
+		Assert.True(Program.Click("ContinueVideo"));
+		Program.Run("wait 0.1");
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.False(game.summaryView.gameObject.activeSelf);
+		float y = game.gameMode.activeBall.transform.position.y;
+		Program.Run("tap");
+		Program.Run("wait 0.2");
+		Assert.True(game.gameMode.activeBall.transform.position.y > y);
+	}
+
+	[Fact]
+	public void AContinueWithTooFewStarsIsRefusedAndTheOfferStays()
+	{
+		var game = DieWithContinueOffer();
+		int stars = Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+		game.continueCost = stars + 1;
+
+		Assert.True(Program.Click("ContinueStars"));
+		Program.Run("wait 0.1");
+
+		Assert.Equal(stars, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
+		Assert.True(game.gameMode.gameDone);
+		Assert.True(game.continueView.gameObject.activeSelf);
+		Assert.False(game.summaryView.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ALevelsEndShowsItsOutroThenTheSummary()
+	{
+		var game = Play(AppModel.Mode.ClassicChallenge, 0);
+		for (int i = 0; i < 20 && !game.gameMode.gameDone; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Program.Run("wait 2");
+		Assert.True(game.outroView.displayParent.activeInHierarchy);
+		Assert.False(game.summaryView.gameObject.activeSelf);
+
+		Program.Run("wait 4");
+		Assert.True(game.summaryView.gameObject.activeSelf);
+		Assert.Equal("COMPLETED", game.summaryView.didWinLabel.text);
+	}
+}
