@@ -289,7 +289,6 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 			StartCoroutine(offerContinueAgain(obstacle));
 			return;
 		}
-		AchieveStats.Instance.increment(AchieveStatsKey.StarsSpent, continueCost);
 		resumeGame(obstacle);
 	}
 
