@@ -1,17 +1,39 @@
+using System;
+using System.IO;
 using System.Reflection;
 using Tether;
 using UnityEngine;
 using Xunit;
 
-public class EndGameTests
+// Each test keeps its best scores in a data folder of its own, and leaves the other tests' as they were.
+public class EndGameTests : IDisposable
 {
+	readonly string dataFolder = Environment.GetEnvironmentVariable("COLORSWITCH_DATA");
+
+	public EndGameTests()
+	{
+		Environment.SetEnvironmentVariable("COLORSWITCH_DATA", Path.Combine(dataFolder, Guid.NewGuid().ToString("N")));
+		NewRun();
+	}
+
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable("COLORSWITCH_DATA", dataFolder);
+		NewRun();
+	}
+
+	static void NewRun()
+	{
+		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		PlayerPrefs.Reload();
+	}
+
 	static GameControllerColorSwitch Play(AppModel.Mode mode, int topScore)
 	{
 		ProgressModel.Instance.setTopScore(mode, topScore);
 		ProgressModel.Instance.save();
 		// a new run: the best score comes back from the saved progress
-		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		PlayerPrefs.Reload();
+		NewRun();
 		Host.Reset();
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
@@ -26,7 +48,7 @@ public class EndGameTests
 	static GameControllerColorSwitch DieWithContinueOffer()
 	{
 		var game = Play(AppModel.Mode.ClassicEndless, 0);
-		game.game.score = (int)ProgressModel.Instance.getTopScore(AppModel.Mode.ClassicEndless) + 6;
+		game.game.score = 6;
 		Program.Run("tap");
 		Program.Run("wait 3");
 		Assert.True(game.continueView.gameObject.activeSelf);
@@ -36,7 +58,7 @@ public class EndGameTests
 	[Fact]
 	public void ADeathShowsTheSummaryWithTheScoreAndTheBestOfEarlierRuns()
 	{
-		var game = Play(AppModel.Mode.ClassicEndless, 400);
+		var game = Play(AppModel.Mode.ClassicEndless, 40);
 		for (int i = 0; i < 8; i++)
 		{
 			Program.Run("tap");
@@ -47,7 +69,7 @@ public class EndGameTests
 		Assert.False(game.continueView.gameObject.activeSelf);
 		Assert.True(game.summaryView.gameObject.activeSelf);
 		Assert.Equal("2", game.summaryView.scoreLabel.text);
-		Assert.Equal("400", game.summaryView.highScoreLabel.text);
+		Assert.Equal("40", game.summaryView.highScoreLabel.text);
 		Assert.True(Program.Click("Replay"));
 		Program.Run("wait 0.1");
 		Assert.NotSame(game, GameControllerColorSwitch.instance);
@@ -59,7 +81,7 @@ public class EndGameTests
 		var game = DieWithContinueOffer();
 		Assert.True(Program.Click("NoThanks"));
 		Assert.True(game.summaryView.gameObject.activeSelf);
-		Assert.Equal(game.game.score.ToString(), game.summaryView.highScoreLabel.text);
+		Assert.Equal("6", game.summaryView.highScoreLabel.text);
 
 		game = DieWithContinueOffer();
 		Assert.True(Program.Click("ContinueVideo"));
