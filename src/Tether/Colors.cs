@@ -6,6 +6,7 @@ namespace Tether {
 		public static Color white(float a = 1) { return new Color(1f, 1f, 1f, a); }
 		public static Color black(float a = 1) { return new Color(0f, 0f, 0f, a); }
 		public static Color gray(float a = 1) { return new Color(0.5f, 0.5f, 0.5f, a); }
+		public static Color gray(float v, float a) { return new Color(v, v, v, a); }
 		public static Color red(float a = 1) { return new Color(0.95f, 0.2f, 0.25f, a); }
 		public static Color orange(float a = 1) { return new Color(1f, 0.55f, 0.1f, a); }
 		public static Color yellow(float a = 1) { return new Color(0.98f, 0.88f, 0.06f, a); }

@@ -382,6 +382,7 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 		public Plane(Vector3 normal, Vector3 point) { this.normal = normal.normalized; distance = -Vector3.Dot(this.normal, point); }
+		public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(normal, point) + distance;
 		public bool Raycast(Ray ray, out float enter)
 		{
 			float a = Vector3.Dot(ray.direction, normal), num = -Vector3.Dot(ray.origin, normal) - distance;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Tether;
 
 public class ObstacleGridColorPlane : MonoBehaviour
 {
