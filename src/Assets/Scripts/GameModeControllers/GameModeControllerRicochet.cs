@@ -501,7 +501,7 @@ public class GameModeControllerRicochet : GameModeController,
 		bool inverse = false;
 		for (int i = 0; i < activeBalls.Count; i++) {
 			ColorBall ball = activeBalls[i];
-			if (ball.getState() == ColorBall.StateType.Free) {
+			if (ball.getState() == ColorBall.BallState.Resting) {
 				if (modeTutorial != null) {
 					modeTutorial.hide(true);
 				}
