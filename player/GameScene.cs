@@ -15,11 +15,13 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
 		var gameCamera = SceneKit.Add<ColorSwitchCamera>(camGo, c => c.cam = camera);
 
+		SceneKit.Add<FX>(SceneKit.Make("FX"));
 		var catalog = SceneKit.Add<ObstacleCatalog>(SceneKit.Make("Obstacle Catalog"), c => FillCatalog(c));
 		var levels = SceneKit.Add<ModeLevelCatalog>(SceneKit.Make(mode + " Levels"), c =>
 		{
@@ -37,6 +39,7 @@ public static partial class Scenes
 		});
 
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
+		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
 		{
 			a.tapBall = Sound(a, "tap"); a.hitObstacle = Sound(a, "hit"); a.collectStar = Sound(a, "star");
@@ -71,8 +74,9 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic };
+			g.tapInput = PaddleMode(mode) ? null : input;
+			g.dragInput = drag;
+			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -128,6 +132,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesD(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

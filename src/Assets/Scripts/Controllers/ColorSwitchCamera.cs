@@ -183,6 +183,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	}
 
 	void LateUpdate() {
+		if (trackingStyle == TrackingStyle.Fixed) {
+			killBallsBelowFrame();
+		}
 		if (trackTarget == null || !trackTarget.activeInHierarchy) {
 			return;
 		}
@@ -226,6 +229,18 @@ public class ColorSwitchCamera : MonoBehaviour {
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
 			if (Vector3.Dot(ballPos - pos, moveDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);
+			}
+		}
+	}
+
+	// a fixed frame (the paddle modes) loses each of the mode's balls that falls out of its bottom
+	void killBallsBelowFrame() {
+		if (!killEnabled || GameModeController.activeGameMode == null || GameController.activeGameController == null) {
+			return;
+		}
+		foreach (ColorBall ball in GameModeController.activeGameMode.activeBalls.ToArray()) {
+			if (ball.getPosition().y + ball.getSize() < transform.position.y - cam.orthographicSize) {
+				GameController.activeGameController.hitKill(ball, gameObject);
 			}
 		}
 	}

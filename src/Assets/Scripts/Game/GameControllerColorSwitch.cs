@@ -4,13 +4,14 @@ using Tether;
 
 // The game scene's controller: creates the game mode for AppModel.ActiveMode, spawns its level,
 // passes taps to it, and keeps the score, the progress and the end of the game.
-public class GameControllerColorSwitch : GameController, ITapGameController, ICollectibleDelegate, ILevelLayoutGameDelegate
+public class GameControllerColorSwitch : GameController, ITapGameController, IDragDropGameController, ICollectibleDelegate, ILevelLayoutGameDelegate
 {
 	public static GameControllerColorSwitch instance;
 
 	[Header("Scene")]
 	public ColorSwitchCamera gameCamera;
 	public TapInputController tapInput;
+	public DragDropInputController dragInput;
 	[Tooltip("The game mode prefabs; the one that supports the active mode is created")]
 	public GameModeController[] gameModes;
 	public GameTimerView timerView;
@@ -82,6 +83,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		{
 			tapInput.setDelegate(this);
 		}
+		if (dragInput != null)
+		{
+			dragInput.setDelegate(this);
+		}
 		StartCoroutine(beginWhenSpawned());
 	}
 
@@ -118,6 +123,27 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public bool tapStart(GameObject obj, Vector3 tapPos, Vector2 tapPos2D)
 	{
 		return tapStart(tapPos2D);
+	}
+
+	// drags go to the mode (a paddle follows them)
+	public bool isDragInputActive()
+	{
+		return isInputActive() && gameMode != null;
+	}
+
+	public bool startDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		return gameMode.dragStart(obj, dragPos, dragPos2D);
+	}
+
+	public bool updateDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		return gameMode.dragUpdate(obj, dragPos, dragPos2D);
+	}
+
+	public void stopDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
+	{
+		gameMode.dragEnd(obj, dragPos, dragPos2D);
 	}
 	#endregion
 
@@ -221,6 +247,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	public override void hitKill(ColorBall ball, GameObject killObject)
 	{
 		if (gameMode == null || !gameMode.shouldKillTriggerDeath(ball, killObject))
+		{
+			return;
+		}
+		// the game goes on while the mode has balls left
+		if (!gameMode.unTrackBall(ball))
 		{
 			return;
 		}

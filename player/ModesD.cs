@@ -1,0 +1,107 @@
+// The paddle and grid modes' parts of the game scene (Brick, Brick2, Rebound, Ricochet): their mode
+// controllers with audio, ball and paddle, and the items their levels name: start items, bricks of each
+// colour, walls, with blank art and colliders on the layers the ball bounces off.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Tether;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	// the modes whose paddle follows drags: their scenes take no taps
+	static readonly AppModel.Mode[] paddleModes = { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Rebound, AppModel.Mode.Ricochet };
+	static bool PaddleMode(AppModel.Mode mode) => paddleModes.Contains(AppModel.BaseMode(mode));
+
+	static GameModeController BrickMode(AppModel.Mode mode)
+	{
+		var prefab = GameObject.CreatePrefab("GameMode" + mode);
+		var audio = SceneKit.Add<ModeAudioModelBrick>(prefab, a => Sounds(a));
+		Action<GameModeControllerBrick> wire = m =>
+		{
+			m.supportedModes = Family(mode);
+			m.ballPrefab = BallPrefab();
+			m.paddlePrefab = PaddlePrefab();
+			m.audioModel = audio;
+			m.ballSpeedupSteps = new[] { 2f, 4f };
+			m.paddleWidthGrow = new[] { 2.5f };
+			m.paddleWidthShrink = new[] { 1.2f };
+			m.paddleWidth = 2f;
+			m.randomPowerups = new Collectible.Type[0];
+			m.randomWeights = new float[0];
+		};
+		return mode == AppModel.Mode.Brick2 ? SceneKit.Add<GameModeControllerBrick2>(prefab, wire) : SceneKit.Add<GameModeControllerBrick>(prefab, wire);
+	}
+
+	static GameModeController RicochetMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeRicochet");
+		var audio = SceneKit.Add<ModeAudioModelBrick>(prefab, a => Sounds(a));
+		return SceneKit.Add<GameModeControllerRicochet>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Ricochet);
+			m.ballPrefab = BallPrefab();
+			m.paddlePrefab = PaddlePrefab();
+			m.audioModel = audio;
+		});
+	}
+
+	// every sound of a mode's audio model: a blank clip named after it
+	static void Sounds(Component model)
+	{
+		foreach (FieldInfo f in model.GetType().GetFields().Where(f => f.FieldType == typeof(AudioSource)))
+			f.SetValue(model, Sound(model, f.Name));
+	}
+
+	// the paddle: two coloured halves and the trigger the ball bounces off
+	static GameObject PaddlePrefab()
+	{
+		var go = GameObject.CreatePrefab("Paddle");
+		var rb = go.AddComponent<Rigidbody2D>();
+		rb.gravityScale = 0f;
+		var col = go.AddComponent<CapsuleCollider2D>();
+		col.size = new Vector2(2f, 0.3f);
+		col.isTrigger = true;
+		SpriteRenderer Half(string name) { var s = SceneKit.Make(name, go.transform).AddComponent<SpriteRenderer>(); s.sprite = SceneKit.BlankSprite("paddle"); return s; }
+		var left = Half("left");
+		var right = Half("right");
+		SceneKit.Add<ColorPaddle>(go, p =>
+		{
+			p.colorL = ColorModel.Preset.Blue; p.colorR = ColorModel.Preset.Pink;
+			p.spriteL = left; p.spriteR = right; p.colCapFull = col; p.mRB = rb; p.mTransform = go.transform;
+			p.currentWidth = 2f;
+			p.moveMin = new Vector2(-3f, 0f); p.moveMax = new Vector2(3f, 0f);
+		});
+		return go;
+	}
+
+	static void FillCatalogModesD(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	{
+		void Add(string name, GameObject prefab) => entries.Add(new ObstacleCatalog.Entry { name = name, prefab = prefab });
+		Add("start-brick", Item<LevelItemStartBrick>("start-brick", 1f, s => { s.ballOffset = new Vector3(0f, 0.5f, 0f); s.endlessForceSwitch = ColorModel.Preset.Blue; }));
+		foreach (var color in gameColors)
+			Add("brick-" + color.ToString().ToLower(), Brick("brick-" + color.ToString().ToLower(), color, new Vector2(1.4f, 0.5f), false));
+		Add("wall", Brick("wall", ColorModel.Preset.None, new Vector2(0.4f, 16f), true));
+		Add("ceiling", Brick("ceiling", ColorModel.Preset.None, new Vector2(8f, 0.4f), true));
+	}
+
+	// a brick of a colour (or a wall): the ball bounces off its collider and breaks it in its own colour
+	static GameObject Brick(string name, ColorModel.Preset color, Vector2 size, bool boundary)
+	{
+		var go = Item<LevelItemBrick>(name, size.y, b =>
+		{
+			b.endlessForceSwitch = color;
+			b.isBoundary = boundary;
+			b.hitsMax = 2;
+			b.breakSprites = new Sprite[0];
+		});
+		var part = SceneKit.Make(name + " art", go.transform);
+		part.layer = (int)(boundary ? LayerModel.Presets.Boundary : LayerModel.Presets.Obstacles);
+		part.AddComponent<BoxCollider2D>().size = size;
+		part.AddComponent<LevelItemCollider>();
+		var sprite = go.GetComponent<LevelItemBrick>().sprite = part.AddComponent<SpriteRenderer>();
+		sprite.sprite = SceneKit.BlankSprite(name);
+		return go;
+	}
+}
