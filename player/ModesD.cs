@@ -38,12 +38,19 @@ public static partial class Scenes
 	{
 		var prefab = GameObject.CreatePrefab("GameModeRicochet");
 		var audio = SceneKit.Add<ModeAudioModelBrick>(prefab, a => Sounds(a));
+		// its paddle stands in the scene, at the bottom of the frame, and tells the mode of its hits
+		var paddle = PaddlePrefab(prefab.transform).GetComponent<ColorPaddle>();
+		paddle.transform.localPosition = new Vector3(0f, -2f, 0f);
 		return SceneKit.Add<GameModeControllerRicochet>(prefab, m =>
 		{
 			m.supportedModes = Family(AppModel.Mode.Ricochet);
 			m.ballPrefab = BallPrefab();
-			m.paddlePrefab = PaddlePrefab();
+			m.activePaddle = paddle;
 			m.audioModel = audio;
+			m.ballSpeedupSteps = new[] { 2f, 4f };
+			m.randomPowerups = new Collectible.Type[0];
+			m.randomWeights = new float[0];
+			paddle.gameDelegate = m;
 		});
 	}
 
@@ -55,9 +62,9 @@ public static partial class Scenes
 	}
 
 	// the paddle: two coloured halves and the trigger the ball bounces off
-	static GameObject PaddlePrefab()
+	static GameObject PaddlePrefab(Transform parent = null)
 	{
-		var go = GameObject.CreatePrefab("Paddle");
+		var go = parent == null ? GameObject.CreatePrefab("Paddle") : SceneKit.Make("Paddle", parent);
 		var rb = go.AddComponent<Rigidbody2D>();
 		rb.gravityScale = 0f;
 		var col = go.AddComponent<CapsuleCollider2D>();

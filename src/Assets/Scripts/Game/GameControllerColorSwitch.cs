@@ -95,6 +95,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		gameMode.reset();
 		gameMode.beginGame();
 		gameMode.updateModeTitles();
 		inputStart();
