@@ -15,13 +15,13 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
-		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
+		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
 		var gameCamera = SceneKit.Add<ColorSwitchCamera>(camGo, c => c.cam = camera);
 
-		SceneKit.Add<FX>(SceneKit.Make("FX"));
 		var catalog = SceneKit.Add<ObstacleCatalog>(SceneKit.Make("Obstacle Catalog"), c => FillCatalog(c));
 		var levels = SceneKit.Add<ModeLevelCatalog>(SceneKit.Make(mode + " Levels"), c =>
 		{
@@ -38,6 +38,7 @@ public static partial class Scenes
 			c.mCam = gameCamera;
 		});
 
+		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); });
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
 		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
@@ -76,7 +77,10 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() };
+			g.gameModes = new GameModeController[] { classic }
+				.Concat(ModesA())
+				.Concat(ModesD())
+				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -132,6 +136,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesA(c, entries);
 		FillCatalogModesD(c, entries);
 		c.obstacles = entries.ToArray();
 	}

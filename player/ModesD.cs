@@ -14,6 +14,8 @@ public static partial class Scenes
 	static readonly AppModel.Mode[] paddleModes = { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Rebound, AppModel.Mode.Ricochet };
 	static bool PaddleMode(AppModel.Mode mode) => paddleModes.Contains(AppModel.BaseMode(mode));
 
+	static GameModeController[] ModesD() => new[] { BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() };
+
 	static GameModeController BrickMode(AppModel.Mode mode)
 	{
 		var prefab = GameObject.CreatePrefab("GameMode" + mode);

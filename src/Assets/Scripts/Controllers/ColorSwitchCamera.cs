@@ -21,6 +21,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
+	[Tooltip("AlongRay: where the view stays from the point on the ray")]
+	public Vector3 rayOffsets = Vector3.zero;
+	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
+	public float moveThreshold = 0.5f;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -40,6 +44,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
 	public float shakeSize = 0.1f;
+	[HideInInspector]
+	public bool spriteLighting;
 
 	void Awake() {
 		instance = this;
@@ -57,6 +63,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public Camera getCamera() {
 		return cam;
+	}
+
+	// the dark modes (Dungeon, Firefly) are seen lit by their SpriteLightSources only
+	public void enableSpriteLighting(bool enable) {
+		spriteLighting = enable;
 	}
 
 	public void setTrackingStyle(TrackingStyle style) {
@@ -112,6 +123,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public void moveToStart() {
 		transform.position = startPos;
+		velocity = Vector3.zero;
+	}
+
+	// straight to a start of the mode's own
+	public void moveToStart(Vector3 pos) {
+		transform.position = new Vector3(pos.x, pos.y, transform.position.z) + fixedOffset;
 		velocity = Vector3.zero;
 	}
 
@@ -217,8 +234,14 @@ public class ColorSwitchCamera : MonoBehaviour {
 			break;
 		case TrackingStyle.AlongRay:
 		case TrackingStyle.AlongVector:
-			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
+			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
+			break;
+		case TrackingStyle.Tower:
+			float towerY = target.y + fixedOffset.y;
+			if (Mathf.Abs(towerY - pos.y) > moveThreshold) {
+				pos = Vector3.SmoothDamp(pos, new Vector3(pos.x, towerY, pos.z), ref velocity, smoothTime);
+			}
 			break;
 		}
 		if (shakeTime > 0f) {
