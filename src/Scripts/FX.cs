@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using Tether;
 
@@ -7,6 +8,8 @@ public class FX : MonoBehaviour {
 
 	public GameObject levelDonePrefab;
 	public GameObject starsPrefab;
+	public GameObject ballExplosionPrefab;
+	public GameObject implosionPrefab;
 	private PrefabPool pool;
 
 	void Awake() {
@@ -28,6 +31,25 @@ public class FX : MonoBehaviour {
 		GameObject fx = pool.getInstance(levelDonePrefab);
 		if (fx != null) {
 			fx.transform.position = at.position;
+		}
+	}
+
+	// the burst of a ball that leaves play, where it is; inverted for a light background
+	public void spawnBallExplosion(Transform at, bool inverted) {
+		spawnAt(ballExplosionPrefab, at.position, inverted);
+	}
+
+	// the burst that draws in to where a ball comes back
+	public IEnumerator spawnImplosion(Vector3 at, bool inverted) {
+		spawnAt(implosionPrefab, at, inverted);
+		yield return null;
+	}
+
+	void spawnAt(GameObject prefab, Vector3 at, bool inverted) {
+		GameObject fx = pool.getInstance(prefab);
+		if (fx != null) {
+			fx.transform.position = at;
+			fx.RecolorParticles(inverted ? Colors.black() : Colors.white());
 		}
 	}
 }

@@ -51,7 +51,7 @@ public class ModeTitleView : MonoBehaviour {
 		setAlpha(1f);
 	}
 
-	public void hide (bool animated) {
+	public void hide (bool animated = false) {
 		this.hasShown = false;
 
 		if (!animated) {

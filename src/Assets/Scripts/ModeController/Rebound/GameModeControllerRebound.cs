@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Tether;
 
 public class GameModeControllerRebound : GameModeController, ICollideGameDelegate, IMultiBallGameDelegate, IBallSpeedDelegate, IPowerupGameDelegate, IGoalGameDelegate, IBoostGameDelegate, ITeleportGameDelegate, IManagedLateUpdate
 {
@@ -720,7 +721,7 @@ public class GameModeControllerRebound : GameModeController, ICollideGameDelegat
 		for (int i = 0; i < activeBalls.Count; ++i)
 		{
             ColorBall ball = activeBalls[i];
-            if (ball.getState() == ColorBall.BallState.Ready)
+            if (ball.getState() == ColorBall.BallState.Resting)
 			{
 				startedAny = true;
 
