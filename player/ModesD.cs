@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using Tether;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -14,7 +15,7 @@ public static partial class Scenes
 	static readonly AppModel.Mode[] paddleModes = { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Rebound, AppModel.Mode.Ricochet };
 	static bool PaddleMode(AppModel.Mode mode) => paddleModes.Contains(AppModel.BaseMode(mode));
 
-	static GameModeController[] ModesD() => new[] { BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() };
+	static GameModeController[] ModesD() => new[] { BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode(), ReboundMode() };
 
 	static GameModeController BrickMode(AppModel.Mode mode)
 	{
@@ -56,6 +57,53 @@ public static partial class Scenes
 		});
 	}
 
+	// the player's paddle against the opponent's (moved by its AI), each guarding a goal
+	static GameModeController ReboundMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeRebound");
+		var audio = SceneKit.Add<ModeAudioModelRebound>(prefab, a => Sounds(a));
+		var ai = PaddlePrefab(null, 1);
+		SceneKit.Add<ColorPaddleAI>(ai);
+		return SceneKit.Add<GameModeControllerRebound>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Rebound);
+			m.ballPrefab = BallPrefab();
+			m.paddlePrefab = PaddlePrefab();
+			m.paddleAIPrefab = ai;
+			m.audioModel = audio;
+			m.customUIPrefab = ReboundScoreView();
+			m.ballRespawnPrefab = GameObject.CreatePrefab("ball respawn fx");
+			m.winColors = new ColorModel.Preset[0];
+			m.paddleWidth = 2f;
+			m.paddleWidthGrow = new[] { 2.5f };
+			m.paddleWidthShrink = new[] { 1.2f };
+			m.randomPowerups = new Collectible.Type[0];
+		});
+	}
+
+	// the goals each side has scored, a row of marks for each
+	static GameObject ReboundScoreView()
+	{
+		var go = GameObject.CreatePrefab("Rebound Score");
+		GameObject[] Marks(string side, out Image[] left, out Image[] right)
+		{
+			var parent = SceneKit.Make(side, go.transform);
+			var marks = Enumerable.Range(0, 3).Select(i => SceneKit.Make(side + " " + i, parent.transform)).ToArray();
+			left = marks.Select(m => SceneKit.Image("left", m.transform)).ToArray();
+			right = marks.Select(m => SceneKit.Image("right", m.transform)).ToArray();
+			return marks;
+		}
+		var player = Marks("Player", out var pl, out var pr);
+		var ai = Marks("AI", out var al, out var ar);
+		SceneKit.Add<GameTimerViewRebound>(go, v =>
+		{
+			v.scoreTargetPlayer = player; v.scoreTargetPlayerLeft = pl; v.scoreTargetPlayerRight = pr;
+			v.scoreTargetAI = ai; v.scoreTargetAILeft = al; v.scoreTargetAIRight = ar;
+			v.scoreParentPlayer = player[0].transform.parent.gameObject; v.scoreParentAI = ai[0].transform.parent.gameObject;
+		});
+		return go;
+	}
+
 	// every sound of a mode's audio model: a blank clip named after it
 	static void Sounds(Component model)
 	{
@@ -64,7 +112,7 @@ public static partial class Scenes
 	}
 
 	// the paddle: two coloured halves and the trigger the ball bounces off
-	static GameObject PaddlePrefab(Transform parent = null)
+	static GameObject PaddlePrefab(Transform parent = null, int bounceDir = -1)
 	{
 		var go = parent == null ? GameObject.CreatePrefab("Paddle") : SceneKit.Make("Paddle", parent);
 		var rb = go.AddComponent<Rigidbody2D>();
@@ -80,6 +128,7 @@ public static partial class Scenes
 			p.colorL = ColorModel.Preset.Blue; p.colorR = ColorModel.Preset.Pink;
 			p.spriteL = left; p.spriteR = right; p.colCapFull = col; p.mRB = rb; p.mTransform = go.transform;
 			p.currentWidth = 2f;
+			p.bounceDirOnly = bounceDir;
 			p.moveMin = new Vector2(-3f, 0f); p.moveMax = new Vector2(3f, 0f);
 		});
 		return go;
@@ -93,6 +142,22 @@ public static partial class Scenes
 			Add("brick-" + color.ToString().ToLower(), Brick("brick-" + color.ToString().ToLower(), color, new Vector2(1.4f, 0.5f), false));
 		Add("wall", Brick("wall", ColorModel.Preset.None, new Vector2(0.4f, 16f), true));
 		Add("ceiling", Brick("ceiling", ColorModel.Preset.None, new Vector2(8f, 0.4f), true));
+		Add("start-rebound", Item<LevelItemStartRebound>("start-rebound", 1f, s => { s.ballOffset = new Vector3(0f, 0.5f, 0f); s.colorTypesToStart = new[] { ColorModel.Preset.Blue }; s.colorTypesToWin = new[] { ColorModel.Preset.None }; }));
+		Add("end-rebound", Item<LevelItemEndRebound>("end-rebound", 1f, e => e.ballOffset = new Vector3(0f, -0.5f, 0f)));
+		Add("goal-player", Goal("goal-player", true));
+		Add("goal-ai", Goal("goal-ai", false));
+	}
+
+	// a goal across the frame: a ball in it scores for the player (behind the opponent) or for the opponent
+	static GameObject Goal(string name, bool forPlayer)
+	{
+		var go = Item<LevelItem>(name, 1f, null);
+		var zone = SceneKit.Make(name + " zone", go.transform);
+		var box = zone.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(8f, 1f);
+		box.isTrigger = true;
+		SceneKit.Add<TriggerScoreGoal>(zone, t => { t.goalPlayer = forPlayer; t.goalAI = !forPlayer; });
+		return go;
 	}
 
 	// a brick of a colour (or a wall): the ball bounces off its collider and breaks it in its own colour

@@ -9,7 +9,7 @@ public static partial class Scenes
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
 		foreach (var mode in new[] { AppModel.Mode.Star, AppModel.Mode.Tower, AppModel.Mode.Dungeon, AppModel.Mode.BlackWhite, AppModel.Mode.Control, AppModel.Mode.Lucky })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
-		foreach (var mode in new[] { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Ricochet })
+		foreach (var mode in new[] { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Ricochet, AppModel.Mode.Rebound })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;

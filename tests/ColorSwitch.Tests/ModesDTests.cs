@@ -22,7 +22,8 @@ public class ModesDTests
 	[Fact]
 	public void Debug()
 	{
-		var game = Play(AppModel.Mode.Brick);
+		Host.Reset(); Scenes.RegisterAll(); Host.LoadNow("GameRebound"); Host.Frame();
+		var game = GameControllerColorSwitch.instance;
 		var m = game.gameMode;
 		Console.WriteLine($"screen {Screen.width}x{Screen.height} ball {m.activeBall.getPosition()} {m.activeBall.getState()} paddle {m.activePaddle.mTransform.position} cam {Camera.main.transform.position} {Camera.main.orthographicSize}");
 		Program.Run("tap");
