@@ -142,7 +142,7 @@ public static partial class Scenes
 			Add("brick-" + color.ToString().ToLower(), Brick("brick-" + color.ToString().ToLower(), color, new Vector2(1.4f, 0.5f), false));
 		Add("wall", Brick("wall", ColorModel.Preset.None, new Vector2(0.4f, 16f), true));
 		Add("ceiling", Brick("ceiling", ColorModel.Preset.None, new Vector2(8f, 0.4f), true));
-		Add("start-rebound", Item<LevelItemStartRebound>("start-rebound", 1f, s => { s.ballOffset = new Vector3(0f, 0.5f, 0f); s.colorTypesToStart = new[] { ColorModel.Preset.Blue }; s.colorTypesToWin = new[] { ColorModel.Preset.None }; }));
+		Add("start-rebound", Item<LevelItemStartRebound>("start-rebound", 1f, s => { s.ballOffset = new Vector3(0f, 0.5f, 0f); s.colorTypesToStart = new[] { ColorModel.Preset.Blue }; s.colorTypesToWin = new[] { ColorModel.Preset.None }; s.paddleDifficultyRange = Vector2.zero; }));
 		Add("end-rebound", Item<LevelItemEndRebound>("end-rebound", 1f, e => e.ballOffset = new Vector3(0f, -0.5f, 0f)));
 		Add("goal-player", Goal("goal-player", true));
 		Add("goal-ai", Goal("goal-ai", false));

@@ -1,12 +1,12 @@
-using System;
 using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
 
+// The paddle modes: Brick, Brick2, Ricochet and Rebound, played through their game scenes with taps that drag the paddle.
 public class ModesDTests
 {
-	static GameControllerColorSwitch Play(AppModel.Mode mode)
+	static GameModeController Play(AppModel.Mode mode)
 	{
 		Host.Reset();
 		AppModel.ActiveMode = mode;
@@ -15,26 +15,131 @@ public class ModesDTests
 		Scenes.RegisterAll();
 		Host.LoadNow(AppModel.GameSceneForMode(mode));
 		Host.Frame();
-		Host.Frame();
-		return GameControllerColorSwitch.instance;
+		return GameControllerColorSwitch.instance.gameMode;
+	}
+
+	// a tap under the ball (or aside by offset) moves the paddle there (the first one serves the ball)
+	static void FollowBall(GameModeController mode, int taps, float offset = 0f)
+	{
+		Program.Run("tap");
+		for (int i = 0; i < taps && !mode.gameDone; i++)
+		{
+			var at = Camera.main.WorldToScreenPoint(mode.activeBall.getPosition() + Vector3.right * offset);
+			Program.Tap(new Vector2(at.x, 300f));
+			Program.Run("wait 0.2");
+		}
+	}
+
+	static int BricksLeft() => LevelItemBrick.ActiveBricks.Count(b => !b.isBoundary && b.sprite.gameObject.activeSelf);
+
+	[Fact]
+	public void BrickLevelIsDoneWhenTheLastBrickBreaks()
+	{
+		var mode = Play(AppModel.Mode.Brick);
+		Assert.Equal(2, BricksLeft());
+
+		FollowBall(mode, 200);
+
+		Assert.True(mode.gameDone);
+		Assert.Equal(0, BricksLeft());
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Brick, GameModeModel.LevelDifficulty.Easy, 0));
 	}
 
 	[Fact]
-	public void Debug()
+	public void ABallOfTheBricksColourBreaksItAtOnceAnotherOnlyCracksIt()
 	{
-		Host.Reset(); Scenes.RegisterAll(); Host.LoadNow("GameRebound"); Host.Frame();
-		var game = GameControllerColorSwitch.instance;
-		var m = game.gameMode;
-		Console.WriteLine($"screen {Screen.width}x{Screen.height} ball {m.activeBall.getPosition()} {m.activeBall.getState()} paddle {m.activePaddle.mTransform.position} cam {Camera.main.transform.position} {Camera.main.orthographicSize}");
+		var mode = (GameModeControllerBrick)Play(AppModel.Mode.Brick);
+		var ball = mode.activeBall;
+		var blue = LevelItemBrick.ActiveBricks.First(b => b.getColorType() == ColorModel.Preset.Blue);
+		ball.setColor(ColorModel.Preset.Pink);
+
+		mode.ballHitBrick(ball, blue);
+		Host.Frame();
+		Assert.True(blue.sprite.gameObject.activeSelf);
+
+		ball.setColor(ColorModel.Preset.Blue);
+		var pink = LevelItemBrick.ActiveBricks.First(b => b.getColorType() == ColorModel.Preset.Pink);
+		mode.ballHitBrick(ball, pink);
+		mode.ballHitBrick(ball, blue);
+		Host.Frame();
+		Assert.True(pink.sprite.gameObject.activeSelf);
+		Assert.False(blue.sprite.gameObject.activeSelf);
+		Assert.False(mode.gameDone);
+	}
+
+	[Fact]
+	public void TheBallPassingThePaddleIsLostAndEndsTheGame()
+	{
+		var mode = Play(AppModel.Mode.Brick2);
+		Assert.IsType<GameModeControllerBrick2>(mode);
+
+		Program.Run("tap 750 300");
+		Program.Run("wait 3");
+
+		Assert.True(mode.gameDone);
+		Assert.Empty(mode.activeBalls);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Brick2, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void ThePaddleRecoloursTheBallBySideAndBouncesItBackUp()
+	{
+		var mode = Play(AppModel.Mode.Ricochet);
+		var ball = mode.activeBall;
+		var paddle = mode.activePaddle;
+		ball.setColor(ColorModel.Preset.Gold);
+		ball.slideTo(new Vector3(0f, -1f, 0f));
+		ball.teleport(paddle.mTransform.position + new Vector3(0.5f, 1f, 0f));
+		ball.slideTo(new Vector3(0f, -1f, 0f));
+
+		Program.Run("wait 0.3");
+
+		Assert.Equal(paddle.colorR, ball.colorType);
+		Assert.True(ball.mRB.velocity.y > 0f);
+		Assert.True(ball.mRB.velocity.x > 0f);
+	}
+
+	[Fact]
+	public void RicochetLevelIsDoneWhenTheLastBrickBreaks()
+	{
+		var mode = Play(AppModel.Mode.Ricochet);
+
+		FollowBall(mode, 200);
+
+		Assert.True(mode.gameDone);
+		Assert.Equal(0, BricksLeft());
+	}
+
+	[Fact]
+	public void ReboundBallInTheOpponentsGoalWinsTheLevel()
+	{
+		var mode = Play(AppModel.Mode.Rebound);
+		var ai = Object.FindObjectOfType<ColorPaddleAI>().GetComponent<ColorPaddle>();
+
+		FollowBall(mode, 400, 0.8f);
+
+		Assert.True(mode.gameDone);
+		Assert.True(mode.activeBall.getPosition().y > ai.mTransform.position.y);
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Rebound, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void ReboundBallInThePlayersGoalLosesTheLevelAndTheOpponentFollowsTheBall()
+	{
+		var mode = Play(AppModel.Mode.Rebound);
+		var ai = Object.FindObjectOfType<ColorPaddleAI>().GetComponent<ColorPaddle>();
+
 		Program.Run("tap");
-		for (int i = 0; i < 400; i++)
+		Program.Run("wait 0.8");
+		Assert.InRange(ai.mTransform.position.x - mode.activeBall.getPosition().x, -1.5f, 1.5f);
+		for (int i = 0; i < 40 && !mode.gameDone; i++)
 		{
-			var sp = Camera.main.WorldToScreenPoint(m.activeBall.getPosition());
-			if (m.gameDone) break;
-			Console.WriteLine($"tap {sp.x:0} 300\nwait 0.2");
-			Program.Run($"tap {sp.x:0} 300");
+			Program.Run(mode.activeBall.getPosition().x > 0f ? "tap 0 300" : "tap 750 300");
 			Program.Run("wait 0.2");
-			if (false) Console.WriteLine($"ball {m.activeBall.getPosition()} {m.activeBall.getState()} {m.activeBall.colorType} v {m.activeBall.mRB.velocity} paddle {m.activePaddle.mTransform.position} bricks {LevelItemBrick.ActiveBricks.Count(b => !b.isBoundary && b.sprite.gameObject.activeSelf)} done {m.gameDone}");
 		}
+
+		Assert.True(mode.gameDone);
+		Assert.True(mode.activeBall.getPosition().y < mode.activePaddle.mTransform.position.y);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Rebound, GameModeModel.LevelDifficulty.Easy, 0));
 	}
 }
