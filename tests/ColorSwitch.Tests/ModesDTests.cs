@@ -6,11 +6,12 @@ using Xunit;
 // The paddle modes: Brick, Brick2, Ricochet and Rebound, played through their game scenes with taps that drag the paddle.
 public class ModesDTests
 {
+	// Ricochet, a mode of the debug builds, has one hard level
 	static GameModeController Play(AppModel.Mode mode)
 	{
 		Host.Reset();
 		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
+		AppModel.ActiveDifficulty = mode == AppModel.Mode.Ricochet ? GameModeModel.LevelDifficulty.Hard : GameModeModel.LevelDifficulty.Easy;
 		AppModel.ActiveLevel = 0;
 		Scenes.RegisterAll();
 		Host.LoadNow(AppModel.GameSceneForMode(mode));
