@@ -75,10 +75,11 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = input;
+			g.tapInput = PaddleMode(mode) ? null : input;
 			g.dragInput = drag;
 			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode() }
 				.Concat(ModesA())
+				.Concat(ModesD())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
@@ -135,6 +136,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
 		FillCatalogModesC(c, entries);
+		FillCatalogModesD(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -107,6 +107,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		gameMode.reset();
 		gameMode.spawnFXPrefabs();
 		gameMode.beginGame();
 		if (gameMode.activeBall != null)
@@ -145,7 +146,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	// holds and drags go to the mode (those that steer by holding take them)
 	public bool isDragInputActive()
 	{
-		return isInputActive();
+		return isInputActive() && gameMode != null;
 	}
 
 	public bool startDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
@@ -268,6 +269,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	public override void hitKill(ColorBall ball, GameObject killObject)
 	{
 		if (gameMode == null || !gameMode.shouldKillTriggerDeath(ball, killObject))
+		{
+			return;
+		}
+		// the game goes on while the mode has balls left
+		if (!gameMode.unTrackBall(ball))
 		{
 			return;
 		}
