@@ -15,6 +15,7 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode; // a scene opened by name plays its family's first mode
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -72,13 +73,14 @@ public static partial class Scenes
 		{
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic };
+			g.gameModes = new GameModeController[] { classic, LaunchMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
 		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
 		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
 		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
+		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.levelDonePrefab = Blank("level done"); f.starsPrefab = Blank("stars"); f.starPoofPrefab = Blank("star poof"); });
 	}
 
 	// the mode and its endless and challenge twins
@@ -128,6 +130,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesE(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

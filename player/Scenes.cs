@@ -7,6 +7,7 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
+		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Launch)] = () => BuildGame(AppModel.Mode.Launch);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;

@@ -7,6 +7,7 @@ public class FX : MonoBehaviour {
 
 	public GameObject levelDonePrefab;
 	public GameObject starsPrefab;
+	public GameObject starPoofPrefab;
 	private PrefabPool pool;
 
 	void Awake() {
@@ -28,6 +29,14 @@ public class FX : MonoBehaviour {
 		GameObject fx = pool.getInstance(levelDonePrefab);
 		if (fx != null) {
 			fx.transform.position = at.position;
+		}
+	}
+
+	// the puff of a star that goes away uncollected
+	public void spawnStarPoof(Vector3 at) {
+		GameObject fx = pool.getInstance(starPoofPrefab);
+		if (fx != null) {
+			fx.transform.position = at;
 		}
 	}
 }

@@ -246,6 +246,7 @@ namespace UnityEngine
 			rotation = Quaternion.Euler(0, 0, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg);
 		}
 		public void LookAt(Transform t) => LookAt(t.position);
+		public void LookAt(Transform t, Vector3 worldUp) => LookAt(t.position);
 
 		internal IEnumerable<Transform> AllDescendants(bool includeInactive)
 		{

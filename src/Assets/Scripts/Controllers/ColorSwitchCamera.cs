@@ -21,6 +21,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
+	[Tooltip("How far the target may be from where the view wants it before the view moves")]
+	public float moveThreshold = 0f;
+	[Tooltip("How fast the view turns to its target angle")]
+	public float smoothTimeAng = 0.5f;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -39,6 +43,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private bool allowBackOnce;
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
+	private float targetAngle;
+	private float angle;
+	private float angleVelocity;
 	public float shakeSize = 0.1f;
 
 	void Awake() {
@@ -86,6 +93,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 	// the way the view moves on (up for most modes); it doesn't come back
 	public void setMoveDirection(Vector3 dir) {
 		moveDir = dir.normalized;
+	}
+
+	// the view turns (round its middle) to this angle
+	public void setTargetAngle(float newAngle) {
+		targetAngle = newAngle;
 	}
 
 	// lets the view go back once, to a continued ball
@@ -201,6 +213,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
+			if ((want - pos).magnitude < moveThreshold) {
+				break;
+			}
 			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 				Vector3 step = moveDir * ahead;
 				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
@@ -223,6 +238,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 			pos += (Vector3)(Random.insideUnitCircle * shakeSize);
 		}
 		transform.position = pos;
+		if (angle != targetAngle) {
+			angle = Mathf.SmoothDamp(angle, angle + Mathf.DeltaAngle(angle, targetAngle), ref angleVelocity, smoothTimeAng);
+			transform.eulerAngles = new Vector3(0f, 0f, angle);
+		}
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
 			if (Vector3.Dot(ballPos - pos, moveDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);

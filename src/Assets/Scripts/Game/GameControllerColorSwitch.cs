@@ -162,8 +162,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		{
 			return;
 		}
+		// the mode sees the item as it was collected (an override type or item is cleared on consuming)
+		bool standard = gameMode.collectItem(game, item, withBall, withPaddle);
 		item.consumeItem();
-		if (gameMode.collectItem(game, item, withBall, withPaddle))
+		if (standard)
 		{
 			switch (item.type)
 			{

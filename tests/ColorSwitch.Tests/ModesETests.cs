@@ -1,0 +1,70 @@
+using System.Linq;
+using Tether;
+using UnityEngine;
+using Xunit;
+
+public class ModesETests
+{
+	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0)
+	{
+		Host.Reset();
+		AppModel.ActiveMode = mode;
+		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
+		AppModel.ActiveLevel = level;
+		Scenes.RegisterAll();
+		Host.LoadNow(AppModel.GameSceneForMode(mode));
+		Host.Frame();
+		Host.Frame();
+		return GameControllerColorSwitch.instance;
+	}
+
+	static void Taps(int n, float wait = 1.5f)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Program.Run("tap");
+			Host.Run(wait);
+		}
+	}
+
+	static T[] InLevel<T>() where T : Component =>
+		LevelLayoutModel.Instance.GetComponentsInChildren<T>().OrderBy(i => i.transform.position.y).ToArray();
+
+	[Fact]
+	public void LaunchTapsTheBallFromPadToPadAndOverTheFinish()
+	{
+		var game = Play(AppModel.Mode.Launch);
+		var pads = InLevel<LevelItemLaunch>();
+
+		Taps(1);
+		Assert.Equal(pads[0].targetNode.position, game.gameMode.activeBall.transform.position);
+		Taps(3);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.Equal(3, game.game.score);
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Launch, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void LaunchStarsOfTheNextPadGoAwayWhenTheBallWaitsTooLong()
+	{
+		var game = Play(AppModel.Mode.Launch);
+		Taps(1, 1.5f + InLevel<LevelItemLaunch>()[1].starTime);
+
+		Taps(1);
+
+		Assert.Equal(1, game.game.score);
+		Assert.False(InLevel<LevelItemLaunch>()[1].collectStars[0].isAvailable());
+	}
+
+	[Fact]
+	public void LaunchGlimmerStarStartsBonusModeWhereStarsCountTwice()
+	{
+		var game = Play(AppModel.Mode.Launch);
+		InLevel<LevelItemLaunch>()[0].collectStars[0].setOverrideType(Collectible.Type.LaunchBonusTrigger);
+
+		Taps(3);
+
+		Assert.Equal(6, game.game.score);
+	}
+}
