@@ -15,7 +15,8 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
-		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode; // a scene opened by name plays its family's first mode
+		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -37,6 +38,7 @@ public static partial class Scenes
 			c.mCam = gameCamera;
 		});
 
+		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); f.starPoofPrefab = GameObject.CreatePrefab("star poof fx"); });
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
 		{
@@ -73,14 +75,16 @@ public static partial class Scenes
 		{
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic, LaunchMode() };
+			g.gameModes = new GameModeController[] { classic }
+				.Concat(ModesA())
+				.Append(LaunchMode())
+				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
 		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
 		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
 		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
-		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.levelDonePrefab = Blank("level done"); f.starsPrefab = Blank("stars"); f.starPoofPrefab = Blank("star poof"); });
 	}
 
 	// the mode and its endless and challenge twins
@@ -130,6 +134,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesA(c, entries);
 		FillCatalogModesE(c, entries);
 		c.obstacles = entries.ToArray();
 	}

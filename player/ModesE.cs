@@ -23,8 +23,8 @@ public static partial class Scenes
 			m.audioModel = audio;
 			m.aimLinePrefab = aimLine;
 			m.bonusModeFXPrefab = GameObject.CreatePrefab("bonus fx");
-			m.bonusModeTriggerStarPrefab = Blank("glimmer star");
-			m.bonusModeStarCollectPrefab = Blank("bonus star");
+			m.bonusModeTriggerStarPrefab = SpritePrefab("glimmer star");
+			m.bonusModeStarCollectPrefab = SpritePrefab("bonus star");
 		});
 	}
 
@@ -40,7 +40,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "launch-pad", prefab = LaunchPad() });
 	}
 
-	static GameObject Blank(string name)
+	static GameObject SpritePrefab(string name)
 	{
 		var go = GameObject.CreatePrefab(name);
 		go.AddComponent<SpriteRenderer>().sprite = SceneKit.BlankSprite(name);

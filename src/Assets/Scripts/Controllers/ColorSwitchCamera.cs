@@ -21,8 +21,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 	[Tooltip("Where the tracked object is kept, from the middle of the view")]
 	public Vector3 fixedOffset = Vector3.zero;
 	public float smoothTime = 0.1f;
-	[Tooltip("How far the target may be from where the view wants it before the view moves")]
-	public float moveThreshold = 0f;
+	[Tooltip("AlongRay: where the view stays from the point on the ray")]
+	public Vector3 rayOffsets = Vector3.zero;
+	[Tooltip("Tower and Absolute: how far the target may get from the middle of the view before the view follows")]
+	public float moveThreshold = 0.5f;
 	[Tooltip("How fast the view turns to its target angle")]
 	public float smoothTimeAng = 0.5f;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
@@ -47,6 +49,8 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private float angle;
 	private float angleVelocity;
 	public float shakeSize = 0.1f;
+	[HideInInspector]
+	public bool spriteLighting;
 
 	void Awake() {
 		instance = this;
@@ -64,6 +68,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public Camera getCamera() {
 		return cam;
+	}
+
+	// the dark modes (Dungeon, Firefly) are seen lit by their SpriteLightSources only
+	public void enableSpriteLighting(bool enable) {
+		spriteLighting = enable;
 	}
 
 	public void setTrackingStyle(TrackingStyle style) {
@@ -124,6 +133,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 
 	public void moveToStart() {
 		transform.position = startPos;
+		velocity = Vector3.zero;
+	}
+
+	// straight to a start of the mode's own
+	public void moveToStart(Vector3 pos) {
+		transform.position = new Vector3(pos.x, pos.y, transform.position.z) + fixedOffset;
 		velocity = Vector3.zero;
 	}
 
@@ -213,7 +228,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
-			if ((want - pos).magnitude < moveThreshold) {
+			if (trackingStyle == TrackingStyle.Absolute && Mathf.Abs(want.y - pos.y) < moveThreshold) {
 				break;
 			}
 			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
@@ -229,8 +244,14 @@ public class ColorSwitchCamera : MonoBehaviour {
 			break;
 		case TrackingStyle.AlongRay:
 		case TrackingStyle.AlongVector:
-			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset;
+			Vector3 onRay = rayOrigin + rayDir * Vector3.Dot(target - rayOrigin, rayDir) + fixedOffset + rayOffsets;
 			pos = Vector3.SmoothDamp(pos, new Vector3(onRay.x, onRay.y, pos.z), ref velocity, smoothTime);
+			break;
+		case TrackingStyle.Tower:
+			float towerY = target.y + fixedOffset.y;
+			if (Mathf.Abs(towerY - pos.y) > moveThreshold) {
+				pos = Vector3.SmoothDamp(pos, new Vector3(pos.x, towerY, pos.z), ref velocity, smoothTime);
+			}
 			break;
 		}
 		if (shakeTime > 0f) {
