@@ -40,6 +40,7 @@ public static partial class Scenes
 
 		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); f.starPoofPrefab = GameObject.CreatePrefab("star poof fx"); });
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
+		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
 		{
 			a.tapBall = Sound(a, "tap"); a.hitObstacle = Sound(a, "hit"); a.collectStar = Sound(a, "star");
@@ -74,8 +75,9 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = input;
-			g.gameModes = new GameModeController[] { classic }
+			g.tapInput = PaddleMode(mode) ? null : input;
+			g.dragInput = drag;
+			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() }
 				.Concat(ModesA())
 				.Append(LaunchMode())
 				.ToArray();
@@ -135,6 +137,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
+		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
 		c.obstacles = entries.ToArray();
 	}
