@@ -75,11 +75,11 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = PaddleMode(mode) ? null : input;
+			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
 			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() }
 				.Concat(ModesA())
-				.Append(LaunchMode())
+				.Append(LaunchMode()).Append(LavaMode())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;

@@ -67,4 +67,50 @@ public class ModesETests
 
 		Assert.Equal(6, game.game.score);
 	}
+
+	static void TapAt(float x)
+	{
+		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, 0f));
+		Program.Run($"tap {p.x} {p.y}");
+	}
+
+	[Fact]
+	public void LavaBallBouncesUpItsBricksToTheFinish()
+	{
+		var game = Play(AppModel.Mode.Lava);
+
+		Program.Run("tap");
+		Host.Run(3f);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Lava, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void LavaTapsSteerTheBouncingBallToTheNextBrick()
+	{
+		var game = Play(AppModel.Mode.Lava, 1);
+
+		Program.Run("tap");
+		TapAt(2f);
+		TapAt(2f);
+		Host.Run(2f);
+
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Lava, GameModeModel.LevelDifficulty.Easy, 1));
+	}
+
+	[Fact]
+	public void LavaRisesOverABallLeftOnItsBrick()
+	{
+		var game = Play(AppModel.Mode.Lava, 1);
+		var lava = ((GameModeControllerLava)game.gameMode).lavaParent;
+		float start = lava.position.y;
+
+		Program.Run("tap");
+		Host.Run(4f);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Lava, GameModeModel.LevelDifficulty.Easy, 1));
+		Assert.True(lava.position.y > game.gameMode.activeBall.transform.position.y - 0.5f && lava.position.y > start + 1f);
+	}
 }

@@ -95,6 +95,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		if (!GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
+		}
 		gameMode.beginGame();
 		gameMode.updateModeTitles();
 		inputStart();

@@ -316,7 +316,7 @@ public class GameModeControllerLava : GameModeController,
 	 * Game Play
 	 ************************************************************/
 	public override bool dragStart(GameObject obj, Vector3 dragPos, Vector2 dragPos2D) {
-		if (this.activeBall.getState() == ColorBall.BallState.Idle) {
+		if (this.activeBall.getState() == ColorBall.BallState.Resting) {
 			this.activeBall.startBouncing(this);
 		}
 
@@ -436,7 +436,7 @@ public class GameModeControllerLava : GameModeController,
 		}
 	}
 
-	private void triggerEruption(int size) {
+	private void triggerEruption(float size) {
 		if (size > 0) {
 			gameCamera.startShake(true);
 		} else {
@@ -444,7 +444,7 @@ public class GameModeControllerLava : GameModeController,
 		}
 	}
 
-	private void triggerScreenBasedEruption(int val,
+	private void triggerScreenBasedEruption(float val,
 	                                        float shake) {
 		if (shake >= 2) {
 			gameCamera.startShake(true);
@@ -460,7 +460,7 @@ public class GameModeControllerLava : GameModeController,
 		}
 	}
 
-	private IEnumerator spawnScreenBasedRocks(int dir, int num, float delay, float shake) {
+	private IEnumerator spawnScreenBasedRocks(float dir, int num, float delay, float shake) {
 		WaitForSeconds wait = new WaitForSeconds(delay);
 		WaitUntil whilePaused = new WaitUntil(() => !TimeModel.Instance.isPaused(TimeModel.Channel.Level));
 

@@ -22,6 +22,7 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	public ColorPaddle activePaddle;
 
 	[Header("Level")]
+	public LevelLayoutStyle layoutStyle = LevelLayoutStyle.StackVertical;
 	public bool useCullingGroupRangeChecks;
 	[Tooltip("Stars dropped by the mode, and how likely each is")]
 	public StarScheduleEntry[] starSchedule = new StarScheduleEntry[0];
