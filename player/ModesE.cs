@@ -54,19 +54,80 @@ public static partial class Scenes
 		});
 	}
 
+	// Valentines: the ball waits at a spawn point and flies the way it faces on a tap, to break a brick of its colour
+	static GameModeController ValentinesMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeValentines");
+		var audio = SceneKit.Add<ModeAudioModelValentines>(prefab, a =>
+		{
+			a.tapBall = Sound(a, "tap"); a.hitNode = Sound(a, "hit brick"); a.scoreGoal = Sound(a, "goal");
+			a.ballHitSpeedupTrigger = Sound(a, "speedup"); a.ballTeleported = Sound(a, "teleported");
+		});
+		var ball = BallPrefab();
+		var b = ball.GetComponent<ColorBall>();
+		b.thrustLocalUp = true;
+		b.thrustWalkSpeed = 0f;
+		b.thrustUpPerFrame = 480f;
+		b.blockSpin = true;
+		return SceneKit.Add<GameModeControllerValentines>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Valentines);
+			m.ballPrefab = ball;
+			m.audioModel = audio;
+			m.starSchedule = new[] { new StarScheduleEntry { prefab = Collect("star-drop", Collectible.Type.Star), dropChancePct = 50f } };
+		});
+	}
+
+	// a Valentines brick of a colour: a ball of another colour that hits it is lost
+	static GameObject HeartBrick(ColorModel.Preset color)
+	{
+		string name = "heart-" + color.ToString().ToLower();
+		var go = Item<LevelItemValentinesBrick>(name, 1f, li =>
+		{
+			li.endlessForceSwitch = color;
+			li.hitsMax = 99;
+			li.breakSprites = new Sprite[0];
+		});
+		var part = SceneKit.Make(name + " art", go.transform);
+		part.AddComponent<BoxCollider2D>().size = new Vector2(1.4f, 0.5f);
+		part.AddComponent<LevelItemCollider>().overrideBallTriggers = true;
+		var sprite = go.GetComponent<LevelItemValentinesBrick>().sprite = part.AddComponent<SpriteRenderer>();
+		sprite.sprite = SceneKit.BlankSprite(name);
+		return go;
+	}
+
+	// a teleporter whose exit is 3 to the right and 2 up, facing up
+	static GameObject Teleporter()
+	{
+		var go = Item<LevelItem>("teleport", 1f, null);
+		var col = go.AddComponent<CircleCollider2D>();
+		col.radius = 0.4f;
+		col.isTrigger = true;
+		var exit = SceneKit.Make("exit", go.transform);
+		exit.transform.localPosition = new Vector3(3f, 2f, 0f);
+		SceneKit.Add<TriggerTeleport>(go, t => t.exitTransform = exit.transform);
+		return go;
+	}
+
 	// modes steered by drags only (a tap is a short drag)
 	static bool DragModeE(AppModel.Mode mode) => AppModel.BaseMode(mode) == AppModel.Mode.Lava;
 
 	// a mode's scene has its own catalog: the common items and the mode's own (its endless draws from these only)
 	static void FillCatalogModesE(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
-		var own = new[] { AppModel.Mode.Launch, AppModel.Mode.Lava };
+		var own = new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines };
 		if (System.Array.IndexOf(own, AppModel.BaseMode(AppModel.ActiveMode)) < 0)
 		{
 			return;
 		}
 		entries.RemoveAll(e => e.prefab.GetComponent<LevelItem>().endlessAvailable);
 		entries.Add(new ObstacleCatalog.Entry { name = "launch-pad", prefab = LaunchPad() });
+		var spawn = Item<LevelItemValentines>("heart-spawn", 1f, null);
+		spawn.AddComponent<ValentinesSpawnPoint>();
+		entries.Add(new ObstacleCatalog.Entry { name = "heart-spawn", prefab = spawn });
+		foreach (var color in gameColors)
+			entries.Add(new ObstacleCatalog.Entry { name = "heart-" + color.ToString().ToLower(), prefab = HeartBrick(color) });
+		entries.Add(new ObstacleCatalog.Entry { name = "teleport", prefab = Teleporter() });
 		entries.Add(new ObstacleCatalog.Entry { name = "start-lava", prefab = Item<LevelItemStartLava>("start-lava", 1f, s => { s.ballOffset = new Vector3(0f, 0.6f, 0f); s.lavaCreepSpeed = 0.5f; }) });
 	}
 

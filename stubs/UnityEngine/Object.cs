@@ -247,6 +247,7 @@ namespace UnityEngine
 		}
 		public void LookAt(Transform t) => LookAt(t.position);
 		public void LookAt(Transform t, Vector3 worldUp) => LookAt(t.position);
+		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
 		internal IEnumerable<Transform> AllDescendants(bool includeInactive)
 		{

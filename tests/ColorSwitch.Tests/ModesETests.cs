@@ -113,4 +113,45 @@ public class ModesETests
 		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Lava, GameModeModel.LevelDifficulty.Easy, 1));
 		Assert.True(lava.position.y > game.gameMode.activeBall.transform.position.y - 0.5f && lava.position.y > start + 1f);
 	}
+
+	[Fact]
+	public void ValentinesBallBreaksTheBrickOfItsColourAndComesBackInTheNext()
+	{
+		var game = Play(AppModel.Mode.Valentines);
+		var ball = game.gameMode.activeBall;
+		Assert.Equal(ColorModel.Preset.Blue, ball.colorType);
+
+		Taps(1);
+		Assert.Equal(ColorModel.Preset.Pink, ball.colorType);
+		Assert.Equal(new Vector3(0f, -3f, 0f), ball.transform.position);
+		Taps(1);
+
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Valentines, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void ValentinesBallOfAnotherColourIsLostOnTheBrick()
+	{
+		var game = Play(AppModel.Mode.Valentines);
+		game.gameMode.activeBall.setColor(ColorModel.Preset.Gold);
+
+		Taps(1);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.Equal(2, LevelItemBrick.ActiveBricks.Count(b => !((LevelItemValentinesBrick)b).destroyed));
+	}
+
+	[Fact]
+	public void ATeleporterSendsTheBallOnFromItsExit()
+	{
+		var game = Play(AppModel.Mode.Valentines, 1);
+		var exit = Object.FindObjectOfType<TriggerTeleport>().exitTransform;
+
+		Program.Run("tap");
+		Host.Run(0.5f);
+
+		Assert.Equal(exit.position.x, game.gameMode.activeBall.transform.position.x, 2);
+		Host.Run(1f);
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Valentines, GameModeModel.LevelDifficulty.Easy, 1));
+	}
 }

@@ -298,7 +298,7 @@ public class GameModeControllerValentines :  GameModeController, IManagedLateUpd
     }
 
     public override bool tapStart(Vector2 inputPos) {
-        if(activeBall.getState() == ColorBall.State.Idle) {
+        if(activeBall.getState() == ColorBall.BallState.Resting) {
             if(modeTutorial != null) {
                 modeTutorial.hide(true);
             }
