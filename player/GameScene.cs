@@ -79,7 +79,7 @@ public static partial class Scenes
 			g.dragInput = drag;
 			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() }
 				.Concat(ModesA())
-				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode())
+				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;

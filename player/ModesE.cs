@@ -109,13 +109,61 @@ public static partial class Scenes
 		return go;
 	}
 
+	// WorldCup: the ball is shot (by a drag, away from the touch) from player to player and into the goal
+	static GameModeController WorldCupMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeWorldCup");
+		var audio = SceneKit.Add<ModeAudioModelWorldCup>(prefab, a =>
+		{
+			a.tapBall = Sound(a, "kick"); a.hitNode = Sound(a, "hit node"); a.scoreGoal = Sound(a, "goal");
+			a.ballHitSpeedupTrigger = Sound(a, "speedup"); a.ballTeleported = Sound(a, "teleported");
+		});
+		var aimLine = GameObject.CreatePrefab("aim line");
+		aimLine.AddComponent<LineRenderer>();
+		var ball = BallPrefab();
+		ball.GetComponent<ColorBall>().tapState = ColorBall.BallState.Resting; // a touch only wakes the ball; the drag shoots it
+		return SceneKit.Add<GameModeControllerWorldCup>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.WorldCup);
+			m.ballPrefab = ball;
+			m.audioModel = audio;
+			m.aimLinePrefab = aimLine;
+		});
+	}
+
+	// a World Cup player: the ball stops at its node
+	static GameObject WorldCupPlayer()
+	{
+		var go = Item<LevelItemWorldCup>("wc-player", 4f, null);
+		var node = SceneKit.Make("target node", go.transform);
+		node.transform.localPosition = new Vector3(0f, 2f, 0f);
+		var collect = Collect("wc-node", Collectible.Type.WorldCupPlayerNode);
+		collect.transform.SetParent(node.transform, false);
+		go.GetComponent<LevelItemWorldCup>().targetNode = node.transform;
+		return go;
+	}
+
+	// the goal: a ball (or the soccer ball) that enters it completes the level
+	static GameObject WorldCupGoal()
+	{
+		var go = Item<LevelItemEnd>("wc-goal", 3f, null);
+		var mouth = SceneKit.Make("goal mouth", go.transform);
+		mouth.transform.localPosition = new Vector3(0f, 2f, 0f);
+		var box = mouth.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(3f, 0.5f);
+		box.isTrigger = true;
+		mouth.AddComponent<TriggerScoreGoal>().goalPlayer = true;
+		go.GetComponent<LevelItemEnd>().finishLine = mouth.transform;
+		return go;
+	}
+
 	// modes steered by drags only (a tap is a short drag)
 	static bool DragModeE(AppModel.Mode mode) => AppModel.BaseMode(mode) == AppModel.Mode.Lava;
 
 	// a mode's scene has its own catalog: the common items and the mode's own (its endless draws from these only)
 	static void FillCatalogModesE(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
-		var own = new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines };
+		var own = new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup };
 		if (System.Array.IndexOf(own, AppModel.BaseMode(AppModel.ActiveMode)) < 0)
 		{
 			return;
@@ -128,6 +176,9 @@ public static partial class Scenes
 		foreach (var color in gameColors)
 			entries.Add(new ObstacleCatalog.Entry { name = "heart-" + color.ToString().ToLower(), prefab = HeartBrick(color) });
 		entries.Add(new ObstacleCatalog.Entry { name = "teleport", prefab = Teleporter() });
+		entries.Add(new ObstacleCatalog.Entry { name = "start-wc", prefab = Item<LevelItemStartWorldCup>("start-wc", 2f, s => s.controlMode = GameModeControllerWorldCup.ControlMode.Drag) });
+		entries.Add(new ObstacleCatalog.Entry { name = "wc-player", prefab = WorldCupPlayer() });
+		entries.Add(new ObstacleCatalog.Entry { name = "wc-goal", prefab = WorldCupGoal() });
 		entries.Add(new ObstacleCatalog.Entry { name = "start-lava", prefab = Item<LevelItemStartLava>("start-lava", 1f, s => { s.ballOffset = new Vector3(0f, 0.6f, 0f); s.lavaCreepSpeed = 0.5f; }) });
 	}
 

@@ -10,7 +10,7 @@ public static partial class Scenes
 		foreach (var mode in new[] { AppModel.Mode.Star, AppModel.Mode.Tower, AppModel.Mode.Dungeon, AppModel.Mode.BlackWhite, AppModel.Mode.Control, AppModel.Mode.Lucky })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
 		foreach (var m in new[] { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Ricochet }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
-		foreach (var m in new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
+		foreach (var m in new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;

@@ -45,7 +45,7 @@ namespace Tether {
 		}
 
 		// makes sure count idle instances are ready
-		public void warmup(GameObject prefab, int count) {
+		public void warmup(GameObject prefab, int count = 1) {
 			if (prefab == null) {
 				return;
 			}

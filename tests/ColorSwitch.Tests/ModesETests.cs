@@ -154,4 +154,37 @@ public class ModesETests
 		Host.Run(1f);
 		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Valentines, GameModeModel.LevelDifficulty.Easy, 1));
 	}
+
+	// a touch beside the ball: the drag shoots the ball away from it
+	static void KickAwayFrom(Vector3 offset)
+	{
+		var ball = GameControllerColorSwitch.instance.gameMode.activeBall;
+		Vector3 p = Camera.main.WorldToScreenPoint(ball.transform.position + offset);
+		Program.Run($"tap {p.x} {p.y}");
+		Host.Run(1.5f);
+	}
+
+	[Fact]
+	public void WorldCupShotsGoFromPlayerToPlayerAndIntoTheGoal()
+	{
+		var game = Play(AppModel.Mode.WorldCup);
+		var node = InLevel<LevelItemWorldCup>()[0].targetNode;
+
+		KickAwayFrom(Vector3.down);
+		Assert.Equal(node.position, game.gameMode.activeBall.transform.position);
+		KickAwayFrom(Vector3.down);
+
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.WorldCup, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	[Fact]
+	public void WorldCupShotThatStopsShortOfAPlayerLosesTheBall()
+	{
+		var game = Play(AppModel.Mode.WorldCup);
+
+		KickAwayFrom(Vector3.right);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.WorldCup, GameModeModel.LevelDifficulty.Easy, 0));
+	}
 }

@@ -445,7 +445,7 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 		}
 	}
 
-	protected Transform getUIParent(bool forceSearch)
+	protected Transform getUIParent(bool forceSearch = false)
 	{
 		if (UIParent == null || forceSearch)
 		{

@@ -688,8 +688,8 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
 			break;
 
 		default:
-		case ColorBall.BallState.Moving:
-		case ColorBall.BallState.AcquireNext:
+		case ColorBall.BallState.Rolling:
+		case ColorBall.BallState.MovingToPoint:
 			break;
 		}
 	}
