@@ -35,7 +35,7 @@ public static partial class Scenes
 		var audio = SceneKit.Add<ModeAudioModelLava>(prefab, a => { a.tapBall = Sound(a, "bounce"); a.brickBreak = Sound(a, "brick break"); a.ball = Sound(a, "ball"); });
 		var lava = SceneKit.Make("lava", prefab.transform);
 		var surface = SceneKit.Make("lava surface", lava.transform);
-		surface.transform.localPosition = new Vector3(0f, -5f, 0f);
+		surface.transform.localPosition = new Vector3(0f, -6f, 0f); // its top 1 below the lava's place
 		var box = surface.AddComponent<BoxCollider2D>();
 		box.size = new Vector2(20f, 10f);
 		box.isTrigger = true;
@@ -157,6 +157,17 @@ public static partial class Scenes
 		return go;
 	}
 
+	// Lava's endless: a step of one brick, a star above it
+	static GameObject LavaStep()
+	{
+		var go = Item<LevelItem>("lava-step", 1.2f, li => li.endlessAvailable = true);
+		Brick("lava-brick", ColorModel.Preset.None, new Vector2(1.4f, 0.5f), false).transform.SetParent(go.transform, false);
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+		return go;
+	}
+
 	// modes steered by drags only (a tap is a short drag)
 	static bool DragModeE(AppModel.Mode mode) => AppModel.BaseMode(mode) == AppModel.Mode.Lava;
 
@@ -169,17 +180,38 @@ public static partial class Scenes
 			return;
 		}
 		entries.RemoveAll(e => e.prefab.GetComponent<LevelItem>().endlessAvailable);
-		entries.Add(new ObstacleCatalog.Entry { name = "launch-pad", prefab = LaunchPad() });
+		void add(string name, GameObject prefab) => entries.Add(new ObstacleCatalog.Entry { name = name, prefab = prefab });
+		switch (AppModel.BaseMode(AppModel.ActiveMode))
+		{
+		case AppModel.Mode.Launch:
+			add("launch-pad", LaunchPad());
+			break;
+		case AppModel.Mode.Lava:
+			// the ball starts on a brick, in levels and in endless
+			c.prefabStart = Item<LevelItemStartLava>("start-lava", 1.2f, s => { s.ballOffset = new Vector3(0f, 0.6f, 0f); s.lavaCreepSpeed = 0.5f; });
+			Brick("lava-brick", ColorModel.Preset.Blue, new Vector2(1.4f, 0.5f), false).transform.SetParent(c.prefabStart.transform, false);
+			add("start-lava", c.prefabStart);
+			add("lava-step", LavaStep());
+			break;
+		case AppModel.Mode.Valentines:
+			add("heart-spawn", HeartSpawn());
+			foreach (var color in gameColors)
+				add("heart-" + color.ToString().ToLower(), HeartBrick(color));
+			add("teleport", Teleporter());
+			break;
+		case AppModel.Mode.WorldCup:
+			add("start-wc", Item<LevelItemStartWorldCup>("start-wc", 2f, s => s.controlMode = GameModeControllerWorldCup.ControlMode.Drag));
+			add("wc-player", WorldCupPlayer());
+			add("wc-goal", WorldCupGoal());
+			break;
+		}
+	}
+
+	static GameObject HeartSpawn()
+	{
 		var spawn = Item<LevelItemValentines>("heart-spawn", 1f, null);
 		spawn.AddComponent<ValentinesSpawnPoint>();
-		entries.Add(new ObstacleCatalog.Entry { name = "heart-spawn", prefab = spawn });
-		foreach (var color in gameColors)
-			entries.Add(new ObstacleCatalog.Entry { name = "heart-" + color.ToString().ToLower(), prefab = HeartBrick(color) });
-		entries.Add(new ObstacleCatalog.Entry { name = "teleport", prefab = Teleporter() });
-		entries.Add(new ObstacleCatalog.Entry { name = "start-wc", prefab = Item<LevelItemStartWorldCup>("start-wc", 2f, s => s.controlMode = GameModeControllerWorldCup.ControlMode.Drag) });
-		entries.Add(new ObstacleCatalog.Entry { name = "wc-player", prefab = WorldCupPlayer() });
-		entries.Add(new ObstacleCatalog.Entry { name = "wc-goal", prefab = WorldCupGoal() });
-		entries.Add(new ObstacleCatalog.Entry { name = "start-lava", prefab = Item<LevelItemStartLava>("start-lava", 1f, s => { s.ballOffset = new Vector3(0f, 0.6f, 0f); s.lavaCreepSpeed = 0.5f; }) });
+		return spawn;
 	}
 
 	static GameObject SpritePrefab(string name)

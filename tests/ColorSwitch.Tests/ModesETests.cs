@@ -187,4 +187,16 @@ public class ModesETests
 		Assert.True(game.gameMode.gameDone);
 		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.WorldCup, GameModeModel.LevelDifficulty.Easy, 0));
 	}
+
+	[Fact]
+	public void LavaEndlessBallClimbsItsStepsForStars()
+	{
+		var game = Play(AppModel.Mode.LavaEndless);
+
+		Program.Run("tap");
+		Host.Run(3f);
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.True(game.game.score >= 3);
+	}
 }
