@@ -75,7 +75,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode() };
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), GravityMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -132,6 +132,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesC(c, entries);
+		FillCatalogModesF(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -96,6 +96,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		gameMode.spawnFXPrefabs();
+		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
+		if (!GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			gameMode.reset();
+		}
 		gameMode.beginGame();
 		if (gameMode.activeBall != null)
 		{
