@@ -22,6 +22,38 @@ public static partial class Scenes
 		});
 	}
 
+	static GameModeController GhostMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeGhost");
+		var runners = new[] { "easy", "medium", "hard", "replacer" }.Select(n =>
+		{
+			// the little ghost the ball catches for the level's ghost star
+			var g = Collect("ghost-runner-" + n, Collectible.Type.OneTimeCollect);
+			g.transform.SetParent(prefab.transform, false);
+			return g;
+		}).ToArray();
+		// the big ghost that chases once the little one is caught: touching it kills
+		var chaser = SceneKit.Make("ghost-chaser", prefab.transform);
+		chaser.layer = (int)LayerModel.Presets.Obstacles;
+		var box = chaser.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(0.6f, 0.6f);
+		var sprite = chaser.AddComponent<SpriteRenderer>();
+		sprite.sprite = SceneKit.BlankSprite("ghost-chaser");
+		SceneKit.Add<ColorObstacle>(chaser, o => { o.colorType = ColorModel.Preset.Kill; o.sprite = sprite; });
+		return SceneKit.Add<GameModeControllerGhost>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Ghost);
+			m.audioModel = ClassicAudio(prefab);
+			m.runnerEasy = runners[0]; m.runnerMedium = runners[1]; m.runnerHard = runners[2]; m.runnerReplacer = runners[3];
+			m.chaserGhost = chaser;
+			m.ghostRunnerDefaultSettings = new RunnerChaser { startOffset = -3f, delay = 0f, speed = 3f };
+			m.ghostChaserDefaultSettings = new RunnerChaser { startOffset = 3f, delay = 1f, speed = 2.5f };
+			// a tap pushes the ball along the line; it slides back when it slows
+			m.ballPrefab = TunedBall(b => { b.tapState = ColorBall.BallState.LineTracking; b.tapForce = 6f; b.gravityUp = b.gravityDown = 0.5f; });
+		});
+	}
+
 	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
@@ -29,15 +61,30 @@ public static partial class Scenes
 		{
 			c.prefabStart = Item<LevelItemStartGravity>("start-gravity", 4f, null);
 			entries.Add(Entry("start-gravity", c.prefabStart));
-			foreach (var color in gameColors) entries.Add(Entry("gravity-" + color.ToString().ToLower(), GravityBar(color)));
+			foreach (var color in gameColors) entries.Add(Entry("gravity-" + color.ToString().ToLower(), ColourBar<LevelItemGravity>("gravity-", color, null)));
 			entries.Add(Entry("gravity-turn", GravityTurn()));
+		}
+		if (mode == AppModel.Mode.Ghost)
+		{
+			c.prefabStart = Item<LevelItemStartGhost>("start-ghost", 4f, s => { s.path = LinePath(s.gameObject, Vector3.up * 4f); s.ballOffset = Vector3.up * 2f; });
+			entries.Add(Entry("start-ghost", c.prefabStart));
+			foreach (var color in gameColors) entries.Add(Entry("line-" + color.ToString().ToLower(), ColourBar<LevelItemLine>("line-", color, li => li.path = LinePath(li.gameObject, Vector3.up * 5f))));
+			entries.Add(Entry("line-left", Item<LevelItemLine>("line-left", 4f, li => li.path = LinePath(li.gameObject, new Vector3(0f, 2f, 0f), new Vector3(0f, 4f, 0f), new Vector3(-2f, 4f, 0f)))));
+			var end = Item<LevelItemEndLine>("end-line", 4f, li => li.path = LinePath(li.gameObject, Vector3.up * 4f));
+			var line = SceneKit.Make("finish line", end.transform);
+			line.transform.localPosition = Vector3.up * 2f;
+			line.AddComponent<BoxCollider2D>().isTrigger = true;
+			line.GetComponent<BoxCollider2D>().size = new Vector2(8f, 0.2f);
+			line.AddComponent<TriggerEndGoal>();
+			end.GetComponent<LevelItemEndLine>().finishLine = line.transform;
+			entries.Add(Entry("end-line", end));
 		}
 	}
 
-	// a gravity piece: a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
-	static GameObject GravityBar(ColorModel.Preset color)
+	// a piece with a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
+	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire) where T : LevelItem
 	{
-		var go = Item<LevelItemGravity>("gravity-" + color.ToString().ToLower(), 5f, li => li.endlessForceSwitch = color);
+		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessForceSwitch = color; wire?.Invoke(li); });
 		var others = gameColors.Where(o => o != color).ToArray();
 		Part(go, others[0], new Vector2(-3f, 3f), new Vector2(1.5f, 0.3f));
 		Part(go, others[1], new Vector2(-1.5f, 3f), new Vector2(1.5f, 0.3f));
@@ -48,6 +95,10 @@ public static partial class Scenes
 		sw.transform.localPosition = new Vector3(0f, 1.5f, 0f);
 		return go;
 	}
+
+	// a line piece's path from its base: one Bezier curve (a straight one through `to` when given one point)
+	static BezierSpline LinePath(GameObject item, params Vector3[] to) =>
+		SceneKit.Add<BezierSpline>(item, b => b.points = to.Length == 1 ? new[] { Vector3.zero, to[0] / 3f, to[0] * 2f / 3f, to[0] } : new[] { Vector3.zero }.Concat(to).ToArray());
 
 	// where the level turns: a pad at its base that turns the ball's gravity to the piece's down
 	static GameObject GravityTurn()

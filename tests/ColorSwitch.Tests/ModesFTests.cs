@@ -54,4 +54,30 @@ public class ModesFTests
 		Assert.False(game.gameMode.gameDone);
 		Assert.True(ball.position.x > x + 0.5f && Mathf.Abs(ball.position.y - 6f) < 0.1f);
 	}
+
+	[Fact]
+	public void GhostTheBallCatchesTheLittleGhostRunsTheLineToTheEndAndKeepsItsGhostStar()
+	{
+		var game = Play(AppModel.Mode.Ghost);
+		var ghost = (GameModeControllerGhost)game.gameMode;
+		Assert.False(ghost.isLevelGhostStarCollected(AppModel.ActiveDisplayLevel));
+		TapUntil(game, () => false);
+
+		Assert.True(LevelDone(AppModel.Mode.Ghost));
+		Assert.True(game.gameMode.activeBall.transform.position.x < -7f);
+		Assert.True(ghost.isLevelGhostStarCollected(AppModel.ActiveDisplayLevel));
+		Assert.True(game.game.score >= 1);
+	}
+
+	[Fact]
+	public void GhostOnceTheLittleGhostIsCaughtTheBigOneChasesAndKillsABallThatStops()
+	{
+		var game = Play(AppModel.Mode.Ghost);
+		var ghost = (GameModeControllerGhost)game.gameMode;
+		TapUntil(game, () => ghost.chaserGhost.activeSelf);
+		Program.Run("wait 4");
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.True(game.gameMode.activeBall.transform.position.y < 9f);
+	}
 }
