@@ -77,7 +77,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), GravityMode(), GhostMode() }
 				.Concat(ModesA())
 				.Concat(ModesD())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
@@ -139,6 +139,7 @@ public static partial class Scenes
 		FillCatalogModesC(c, entries);
 		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
+		FillCatalogModesF(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -112,6 +112,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
 		}
 		gameMode.spawnFXPrefabs();
+		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
+		if (!GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			gameMode.reset();
+		}
 		gameMode.beginGame();
 		if (gameMode.activeBall != null)
 		{
