@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Tether;
-using Tether.Modules.Visitor;
+//using Tether.Modules.Visitor;
 using Newtonsoft.Json;
 
 public class LevelEditorController : MonoBehaviour {
@@ -23,24 +23,61 @@ public class LevelEditorController : MonoBehaviour {
 
 	public void loadFirstLevel(int which)
 	{
+		updateMode();
+		AppModel.ActiveDifficulty = (GameModeModel.LevelDifficulty)which;
+		levelNumber = 0;
+		loadLevelLayout();
 	}
 
 	public void loadNextLevel()
 	{
+		levelNumber += 1;
+		loadLevelLayout();
 	}
 
 	public void loadPrevLevel()
 	{
+		levelNumber = Mathf.Max(0, levelNumber - 1);
+		loadLevelLayout();
 	}
 
 	private void loadLevelLayoutFromAsset(TextAsset asset) 
 	{
+		clearLayout(true);
+		LevelEditorOrganizer levelEditor = gameObject.GetComponent<LevelEditorOrganizer>();
+		List<string> missing = levelEditor.spawnObstacles(LevelLayoutLoader.Instance.loadObstacles(asset));
+		levelEditor.reflowLevel();
+		currentLevelFile = asset.name;
+		Debug.LogFormat("Loaded {0}: {1} items, {2} missing", asset.name, collectLevelItems().Count, missing.Count);
+	}
+
+	// the level file of the target mode, the active difficulty and the given level: Levels/<Mode>/<difficulty>-NN.json
+	private string levelPath(int level)
+	{
+		string file = string.Format("{0}-{1:00}.json", AppModel.ActiveDifficulty.ToString().ToLower(), level + 1);
+		return System.IO.Path.Combine(Application.dataPath, "Levels", AppModel.BaseMode(targetMode).ToString(), file);
 	}
 
     public void loadLevelLayout() {
+		string path = levelPath(levelNumber);
+		if (!System.IO.File.Exists(path)) {
+			Debug.LogWarningFormat("No level file {0}", path);
+			return;
+		}
+		loadLevelLayoutFromAsset(new TextAsset(System.IO.File.ReadAllText(path)) { name = path });
 	}
     
     public void saveLevelLayout(bool isNew) {
+		if (isNew || !canSaveExistingLayout()) {
+			levelNumber = 0;
+			while (System.IO.File.Exists(levelPath(levelNumber))) {
+				levelNumber += 1;
+			}
+			currentLevelFile = levelPath(levelNumber);
+		}
+		LevelEditorOrganizer levelEditor = gameObject.GetComponent<LevelEditorOrganizer>();
+		LevelLayoutLoader.Instance.saveObstacles(currentLevelFile, collectLevelItems(), levelEditor.forceSavePos(), false);
+		Debug.LogFormat("Saved {0}", currentLevelFile);
     }
     
     public void clearLayout(bool clearStartEnd) 

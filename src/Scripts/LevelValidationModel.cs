@@ -56,7 +56,11 @@ public class LevelValidationModel
         }
     }
 
-    private void init() { }
+    private void init() {
+        catalogEntries = new Dictionary<string, CatalogEntry>();
+        modeControllers = new Dictionary<AppModel.Mode, GameObject>();
+        validationReportItems = new List<ValidationReportEntry>();
+    }
 
     private enum Category {NoControllers, MultipleControllers, NoObstacleCatalogs, NoLevelCatalogs, MissingLevelEntry, NoObstaclePrefab, NoObstacleEntry, BadCollisionLayer, HeavyPolyCollider, NonTriggerCollider, KillObstacle, ZeroScale, ZeroCycleTime, Features, ObstacleComponent, Other}
 
@@ -139,7 +143,48 @@ public class LevelValidationModel
         this.prefabModes = new Dictionary<GameObject, HashSet<AppModel.Mode>>();
 
         var valid = true;
+        validationReportItems.Clear();
+        catalogEntries.Clear();
+        modeControllers.Clear();
 
+        // the editor's mode controllers and obstacle catalogs, and the level catalogs of the scene
+        LevelEditorOrganizer organizer = LevelEditorOrganizer.Instance;
+        foreach (GameModeController ctrl in organizer.allModes)
+        {
+            foreach (AppModel.Mode m in ctrl.supportedModes)
+            {
+                if (modeControllers.ContainsKey(m))
+                {
+                    Error(string.Format("{0} has more than one controller", m), Category.MultipleControllers);
+                    valid = false;
+                }
+                modeControllers[m] = ctrl.gameObject;
+            }
+        }
+        if (organizer.catalogs.Length == 0)
+        {
+            Error("No obstacle catalogs", Category.NoObstacleCatalogs);
+            valid = false;
+        }
+        foreach (ObstacleCatalog catalog in organizer.catalogs)
+        {
+            foreach (ObstacleCatalog.Entry entry in catalog.obstacles)
+            {
+                catalogEntries[entry.name] = new CatalogEntry(entry.prefab, catalog);
+            }
+        }
+        ModeLevelCatalog[] levelCatalogs = UnityEngine.Object.FindObjectsOfType<ModeLevelCatalog>();
+        if (levelCatalogs.Length == 0)
+        {
+            Error("No level catalogs", Category.NoLevelCatalogs);
+            valid = false;
+        }
+        foreach (AppModel.Mode m in levelCatalogs.Select(c => c.supportedModes.First(sm => !GameModeModel.isEndless(sm))).Distinct())
+        {
+            valid &= validateMode(m);
+        }
+
+        presentReport();
         return valid;
     }
 
@@ -163,7 +208,20 @@ public class LevelValidationModel
 
     private void presentReport()
     {
-
+        int errors = countItemsBySeverity("error");
+        int warnings = countItemsBySeverity("warning");
+        foreach (var group in filterItemsBy(Category.NoObstaclePrefab, "name", errors > 0))
+        {
+            Debug.LogFormat("No prefab {0}: {1} level(s)", group.Key, group.Count());
+        }
+        if (errors + warnings == 0)
+        {
+            Debug.LogFormat("Validation clean: {0} prefabs in use", prefabModes.Count);
+        }
+        else
+        {
+            Debug.LogFormat("Validation: {0} error(s), {1} warning(s)", errors, warnings);
+        }
     }
 
     private bool validateMode(AppModel.Mode modeId)
@@ -172,12 +230,66 @@ public class LevelValidationModel
         currentMode = modeId;
 
         var valid = true;
+        if (!modeControllers.ContainsKey(modeId))
+        {
+            Error(string.Format("{0} has no controller", modeId), Category.NoControllers);
+            valid = false;
+        }
+        foreach (ModeLevelCatalog levels in UnityEngine.Object.FindObjectsOfType<ModeLevelCatalog>().Where(c => c.supportsMode(modeId)))
+        {
+            foreach (TextAsset asset in levels.getAllLevels())
+            {
+                if (asset == null)
+                {
+                    Error(string.Format("{0}: a level of {1} has no file", modeId, levels.name), Category.MissingLevelEntry);
+                    valid = false;
+                    continue;
+                }
+                valid &= validateOne(asset, modeId);
+            }
+        }
         return valid;
     }
 
     private bool validateOne(TextAsset asset, AppModel.Mode modeId)
     {
         var valid = true;
+        foreach (LevelLayoutLoader.ObstacleEntry entry in LevelLayoutLoader.Instance.loadObstacles(asset))
+        {
+            var p = new Dictionary<string, string> { { "level", asset.name }, { "name", entry.name } };
+            CatalogEntry found;
+            if (!catalogEntries.TryGetValue(entry.name, out found) || found.prefab == null)
+            {
+                Error(string.Format("{0}: no prefab for {1}", asset.name, entry.name), Category.NoObstaclePrefab, p);
+                valid = false;
+                continue;
+            }
+            currentCatalog = found.catalog;
+            if (!prefabModes.ContainsKey(found.prefab))
+            {
+                prefabModes[found.prefab] = new HashSet<AppModel.Mode>();
+            }
+            prefabModes[found.prefab].Add(modeId);
+
+            // an item of no size or scale leaves no gap to the next
+            if (entry.size == 0f || (entry.scale.HasValue && (entry.scale.Value.x == 0f || entry.scale.Value.y == 0f)))
+            {
+                Error(string.Format("{0}: {1} takes no room, no gap to the next item", asset.name, entry.name), Category.ZeroScale, p);
+                valid = false;
+            }
+            foreach (ColorObstacle part in found.prefab.GetComponentsInChildren<ColorObstacle>(true))
+            {
+                Collider2D col = part.GetComponent<Collider2D>();
+                if (col != null && !validLayers.Contains(part.gameObject.layer))
+                {
+                    Warning(string.Format("{0}: {1} collides on layer {2}", asset.name, part.name, part.gameObject.layer), Category.BadCollisionLayer, p);
+                }
+                if (col != null && !col.isTrigger)
+                {
+                    Warning(string.Format("{0}: {1} is not a trigger", asset.name, part.name), Category.NonTriggerCollider, p);
+                }
+            }
+        }
         return valid;
     }
 }

@@ -100,6 +100,8 @@ namespace UnityEngine
 		internal static void Report(string s, LogType t) => logMessageReceived?.Invoke(s, "", t);
 		// the folder always exists, as on a device
 		public static string persistentDataPath => Directory.CreateDirectory(Path.GetFullPath(Environment.GetEnvironmentVariable("COLORSWITCH_DATA") ?? ".data")).FullName;
+		// the game's data folder: where the program and its Levels are
+		public static string dataPath => AppContext.BaseDirectory;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static bool isEditor => false;
 		public static bool isMobilePlatform => false;
@@ -190,7 +192,7 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		public int value;
-		static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "obstacles", "Boundary", "PhysicsObstacle" };
 		public static int NameToLayer(string n) { int i = names.IndexOf(n); if (i < 0) { names.Add(n); i = names.Count - 1; } return i; }
 		public static int GetMask(params string[] ns) => ns.Aggregate(0, (m, n) => m | 1 << NameToLayer(n));
 		public static implicit operator int(LayerMask m) => m.value;

@@ -43,6 +43,18 @@ public class LevelLayoutLoader {
 	/// <param name="forcePos">Flag if position should be saved if it hasn't been changed.</param>
 	/// <param name="forceRot">Flag if rotation should be saved if it hasn't been changed.</param>
 	public void saveObstacles(string path, List<Tether.LevelItem> items, bool forcePos, bool forceRot) {
+		List<ObstacleEntry> entries = new List<ObstacleEntry>();
+		foreach (Tether.LevelItem item in items) {
+			ObstacleEntry entry = new ObstacleEntry();
+			entry.name = item.spawnName;
+			if (item.speed != 1f) entry.speed = item.speed;
+			if (item.customDifficulty != 0f) entry.customDiff = item.customDifficulty;
+			if (forcePos || item.startPos != Vector3.zero) entry.pos = item.transform.position;
+			if (forceRot || item.startAngles != Vector3.zero) entry.rot = item.transform.eulerAngles;
+			if (item.startScale != Vector3.one) entry.scale = item.transform.localScale;
+			entries.Add(entry);
+		}
+		System.IO.File.WriteAllText(path, JsonConvert.SerializeObject(entries, Formatting.Indented));
 	}
 
 

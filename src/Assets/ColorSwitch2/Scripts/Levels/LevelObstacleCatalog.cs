@@ -292,7 +292,10 @@ public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager {
 	}
 
     public void spawnPrefab(GameObject prefab, string spawnName, LevelLayoutLoader.ObstacleEntry entry = null) {
-        
+        GameObject obj = Instantiate(prefab, transform);
+        LevelItem item = obj.GetComponent<LevelItem>();
+        item.spawnName = spawnName;
+        item.updateFromEntry(entry);
     }
 
     private bool updateToModeCatalogs(GameModeController ctrl) {
