@@ -14,5 +14,7 @@ public static partial class Scenes
 		Host.Scenes[AppModel.ModeSelectScene] = BuildModeSelect;
 		Host.Scenes[AppModel.EndlessModeSelectScene] = BuildEndlessSelect;
 		Host.Scenes[AppModel.StatsScene] = BuildStats;
+		Host.Scenes[LevelEditorScene] = BuildEditor;
+		Host.Scenes[AppModel.PhysicsTestScene] = BuildPhysicsTest;
 	}
 }

@@ -24,7 +24,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 	static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
 	static GameControllerColorSwitch()
 	{
-		Newtonsoft.Json.JsonConvert.DefaultSettings = () => jsonSettings;
+		Newtonsoft.Json.JsonConvert.DefaultSettings ??= () => jsonSettings;
 	}
 
 	void OnEnable()
