@@ -43,7 +43,7 @@ public static partial class Scenes
 			a.collectSwitch = Sound(a, "switch"); a.gameDoneComplete = Sound(a, "complete"); a.gameDoneFailed = Sound(a, "failed");
 		});
 
-		var ui = SceneKit.Make("UI");
+		var ui = SceneKit.Make("Smart Canvas");
 		ui.tag = "UI Parent";
 		var hud = SceneKit.Make("HUD", ui.transform);
 		var scoreParent = SceneKit.Make("Score", hud.transform);

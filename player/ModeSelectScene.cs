@@ -12,6 +12,7 @@ public static partial class Scenes
 {
 	static void BuildModeSelect()
 	{
+		AddAutoTest();
 		var ui = UiCanvas();
 		var select = SceneKit.Add<GameModeSelectController>(SceneKit.Make("ModeSelect", ui));
 		SceneKit.Label("Title", select.transform, "MODES");

@@ -38,6 +38,9 @@ public class GameModeSelectController : MonoBehaviour {
 		gameObject.Deactivate();
 		levelSelect.gameObject.Activate();
 		levelSelect.show(mode, AppModel.ModeName(mode), GameModeModel.Instance.getBgColor(mode), endlessRow != null ? endlessRow.gameObject : null, false);
+		if (AutoTestController.Instance != null) {
+			AutoTestController.Instance.enterMode(mode);
+		}
 	}
 
 	public void exit() {
