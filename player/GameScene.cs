@@ -15,6 +15,7 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -73,6 +74,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.gameModes = new GameModeController[] { classic };
+			g.gameModes = g.gameModes.Concat(ModesB()).ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
@@ -128,6 +130,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
+		FillCatalogModesB(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -150,9 +150,9 @@ namespace UnityEngine
 			return map[original];
 		}
 
-		static void Remap(Component c, Dictionary<Object, Object> map)
+		static void Remap(object c, Dictionary<Object, Object> map)
 		{
-			for (var t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			for (var t = c.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
 			{
 				if (t == typeof(Transform)) break;
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -166,6 +166,20 @@ namespace UnityEngine
 						for (int i = 0; i < copy.Length; i++) if (copy.GetValue(i) is Object e && map.TryGetValue(e, out var me)) copy.SetValue(me, i);
 						f.SetValue(c, copy);
 					}
+					else if (v is Array sa && IsSerializedClass(sa.GetType().GetElementType()))
+					{
+						// as Unity's serializer: the clone gets its own copies of [Serializable] entries, remapped
+						var copy = (Array)sa.Clone();
+						for (int i = 0; i < copy.Length; i++)
+						{
+							object e = copy.GetValue(i);
+							if (e == null) continue;
+							e = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(e, null);
+							Remap(e, map);
+							copy.SetValue(e, i);
+						}
+						f.SetValue(c, copy);
+					}
 					else if (v is IList l && v.GetType().IsGenericType && typeof(Object).IsAssignableFrom(v.GetType().GetGenericArguments()[0]))
 					{
 						var copy = (IList)Activator.CreateInstance(v.GetType());
@@ -175,6 +189,8 @@ namespace UnityEngine
 				}
 			}
 		}
+
+		static bool IsSerializedClass(Type t) => t.IsClass && t.IsSerializable && t != typeof(string) && !typeof(Object).IsAssignableFrom(t);
 
 		internal static Coroutine StartCoroutine(MonoBehaviour b, IEnumerator routine)
 		{

@@ -101,6 +101,16 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type t)
 		{
+			if (t == typeof(RectTransform) && components[0].GetType() == typeof(Transform))
+			{
+				// as Unity: a RectTransform takes the place of the plain Transform
+				var old = transform;
+				var rt = new RectTransform { gameObjectRef = this, parentRef = old.parentRef, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+				foreach (var ch in old.children) { ch.parentRef = rt; rt.children.Add(ch); }
+				if (old.parentRef != null) old.parentRef.children[old.parentRef.children.IndexOf(old)] = rt;
+				components[0] = rt;
+				return rt;
+			}
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObjectRef = this;
 			components.Add(c);

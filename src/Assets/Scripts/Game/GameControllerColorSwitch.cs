@@ -85,9 +85,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		StartCoroutine(beginWhenSpawned());
 	}
 
-	// the endless layout spawns its first items on its next frame
+	// the endless layout spawns its first items on its next frame, and again on the next after the mode's reset
 	IEnumerator beginWhenSpawned()
 	{
+		yield return null;
+		gameMode.reset();
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		gameMode.beginGame();
@@ -214,7 +216,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 			return;
 		}
 		Debug.LogFormat("Hit {0}", obstacle != null ? obstacle.name : "an obstacle");
-		play(audioModel != null ? audioModel.hitObstacle : null);
+		play(audioModel != null ? gameMode.getModeHitObstacleSound(audioModel.hitObstacle) : null);
 		gameOver();
 	}
 
@@ -260,7 +262,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		gameMode.levelComplete();
 		gameMode.endGame();
 		inputPause();
-		play(audioModel != null ? audioModel.gameDoneComplete : null);
+		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
 		Debug.LogFormat("Level {0} complete: score {1}", AppModel.ActiveLevel + 1, game.score);

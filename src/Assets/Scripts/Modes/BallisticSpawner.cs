@@ -2,8 +2,9 @@ using System.Collections;
 using UnityEngine;
 using Tether;
 
-// While enabled, throws an item (Phoenix's fireball) up from below the tracked camera's view every
-// fireDelay seconds, so that it peaks at peakInView of the view's height, then falls away under gravity.
+// While enabled, throws an item (Phoenix's fireball) up from below one side of the tracked camera's view
+// every fireDelay seconds, so that it peaks over the middle at peakInView of the view's height, then falls
+// away under gravity.
 public class BallisticSpawner : MonoBehaviour {
 	public GameObject itemPrefab;
 	public float fireDelay = 2f;
@@ -11,6 +12,8 @@ public class BallisticSpawner : MonoBehaviour {
 	public float peakInView = 0.6f;
 	public float lifeTime = 4f;
 	public float edgeMargin = 0.5f;
+	[Tooltip("How far from the middle (of the half width) items start; they peak over the middle")]
+	public float spread = 0.5f;
 
 	private IBallisticSpawnerDelegate spawnDelegate;
 	private ColorSwitchCamera trackedCamera;
@@ -62,7 +65,8 @@ public class BallisticSpawner : MonoBehaviour {
 		Vector2 vert = trackedCamera.getVisibleBounds();
 		Vector2 horz = trackedCamera.getVisibleBoundsHorizontal();
 		float centre = (horz.x + horz.y) * 0.5f;
-		Vector3 pos = new Vector3(RandomModel.Range((horz.x + centre) * 0.5f, (horz.y + centre) * 0.5f), vert.x - edgeMargin, 0f);
+		float side = RandomModel.Bool() ? 1f : -1f;
+		Vector3 pos = new Vector3(centre + side * (horz.y - centre) * spread, vert.x - edgeMargin, 0f);
 
 		if (pool == null) {
 			pool = new PrefabPool(transform);
@@ -71,11 +75,12 @@ public class BallisticSpawner : MonoBehaviour {
 		item.transform.position = pos;
 		Rigidbody2D rb = item.GetComponent<Rigidbody2D>();
 		if (rb != null) {
-			// v^2 = 2gh to rise from below the view to its peak
+			// v^2 = 2gh to rise from below the view to its peak, over the middle of the view
 			float rise = edgeMargin + (vert.y - vert.x) * peakInView;
 			float gravity = Mathf.Abs(Physics2D.gravity.y * rb.gravityScale);
+			float up = Mathf.Sqrt(2f * gravity * rise);
 			rb.position = pos;
-			rb.velocity = Vector2.up * Mathf.Sqrt(2f * gravity * rise);
+			rb.velocity = new Vector2((centre - pos.x) * gravity / up, up);
 		}
 		StartCoroutine(despawnLater(item));
 		if (spawnDelegate != null) {
