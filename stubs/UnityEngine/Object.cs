@@ -101,18 +101,25 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type t)
 		{
-			if (t == typeof(RectTransform) && components[0].GetType() == typeof(Transform))
+			// as in Unity, a RectTransform takes the place of the (new) object's Transform
+			if (t == typeof(RectTransform) && transform.GetType() == typeof(Transform) && transform.parent == null && transform.childCount == 0)
 			{
-				// as Unity: a RectTransform takes the place of the plain Transform
-				var old = transform;
-				var rt = new RectTransform { gameObjectRef = this, parentRef = old.parentRef, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
-				foreach (var ch in old.children) { ch.parentRef = rt; rt.children.Add(ch); }
-				if (old.parentRef != null) old.parentRef.children[old.parentRef.children.IndexOf(old)] = rt;
-				components[0] = rt;
-				return rt;
+				components[0] = new RectTransform { gameObjectRef = this };
+				return components[0];
 			}
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObjectRef = this;
+			if (c is Transform rt)
+			{
+				// a RectTransform takes the place of the Transform, as in Unity
+				var old = transform;
+				rt.parentRef = old.parentRef;
+				if (old.parentRef != null) old.parentRef.children[old.parentRef.children.IndexOf(old)] = rt;
+				foreach (var ch in old.children) { ch.parentRef = rt; rt.children.Add(ch); }
+				rt.localPosition = old.localPosition; rt.localRotation = old.localRotation; rt.localScale = old.localScale;
+				components[0] = rt;
+				return c;
+			}
 			components.Add(c);
 			Host.ComponentAdded(c);
 			return c;
