@@ -85,12 +85,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, ICo
 		StartCoroutine(beginWhenSpawned());
 	}
 
-	// the endless layout spawns its first items on its next frame, and again on the next after the mode's reset
+	// the endless layout spawns its first items on its next frame
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
 		gameMode.reset();
-		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		gameMode.beginGame();
 		gameMode.updateModeTitles();

@@ -246,7 +246,8 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	{
 		gameDone = false;
 		startColor = ColorModel.Preset.None;
-		if (LevelLayoutModel.Instance != null)
+		// a freshly spawned level needs no reset, only one played before
+		if (gameStarted && LevelLayoutModel.Instance != null)
 		{
 			LevelLayoutModel.Instance.Reset();
 		}
