@@ -81,6 +81,7 @@ public static partial class Scenes
 				.Concat(ModesA())
 				.Concat(ModesD())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
+				.Concat(ModesB())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
@@ -140,6 +141,7 @@ public static partial class Scenes
 		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
 		FillCatalogModesF(c, entries);
+		FillCatalogModesB(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -106,6 +106,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
+		gameMode.reset();
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
@@ -272,7 +273,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			return;
 		}
 		Debug.LogFormat("Hit {0}", obstacle != null ? obstacle.name : "an obstacle");
-		play(audioModel != null ? audioModel.hitObstacle : null);
+		play(audioModel != null ? gameMode.getModeHitObstacleSound(audioModel.hitObstacle) : null);
 		gameOver(obstacle);
 	}
 
@@ -390,7 +391,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		gameMode.levelComplete();
 		gameMode.endGame();
 		inputPause();
-		play(audioModel != null ? audioModel.gameDoneComplete : null);
+		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
 		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
