@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Tether;
-//using Tether.Modules.Visitor;
+using Tether.Modules.Visitor;
 using Newtonsoft.Json;
 
 public class LevelEditorController : MonoBehaviour {

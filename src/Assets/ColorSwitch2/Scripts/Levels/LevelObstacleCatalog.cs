@@ -1,9 +1,9 @@
-//using PowerTools;
+using PowerTools;
 using System.Collections.Generic;
 using System.Linq;
 using Tether;
 using UnityEngine;
-//using pattern;
+using pattern;
 using System;
 
 public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager {
