@@ -38,7 +38,7 @@ public static partial class Scenes
 			c.mCam = gameCamera;
 		});
 
-		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); });
+		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); f.starPoofPrefab = GameObject.CreatePrefab("star poof fx"); });
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
 		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
@@ -75,11 +75,12 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = PaddleMode(mode) ? null : input;
+			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
 			g.gameModes = new GameModeController[] { classic }
 				.Concat(ModesA())
 				.Concat(ModesD())
+				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
@@ -138,6 +139,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
 		FillCatalogModesD(c, entries);
+		FillCatalogModesE(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -10,6 +10,7 @@ public class FX : MonoBehaviour {
 	public GameObject starsPrefab;
 	public GameObject ballExplosionPrefab;
 	public GameObject implosionPrefab;
+	public GameObject starPoofPrefab;
 	private PrefabPool pool;
 
 	void Awake() {
@@ -50,6 +51,14 @@ public class FX : MonoBehaviour {
 		if (fx != null) {
 			fx.transform.position = at;
 			fx.RecolorParticles(inverted ? Colors.black() : Colors.white());
+		}
+	}
+
+	// the puff of a star that goes away uncollected
+	public void spawnStarPoof(Vector3 at) {
+		GameObject fx = pool.getInstance(starPoofPrefab);
+		if (fx != null) {
+			fx.transform.position = at;
 		}
 	}
 }

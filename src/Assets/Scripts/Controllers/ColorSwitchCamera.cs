@@ -23,8 +23,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public float smoothTime = 0.1f;
 	[Tooltip("AlongRay: where the view stays from the point on the ray")]
 	public Vector3 rayOffsets = Vector3.zero;
-	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
+	[Tooltip("Tower and Absolute: how far the target may get from the middle of the view before the view follows")]
 	public float moveThreshold = 0.5f;
+	[Tooltip("How fast the view turns to its target angle")]
+	public float smoothTimeAng = 0.5f;
 	[Tooltip("The world width the view keeps in frame while the boundary is on")]
 	public float fixedFrameWidth = 8f;
 	[Tooltip("The world height a fixed frame shows")]
@@ -43,6 +45,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private bool allowBackOnce;
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
+	private float targetAngle;
+	private float angle;
+	private float angleVelocity;
 	public float shakeSize = 0.1f;
 	[HideInInspector]
 	public bool spriteLighting;
@@ -97,6 +102,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 	// the way the view moves on (up for most modes); it doesn't come back
 	public void setMoveDirection(Vector3 dir) {
 		moveDir = dir.normalized;
+	}
+
+	// the view turns (round its middle) to this angle
+	public void setTargetAngle(float newAngle) {
+		targetAngle = newAngle;
 	}
 
 	// lets the view go back once, to a continued ball
@@ -221,6 +231,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
+			if (trackingStyle == TrackingStyle.Absolute && Mathf.Abs(want.y - pos.y) < moveThreshold) {
+				break;
+			}
 			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 				Vector3 step = moveDir * ahead;
 				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
@@ -249,6 +262,10 @@ public class ColorSwitchCamera : MonoBehaviour {
 			pos += (Vector3)(Random.insideUnitCircle * shakeSize);
 		}
 		transform.position = pos;
+		if (angle != targetAngle) {
+			angle = Mathf.SmoothDamp(angle, angle + Mathf.DeltaAngle(angle, targetAngle), ref angleVelocity, smoothTimeAng);
+			transform.eulerAngles = new Vector3(0f, 0f, angle);
+		}
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
 			if (Vector3.Dot(ballPos - pos, moveDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);

@@ -95,7 +95,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
-		gameMode.reset();
+		if (!GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
+		}
 		gameMode.beginGame();
 		gameMode.updateModeTitles();
 		inputStart();
@@ -189,8 +192,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		{
 			return;
 		}
+		// the mode sees the item as it was collected (an override type or item is cleared on consuming)
+		bool standard = gameMode.collectItem(game, item, withBall, withPaddle);
 		item.consumeItem();
-		if (gameMode.collectItem(game, item, withBall, withPaddle))
+		if (standard)
 		{
 			switch (item.type)
 			{
