@@ -47,7 +47,7 @@ public static partial class Scenes
 			a.collectSwitch = Sound(a, "switch"); a.gameDoneComplete = Sound(a, "complete"); a.gameDoneFailed = Sound(a, "failed");
 		});
 
-		var ui = SceneKit.Make("UI");
+		var ui = SceneKit.Make("Smart Canvas");
 		ui.tag = "UI Parent";
 		var hud = SceneKit.Make("HUD", ui.transform);
 		var scoreParent = SceneKit.Make("Score", hud.transform);
@@ -77,17 +77,16 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), GravityMode(), GhostMode() }
 				.Concat(ModesA())
 				.Concat(ModesD())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
+				.Concat(ModesB())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
-		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
-		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
-		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
+		BuildEndGame(ui.transform, game);
 	}
 
 	// the mode and its endless and challenge twins
@@ -138,8 +137,11 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
+		FillCatalogModesC(c, entries);
 		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
+		FillCatalogModesF(c, entries);
+		FillCatalogModesB(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's 2D physics, and nothing more: a Rigidbody2D moves by its velocity and
 // gravity each fixed step; overlaps of circle and box colliders send OnTriggerEnter2D/Exit2D (and
-// OnCollisionEnter2D/Exit2D where neither is a trigger); ray, circle casts and overlaps test the same shapes.
+// OnCollisionEnter2D/Exit2D where neither is a trigger, after which a moving circle is pushed out of a
+// body-less solid and stops heading into it, so a ball can stand on a floor); ray, circle casts and
+// overlaps test the same shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

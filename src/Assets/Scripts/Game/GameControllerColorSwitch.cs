@@ -17,6 +17,16 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	public GameTimerView timerView;
 	public ColorSwitchAudioModel audioModel;
 
+	[Header("End of a game")]
+	public GameContinueViewColorSwitch continueView;
+	[Tooltip("Stars an instant continue costs")]
+	public int continueCost = 25;
+	public GameSummaryViewColorSwitch summaryView;
+	public GameModeOutroView outroView;
+	public GameModeOutroDialog outroDialog;
+	public AchievementEarnedView achievementView;
+	public ModeRewardsController modeRewards;
+
 	public GameModeController gameMode;
 	public GameSessionColorSwitch game;
 
@@ -25,7 +35,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
 	static GameControllerColorSwitch()
 	{
-		Newtonsoft.Json.JsonConvert.DefaultSettings = () => jsonSettings;
+		Newtonsoft.Json.JsonConvert.DefaultSettings ??= () => jsonSettings;
 	}
 
 	void OnEnable()
@@ -45,6 +55,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		setupAudio();
 		game = new GameSessionColorSwitch();
+		// ready for a continue by video
+		AdModel.Instance.loadRewardVideo();
 
 		foreach (GameModeController prefab in gameModes)
 		{
@@ -94,12 +106,23 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
+		gameMode.reset();
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
 		}
+		gameMode.spawnFXPrefabs();
+		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
+		if (!GameModeModel.isEndless(AppModel.ActiveMode))
+		{
+			gameMode.reset();
+		}
 		gameMode.beginGame();
+		if (gameMode.activeBall != null)
+		{
+			gameCamera.trackObject(gameMode.activeBall.gameObject);
+		}
 		gameMode.updateModeTitles();
 		inputStart();
 	}
@@ -129,7 +152,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		return tapStart(tapPos2D);
 	}
 
-	// drags go to the mode (a paddle follows them)
+	// holds and drags go to the mode (those that steer by holding take them)
 	public bool isDragInputActive()
 	{
 		return isInputActive() && gameMode != null;
@@ -137,17 +160,20 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 
 	public bool startDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		return gameMode.dragStart(obj, dragPos, dragPos2D);
+		return gameMode != null && gameMode.dragStart(obj, dragPos, dragPos2D);
 	}
 
 	public bool updateDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		return gameMode.dragUpdate(obj, dragPos, dragPos2D);
+		return gameMode != null && gameMode.dragUpdate(obj, dragPos, dragPos2D);
 	}
 
 	public void stopDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		gameMode.dragEnd(obj, dragPos, dragPos2D);
+		if (gameMode != null)
+		{
+			gameMode.dragEnd(obj, dragPos, dragPos2D);
+		}
 	}
 	#endregion
 
@@ -230,6 +256,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		game.score += count;
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, count);
+		Inventory.Instance.earn(Inventory.Currency.Stars, Inventory.Instance.starMultiplier(count));
 		play(audioModel != null ? audioModel.collectStar : null);
 		if (timerView != null)
 		{
@@ -246,8 +273,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			return;
 		}
 		Debug.LogFormat("Hit {0}", obstacle != null ? obstacle.name : "an obstacle");
-		play(audioModel != null ? audioModel.hitObstacle : null);
-		gameOver();
+		play(audioModel != null ? gameMode.getModeHitObstacleSound(audioModel.hitObstacle) : null);
+		gameOver(obstacle);
 	}
 
 	public override void hitKill(ColorBall ball, GameObject killObject)
@@ -262,29 +289,96 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			return;
 		}
 		Debug.Log("Fell off");
-		gameOver();
+		gameOver(null);
 	}
 
 	public override void levelFailed()
 	{
-		gameOver();
+		gameOver(null);
 	}
 
-	// no summary view yet: the result is logged, and restartGame / exitGame / nextLevel go on from here
-	void gameOver()
+	// a death: the continue offer when the mode allows one, else the game is lost
+	void gameOver(LevelItem obstacle)
 	{
 		gameMode.endGame();
 		inputPause();
 		play(audioModel != null ? audioModel.gameDoneFailed : null);
+		if (continueView != null && gameMode.shouldContinue(game, obstacle))
+		{
+			offerContinue(obstacle);
+		}
+		else
+		{
+			gameLost();
+		}
+	}
+
+	void offerContinue(LevelItem obstacle)
+	{
+		continueView.show(() => continueByVideo(obstacle), gameLost, () => continueByStars(obstacle), continueCost);
+	}
+
+	void continueByVideo(LevelItem obstacle)
+	{
+		TransitionView.ShowRewardVideo("Continue", () =>
+		{
+			AdModel.Instance.loadRewardVideo();
+			AchieveStats.Instance.increment(AchieveStatsKey.ContinueByAd, 1);
+			resumeGame(obstacle);
+		}, gameLost);
+	}
+
+	// too few stars: nothing is paid and the offer stays
+	void continueByStars(LevelItem obstacle)
+	{
+		Inventory.InventoryItem item = new Inventory.InventoryItem();
+		item.itemID = "continue";
+		item.cost = continueCost;
+		if (!Inventory.Instance.buyItem(item, Inventory.Currency.Stars, "convenience", false))
+		{
+			Debug.LogFormat("Continue refused: {0} stars needed", continueCost);
+			StartCoroutine(offerContinueAgain(obstacle));
+			return;
+		}
+		resumeGame(obstacle);
+	}
+
+	// once the view has closed itself
+	IEnumerator offerContinueAgain(LevelItem obstacle)
+	{
+		yield return null;
+		offerContinue(obstacle);
+	}
+
+	// the ball back at its last safe place, in play again
+	void resumeGame(LevelItem obstacle)
+	{
+		AchieveStats.Instance.increment(AchieveStatsKey.ContinueAny, 1);
+		gameMode.continueGame(obstacle);
+		gameMode.gameContinued(false);
+		inputStart();
+	}
+
+	void gameLost()
+	{
+		AppSession.Instance.levelLost();
+		int stars = Inventory.Instance.starMultiplier(game.score);
+		showSummary();
 		if (GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			bool best = ProgressModel.Instance.setTopScore(AppModel.ActiveMode, game.score);
 			ProgressModel.Instance.save();
+			if (AppModel.ActiveMode == ChallengeModel.Instance.getCurrentEndlessChallenge())
+			{
+				ChallengeModel.Instance.setEndlessProgress(game.score);
+			}
 			Debug.LogFormat("Game over: score {0}{1}", game.score, best ? " (best)" : "");
+			summaryView.showEndless(this, stars, game.score, (int)ProgressModel.Instance.getTopScore(AppModel.ActiveMode));
 		}
 		else
 		{
 			Debug.LogFormat("Level {0} failed", AppModel.ActiveLevel + 1);
+			summaryView.showLevel(this, stars, false);
 		}
 	}
 
@@ -297,10 +391,65 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		gameMode.levelComplete();
 		gameMode.endGame();
 		inputPause();
-		play(audioModel != null ? audioModel.gameDoneComplete : null);
+		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
+		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
+		if (ChallengeModel.Instance.isChallengeLevelActive())
+		{
+			ChallengeModel.Instance.dailySlot.setCompleted(true);
+		}
+		if (ChallengeModel.Instance.isEventChallengeLevelActive())
+		{
+			ChallengeModel.Instance.eventSlot.setCompleted(true);
+		}
+		ChallengeModel.Instance.incrementStreakProgress();
 		Debug.LogFormat("Level {0} complete: score {1}", AppModel.ActiveLevel + 1, game.score);
+		StartCoroutine(showOutro(summaryDelayTime));
+	}
+
+	// the level's outro, then the mode's reward if one was earned, and the summary
+	IEnumerator showOutro(float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		int stars = Inventory.Instance.starMultiplier(game.score);
+		bool isLast = AppModel.ActiveLevel >= GameModeModel.Instance.getLevelsForGroup(AppModel.ActiveMode, AppModel.ActiveDifficulty) - 1;
+		outroView.gameObject.Activate();
+		outroView.show(true, isLast, () =>
+		{
+			if (isLast)
+			{
+				outroDialog.show(true, true, stars, string.Format("{0} {1} LEVELS COMPLETE", AppModel.ModeName(AppModel.ActiveMode), AppModel.ActiveDifficulty.ToString().ToUpper()));
+			}
+			var reward = ModeRewardsModel.Instance.claimEarnedReward(AppModel.ActiveMode);
+			if (reward != null)
+			{
+				modeRewards.show(reward);
+			}
+			showSummary();
+			summaryView.showLevel(this, stars, true);
+		});
+	}
+
+	void showSummary()
+	{
+		if (timerView != null)
+		{
+			timerView.hide();
+		}
+		summaryView.gameObject.Activate();
+		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) =>
+		{
+			achievementView.updateView(entry);
+			achievementView.gameObject.Activate();
+			onComplete(true);
+		});
+	}
+
+	// the summary's next: the level after this one
+	public override void newGame()
+	{
+		nextLevel();
 	}
 
 	public override void restartGame()
