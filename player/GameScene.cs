@@ -15,8 +15,7 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
-		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
-		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -77,7 +76,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode() }
+			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode(), AutumnMode(), IceMode(), UpDownMode() }
 				.Concat(ModesA())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
 				.ToArray();
@@ -137,6 +136,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
+		FillCatalogModesC(c, entries);
 		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
 		c.obstacles = entries.ToArray();

@@ -157,11 +157,19 @@ public static partial class Scenes
 		return go;
 	}
 
+	// a brick the Lava ball bounces on: the ball finds it by its downward cast, it doesn't stand on it
+	static GameObject LavaBrick(ColorModel.Preset color)
+	{
+		var go = Brick("lava-" + color.ToString().ToLower(), color, new Vector2(1.4f, 0.5f), false);
+		go.GetComponentInChildren<BoxCollider2D>().isTrigger = true;
+		return go;
+	}
+
 	// Lava's endless: a step of one brick, a star above it
 	static GameObject LavaStep()
 	{
 		var go = Item<LevelItem>("lava-step", 1.2f, li => li.endlessAvailable = true);
-		Brick("lava-brick", ColorModel.Preset.None, new Vector2(1.4f, 0.5f), false).transform.SetParent(go.transform, false);
+		LavaBrick(ColorModel.Preset.None).transform.SetParent(go.transform, false);
 		var star = Collect("star", Collectible.Type.Star);
 		star.transform.SetParent(go.transform, false);
 		star.transform.localPosition = new Vector3(0f, 0.8f, 0f);
@@ -189,9 +197,11 @@ public static partial class Scenes
 		case AppModel.Mode.Lava:
 			// the ball starts on a brick, in levels and in endless
 			c.prefabStart = Item<LevelItemStartLava>("start-lava", 1.2f, s => { s.ballOffset = new Vector3(0f, 0.6f, 0f); s.lavaCreepSpeed = 0.5f; });
-			Brick("lava-brick", ColorModel.Preset.Blue, new Vector2(1.4f, 0.5f), false).transform.SetParent(c.prefabStart.transform, false);
+			LavaBrick(ColorModel.Preset.Blue).transform.SetParent(c.prefabStart.transform, false);
 			add("start-lava", c.prefabStart);
 			add("lava-step", LavaStep());
+			foreach (var color in gameColors)
+				add("lava-" + color.ToString().ToLower(), LavaBrick(color));
 			break;
 		case AppModel.Mode.Valentines:
 			add("heart-spawn", HeartSpawn());

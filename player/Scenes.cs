@@ -11,9 +11,13 @@ public static partial class Scenes
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
 		foreach (var m in new[] { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Ricochet }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		foreach (var m in new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
+		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;
 		Host.Scenes[AppModel.ChallengeScene] = BuildChallenge;
+		Host.Scenes[AppModel.ModeSelectScene] = BuildModeSelect;
+		Host.Scenes[AppModel.EndlessModeSelectScene] = BuildEndlessSelect;
+		Host.Scenes[AppModel.StatsScene] = BuildStats;
 	}
 }

@@ -95,11 +95,16 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		yield return null;
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		gameMode.spawnFXPrefabs();
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
 		}
 		gameMode.beginGame();
+		if (gameMode.activeBall != null)
+		{
+			gameCamera.trackObject(gameMode.activeBall.gameObject);
+		}
 		gameMode.updateModeTitles();
 		inputStart();
 	}
@@ -129,25 +134,28 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		return tapStart(tapPos2D);
 	}
 
-	// drags go to the mode (a paddle follows them)
+	// holds and drags go to the mode (those that steer by holding take them)
 	public bool isDragInputActive()
 	{
-		return isInputActive() && gameMode != null;
+		return isInputActive();
 	}
 
 	public bool startDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		return gameMode.dragStart(obj, dragPos, dragPos2D);
+		return gameMode != null && gameMode.dragStart(obj, dragPos, dragPos2D);
 	}
 
 	public bool updateDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		return gameMode.dragUpdate(obj, dragPos, dragPos2D);
+		return gameMode != null && gameMode.dragUpdate(obj, dragPos, dragPos2D);
 	}
 
 	public void stopDrag(GameObject obj, Vector3 dragPos, Vector2 dragPos2D)
 	{
-		gameMode.dragEnd(obj, dragPos, dragPos2D);
+		if (gameMode != null)
+		{
+			gameMode.dragEnd(obj, dragPos, dragPos2D);
+		}
 	}
 	#endregion
 
