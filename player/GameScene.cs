@@ -15,7 +15,8 @@ public static partial class Scenes
 
 	static void BuildGame(AppModel.Mode mode)
 	{
-		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = mode;
+		// loaded by name, the scene plays its family's endless twin (or the mode) unless one of the family is picked
+		if (AppModel.BaseMode(AppModel.ActiveMode) != mode) AppModel.ActiveMode = Family(mode).FirstOrDefault(GameModeModel.isEndless, mode);
 		var camGo = SceneKit.Make("Main Camera");
 		camGo.tag = "MainCamera";
 		var camera = camGo.AddComponent<Camera>();
@@ -46,7 +47,7 @@ public static partial class Scenes
 			a.collectSwitch = Sound(a, "switch"); a.gameDoneComplete = Sound(a, "complete"); a.gameDoneFailed = Sound(a, "failed");
 		});
 
-		var ui = SceneKit.Make("UI");
+		var ui = SceneKit.Make("Smart Canvas");
 		ui.tag = "UI Parent";
 		var hud = SceneKit.Make("HUD", ui.transform);
 		var scoreParent = SceneKit.Make("Score", hud.transform);
@@ -76,16 +77,16 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode(), AutumnMode(), IceMode(), UpDownMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), GravityMode(), GhostMode() }
 				.Concat(ModesA())
+				.Concat(ModesD())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
+				.Concat(ModesB())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
-		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
-		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
-		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
+		BuildEndGame(ui.transform, game);
 	}
 
 	// the mode and its endless and challenge twins
@@ -139,6 +140,8 @@ public static partial class Scenes
 		FillCatalogModesC(c, entries);
 		FillCatalogModesD(c, entries);
 		FillCatalogModesE(c, entries);
+		FillCatalogModesF(c, entries);
+		FillCatalogModesB(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 
