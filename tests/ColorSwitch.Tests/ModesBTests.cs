@@ -9,7 +9,7 @@ public class ModesBTests
 	static GameControllerColorSwitch Play(AppModel.Mode mode)
 	{
 		Host.Reset();
-		AudioModel.audioEnabled = true;
+		PlayerPrefs.SetInt("AudioEnabled", 1);
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
 		AppModel.ActiveLevel = 0;
@@ -51,7 +51,7 @@ public class ModesBTests
 	[InlineData(FireAngle.Top, 0, -1)]
 	public void AProjectileEntersFromItsEdgeAndGoesBackToThePool(FireAngle angle, int dx, int dy)
 	{
-		Play(AppModel.Mode.Halloween);
+		Play(AppModel.Mode.Halloween).gameMode.StopAllCoroutines(); // no bats of the mode's own meanwhile
 		var spawner = GameObject.Find("Bats").GetComponent<ProjectileSpawner>();
 		var cam = ColorSwitchCamera.instance;
 
