@@ -1,4 +1,4 @@
-// The game-scene parts of the vertical modes Halloween, Retro, Spring, Paper, Holiday, Firefly and Phoenix:
+// The game-scene parts of the vertical modes Halloween, Retro, Spring, Paper, LiteBrite, Holiday, Firefly and Phoenix:
 // each mode's controller prefab with its audio model and own pieces (bats, paper backgrounds, the firefly
 // dark and glow, the Phoenix fireballs and power meter), and the prefabs their levels name, with blank art.
 using System;
@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
 	static GameModeController[] ModesB() =>
-		new[] { HalloweenMode(), RetroMode(), SpringMode(), PaperMode(), HolidayMode(), FireflyMode(), PhoenixMode() };
+		new[] { HalloweenMode(), RetroMode(), SpringMode(), PaperMode(), LiteBriteMode(), HolidayMode(), FireflyMode(), PhoenixMode() };
 
 	static void FillCatalogModesB(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
@@ -83,6 +83,13 @@ public static partial class Scenes
 			m.activeBackgrounds = pages;
 			m.backgroundSizes = new[] { 6f, 6f };
 		});
+	}
+
+	static GameModeController LiteBriteMode()
+	{
+		var go = GameObject.CreatePrefab("GameModeLiteBrite");
+		var audio = SceneKit.Add<ModeAudioModelLiteBrite>(go, a => { a.tapBall = Sound(a, "led tap"); a.collectStar = Sound(a, "led star"); });
+		return ModePrefab<GameModeControllerLiteBrite>(go, AppModel.Mode.LiteBrite, m => m.audioModel = audio);
 	}
 
 	static GameModeController HolidayMode()

@@ -7,7 +7,7 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
-		foreach (var m in new[] { AppModel.Mode.Halloween, AppModel.Mode.Retro, AppModel.Mode.Spring, AppModel.Mode.Paper, AppModel.Mode.Holiday, AppModel.Mode.Firefly, AppModel.Mode.Phoenix })
+		foreach (var m in new[] { AppModel.Mode.Halloween, AppModel.Mode.Retro, AppModel.Mode.Spring, AppModel.Mode.Paper, AppModel.Mode.LiteBrite, AppModel.Mode.Holiday, AppModel.Mode.Firefly, AppModel.Mode.Phoenix })
 			Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;

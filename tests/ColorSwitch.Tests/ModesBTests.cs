@@ -3,7 +3,7 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-// Halloween, Retro, Spring, Paper, Holiday, Firefly and Phoenix, each in its game scene as the player builds it.
+// Halloween, Retro, Spring, Paper, LiteBrite, Holiday, Firefly and Phoenix, each in its game scene as the player builds it.
 public class ModesBTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode)
@@ -69,6 +69,7 @@ public class ModesBTests
 	[Theory]
 	[InlineData(AppModel.Mode.Retro)]
 	[InlineData(AppModel.Mode.Spring)]
+	[InlineData(AppModel.Mode.LiteBrite)]
 	[InlineData(AppModel.Mode.Holiday)]
 	public void TheLevelIsClimbedToTheModesOwnTapSound(AppModel.Mode mode)
 	{
