@@ -14,7 +14,7 @@ public static partial class Scenes
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
 		foreach (var m in new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		foreach (var m in new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
-		foreach (var m in new[] { AppModel.Mode.Halloween, AppModel.Mode.Retro, AppModel.Mode.Spring, AppModel.Mode.Paper, AppModel.Mode.Holiday, AppModel.Mode.Firefly, AppModel.Mode.Phoenix })
+		foreach (var m in new[] { AppModel.Mode.Halloween, AppModel.Mode.Retro, AppModel.Mode.Spring, AppModel.Mode.Paper, AppModel.Mode.LiteBrite, AppModel.Mode.Holiday, AppModel.Mode.Firefly, AppModel.Mode.Phoenix })
 			Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;

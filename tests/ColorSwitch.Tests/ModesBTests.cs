@@ -3,13 +3,13 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-// Halloween, Retro, Spring, Paper, Holiday, Firefly and Phoenix, each in its game scene as the player builds it.
+// Halloween, Retro, Spring, Paper, LiteBrite, Holiday, Firefly and Phoenix, each in its game scene as the player builds it.
 public class ModesBTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode)
 	{
 		Host.Reset();
-		AudioModel.audioEnabled = true;
+		PlayerPrefs.SetInt("AudioEnabled", 1);
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
 		AppModel.ActiveLevel = 0;
@@ -51,7 +51,7 @@ public class ModesBTests
 	[InlineData(FireAngle.Top, 0, -1)]
 	public void AProjectileEntersFromItsEdgeAndGoesBackToThePool(FireAngle angle, int dx, int dy)
 	{
-		Play(AppModel.Mode.Halloween);
+		Play(AppModel.Mode.Halloween).gameMode.StopAllCoroutines(); // no bats of the mode's own meanwhile
 		var spawner = GameObject.Find("Bats").GetComponent<ProjectileSpawner>();
 		var cam = ColorSwitchCamera.instance;
 
@@ -69,6 +69,7 @@ public class ModesBTests
 	[Theory]
 	[InlineData(AppModel.Mode.Retro)]
 	[InlineData(AppModel.Mode.Spring)]
+	[InlineData(AppModel.Mode.LiteBrite)]
 	[InlineData(AppModel.Mode.Holiday)]
 	public void TheLevelIsClimbedToTheModesOwnTapSound(AppModel.Mode mode)
 	{
