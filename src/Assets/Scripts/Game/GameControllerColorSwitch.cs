@@ -106,8 +106,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
-		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
+		// the mode's effects, then its own set-up for a new game (spawners and the like), then its start item
 		gameMode.spawnFXPrefabs();
+		gameMode.reset();
+		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
