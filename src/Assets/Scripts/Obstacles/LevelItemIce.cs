@@ -1,6 +1,6 @@
 using UnityEngine;
 using Colors = ColorModel.Colors;
-//using Directions = Tether._Direction;
+using Directions = Tether._Direction;
 
 public class LevelItemIce : LevelItemLeftPivot
 {

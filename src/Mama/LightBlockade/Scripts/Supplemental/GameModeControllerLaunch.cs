@@ -3,8 +3,8 @@ using System.Collections;
 using System;
 
 using Tether;
-//using Tether.ColorSwitch;
-//using Helpers;
+using Tether.ColorSwitch;
+using Helpers;
 
 public class GameModeControllerLaunch : GameModeController, IBallMoveDelegate, IManagedLateUpdate {
 	
