@@ -38,7 +38,7 @@ public static partial class Scenes
 			c.mCam = gameCamera;
 		});
 
-		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); });
+		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); f.starPoofPrefab = GameObject.CreatePrefab("star poof fx"); });
 		var input = SceneKit.Add<TapInputController>(SceneKit.Make("Input"), c => c.mainCam = camera);
 		var drag = SceneKit.Add<DragDropInputController>(SceneKit.Make("Drag Input"), c => c.mainCam = camera);
 		var audio = SceneKit.Add<ColorSwitchAudioModel>(SceneKit.Make("Game Audio"), a =>
@@ -47,7 +47,7 @@ public static partial class Scenes
 			a.collectSwitch = Sound(a, "switch"); a.gameDoneComplete = Sound(a, "complete"); a.gameDoneFailed = Sound(a, "failed");
 		});
 
-		var ui = SceneKit.Make("UI");
+		var ui = SceneKit.Make("Smart Canvas");
 		ui.tag = "UI Parent";
 		var hud = SceneKit.Make("HUD", ui.transform);
 		var scoreParent = SceneKit.Make("Score", hud.transform);
@@ -75,17 +75,18 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = input;
+			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), GravityMode(), GhostMode() }
 				.Concat(ModesA())
+				.Concat(ModesD())
+				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
+				.Concat(ModesB())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
 		});
-		SceneKit.Button("Restart", hud.transform, () => game.restartGame());
-		SceneKit.Button("Next", hud.transform, () => game.nextLevel());
-		SceneKit.Button("Home", hud.transform, () => game.exitGame(false));
+		BuildEndGame(ui.transform, game);
 	}
 
 	// the mode and its endless and challenge twins
@@ -137,6 +138,10 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
 		FillCatalogModesA(c, entries);
 		FillCatalogModesC(c, entries);
+		FillCatalogModesD(c, entries);
+		FillCatalogModesE(c, entries);
+		FillCatalogModesF(c, entries);
+		FillCatalogModesB(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

@@ -23,9 +23,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public float smoothTime = 0.1f;
 	[Tooltip("AlongRay: where the view stays from the point on the ray")]
 	public Vector3 rayOffsets = Vector3.zero;
-	[Tooltip("Tower: how far the target may get from the middle of the view before the view follows")]
+	[Tooltip("Tower and Absolute: how far the target may get from the middle of the view before the view follows")]
 	public float moveThreshold = 0.5f;
-	[Tooltip("Smoothing of the view's turns")]
+	[Tooltip("How fast the view turns to its target angle")]
 	public float smoothTimeAng = 0.5f;
 	[Tooltip("Platformer: where the view sits from the target")]
 	public Vector3 platformerOffsets = Vector3.zero;
@@ -47,6 +47,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private bool allowBackOnce;
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
+	private float targetAngle;
+	private float angle;
+	private float angleVelocity;
 	public float shakeSize = 0.1f;
 	private Vector2 extraMargins;
 	// Platformer: the jump-axis smoothing (slowest, fastest), the box the target moves in before the view
@@ -108,6 +111,11 @@ public class ColorSwitchCamera : MonoBehaviour {
 	// the way the view moves on (up for most modes); it doesn't come back
 	public void setMoveDirection(Vector3 dir) {
 		moveDir = dir.normalized;
+	}
+
+	// the view turns (round its middle) to this angle
+	public void setTargetAngle(float newAngle) {
+		targetAngle = newAngle;
 	}
 
 	// lets the view go back once, to a continued ball
@@ -243,6 +251,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	}
 
 	void LateUpdate() {
+		if (trackingStyle == TrackingStyle.Fixed) {
+			killBallsBelowFrame();
+		}
 		if (trackTarget == null || !trackTarget.activeInHierarchy) {
 			return;
 		}
@@ -261,6 +272,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 		case TrackingStyle.Absolute:
 			Vector3 want = target + fixedOffset;
 			float ahead = Vector3.Dot(want - pos, moveDir);
+			if (trackingStyle == TrackingStyle.Absolute && Mathf.Abs(want.y - pos.y) < moveThreshold) {
+				break;
+			}
 			if (ahead > 0 || allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
 				Vector3 step = moveDir * ahead;
 				if (allowBackOnce || trackingStyle == TrackingStyle.Absolute) {
@@ -302,10 +316,26 @@ public class ColorSwitchCamera : MonoBehaviour {
 			pos += (Vector3)(Random.insideUnitCircle * shakeSize);
 		}
 		transform.position = pos;
+		if (angle != targetAngle) {
+			angle = Mathf.SmoothDamp(angle, angle + Mathf.DeltaAngle(angle, targetAngle), ref angleVelocity, smoothTimeAng);
+			transform.eulerAngles = new Vector3(0f, 0f, angle);
+		}
 		if (killEnabled && trackBall != null && GameController.activeGameController != null) {
 			Vector3 killDir = trackingStyle == TrackingStyle.Platformer ? Vector3.up : moveDir;
 			if (Vector3.Dot(ballPos - pos, killDir) + trackBall.getSize() < -cam.orthographicSize) {
 				GameController.activeGameController.hitKill(trackBall, gameObject);
+			}
+		}
+	}
+
+	// a fixed frame (the paddle modes) loses each of the mode's balls that falls out of its bottom
+	void killBallsBelowFrame() {
+		if (!killEnabled || GameModeController.activeGameMode == null || GameController.activeGameController == null) {
+			return;
+		}
+		foreach (ColorBall ball in GameModeController.activeGameMode.activeBalls.ToArray()) {
+			if (ball.getPosition().y + ball.getSize() < transform.position.y - cam.orthographicSize) {
+				GameController.activeGameController.hitKill(ball, gameObject);
 			}
 		}
 	}
