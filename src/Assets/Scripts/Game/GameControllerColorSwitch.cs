@@ -106,13 +106,13 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
+		gameMode.spawnFXPrefabs();
 		gameMode.reset();
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
 			gameMode.reset(); // the mode sets up the level's items for a new game (endless items are set up as they spawn)
 		}
-		gameMode.spawnFXPrefabs();
 		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
 		if (!GameModeModel.isEndless(AppModel.ActiveMode))
 		{
