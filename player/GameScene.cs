@@ -75,7 +75,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), GravityMode(), GhostMode() };
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), GravityMode(), GhostMode(), DeepOceanMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});

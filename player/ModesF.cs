@@ -54,6 +54,35 @@ public static partial class Scenes
 		});
 	}
 
+	static GameModeController DeepOceanMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeDeepOcean");
+		var audio = SceneKit.Add<ModeAudioModelSummer>(prefab, a => a.tapBall = Sound(a, "tap"));
+		// the dark of the cave around the ball, the window of sight in it, and the submarine in the ball's colour
+		var overlay = SceneKit.Make("cave overlay", prefab.transform);
+		overlay.AddComponent<SpriteRenderer>().sprite = SceneKit.BlankSprite("cave overlay");
+		overlay.transform.localScale = Vector3.one * 15f;
+		var sub = SceneKit.Make("submarine", prefab.transform);
+		var subSprite = sub.AddComponent<SpriteRenderer>();
+		subSprite.sprite = SceneKit.BlankSprite("submarine");
+		SceneKit.Add<SpriteRecolor>(sub, r => r.sprite = subSprite);
+		var bubbles = GameObject.CreatePrefab("bubbles");
+		bubbles.AddComponent<ParticleSystem>();
+		bubbles.AddComponent<FollowTrackedObject>();
+		return SceneKit.Add<GameModeControllerDeepOcean>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.DeepOcean);
+			m.audioModel = audio;
+			m.backgroundOverlay = overlay;
+			m.submarine = sub;
+			m.updateSubColor = true;
+			m.jumpFXDefault = bubbles;
+			m.updateBubbleColors = true;
+			// holding drives the ball down; let go, it floats back up
+			m.ballPrefab = TunedBall(b => { b.tapState = ColorBall.BallState.Thrusting; b.reverseThrustDirection = true; b.thrustUpPerFrame = 30f; b.thrustSpeedMin = -4f; b.thrustSpeedMax = 2f; b.thrustWalkSpeed = 0f; b.gravityUp = b.gravityDown = 0.5f; });
+		});
+	}
+
 	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
@@ -64,6 +93,8 @@ public static partial class Scenes
 			foreach (var color in gameColors) entries.Add(Entry("gravity-" + color.ToString().ToLower(), ColourBar<LevelItemGravity>("gravity-", color, null)));
 			entries.Add(Entry("gravity-turn", GravityTurn()));
 		}
+		if (mode == AppModel.Mode.DeepOcean)
+			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null, 1.5f, 3.5f)));
 		if (mode == AppModel.Mode.Ghost)
 		{
 			c.prefabStart = Item<LevelItemStartGhost>("start-ghost", 4f, s => { s.path = LinePath(s.gameObject, Vector3.up * 4f); s.ballOffset = Vector3.up * 2f; });
@@ -82,17 +113,17 @@ public static partial class Scenes
 	}
 
 	// a piece with a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
-	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire) where T : LevelItem
+	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire, float barY = 3f, float switchY = 1.5f) where T : LevelItem
 	{
 		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessForceSwitch = color; wire?.Invoke(li); });
 		var others = gameColors.Where(o => o != color).ToArray();
-		Part(go, others[0], new Vector2(-3f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, others[1], new Vector2(-1.5f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, color, new Vector2(0f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, others[2], new Vector2(1.5f, 3f), new Vector2(1.5f, 0.3f));
+		Part(go, others[0], new Vector2(-3f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, others[1], new Vector2(-1.5f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, color, new Vector2(0f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, others[2], new Vector2(1.5f, barY), new Vector2(1.5f, 0.3f));
 		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
 		sw.transform.SetParent(go.transform, false);
-		sw.transform.localPosition = new Vector3(0f, 1.5f, 0f);
+		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
 		return go;
 	}
 

@@ -80,4 +80,44 @@ public class ModesFTests
 		Assert.True(game.gameMode.gameDone);
 		Assert.True(game.gameMode.activeBall.transform.position.y < 9f);
 	}
+
+	static void Hold(bool down) => Input.SetTouch(down ? new Vector2(Screen.width / 2f, Screen.height / 2f) : (Vector2?)null);
+
+	[Fact]
+	public void DeepOceanHoldingDrivesTheBallDownTheCaveToTheEndWithItsSubmarineInItsColour()
+	{
+		var game = Play(AppModel.Mode.DeepOcean);
+		var ball = game.gameMode.activeBall;
+		var ocean = (GameModeControllerDeepOcean)game.gameMode;
+		for (int i = 0; i < 100 && !game.gameMode.gameDone; i++)
+		{
+			Hold(i % 4 < 2);
+			Program.Run("wait 0.1");
+		}
+		Hold(false);
+
+		Assert.True(LevelDone(AppModel.Mode.DeepOcean));
+		Assert.Equal(1, game.game.score);
+		Assert.Equal(ColorModel.Preset.Pink, ball.colorType);
+		Assert.Equal(ball.colorType, ocean.submarine.GetComponent<SpriteRecolor>().colorType);
+	}
+
+	[Fact]
+	public void DeepOceanLetGoTheBallFloatsUpTheSightNarrowsAndDeeperIsDarker()
+	{
+		var game = Play(AppModel.Mode.DeepOcean);
+		var ball = game.gameMode.activeBall.transform;
+		var ocean = (GameModeControllerDeepOcean)game.gameMode;
+		var overlay = ocean.backgroundOverlay;
+		float sight = overlay.transform.localScale.x;
+		Hold(true);
+		Program.Run("wait 1");
+		Hold(false);
+		float low = ball.position.y, dark = overlay.GetComponent<SpriteRenderer>().color.a;
+		Program.Run("wait 3");
+
+		Assert.True(ball.position.y > low + 1f);
+		Assert.True(overlay.transform.localScale.x < sight);
+		Assert.True(overlay.GetComponent<SpriteRenderer>().color.a < dark);
+	}
 }

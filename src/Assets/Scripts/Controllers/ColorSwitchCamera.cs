@@ -242,4 +242,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 			}
 		}
 	}
+
+	// the colour behind everything: what faded sprites blend into
+	public static Color getBackgroundColor() {
+		return instance != null && instance.cam != null ? instance.cam.backgroundColor : Color.black;
+	}
 }
