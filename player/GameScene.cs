@@ -75,7 +75,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), GravityMode(), GhostMode(), DeepOceanMode() };
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), GravityMode(), GhostMode(), DeepOceanMode(), SummerMode() };
 			g.timerView = timer;
 			g.audioModel = audio;
 		});

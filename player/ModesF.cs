@@ -83,6 +83,23 @@ public static partial class Scenes
 		});
 	}
 
+	static GameModeController SummerMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeSummer");
+		var audio = SceneKit.Add<ModeAudioModelSummer>(prefab, a => a.tapBall = Sound(a, "tap"));
+		var splash = GameObject.CreatePrefab("splash");
+		splash.AddComponent<FollowTrackedObject>();
+		return SceneKit.Add<GameModeControllerSummer>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Summer);
+			m.audioModel = audio;
+			m.jumpFXDefault = splash;
+			m.ballDefaultJumpUpSideDecay = new Vector3(8f, 3f, 0.1667f);
+			// a tap kicks the ball up and to the side of it the tap was on; it sinks slowly between kicks
+			m.ballPrefab = TunedBall(b => b.tapState = ColorBall.BallState.Floating);
+		});
+	}
+
 	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
@@ -92,6 +109,13 @@ public static partial class Scenes
 			entries.Add(Entry("start-gravity", c.prefabStart));
 			foreach (var color in gameColors) entries.Add(Entry("gravity-" + color.ToString().ToLower(), ColourBar<LevelItemGravity>("gravity-", color, null)));
 			entries.Add(Entry("gravity-turn", GravityTurn()));
+		}
+		if (mode == AppModel.Mode.Summer)
+		{
+			c.prefabStart = Item<LevelItemStartSummer>("start-summer", 4f, null);
+			entries.Add(Entry("start-summer", c.prefabStart));
+			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null)));
+			entries.Add(Entry("current-right", Current()));
 		}
 		if (mode == AppModel.Mode.DeepOcean)
 			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null, 1.5f, 3.5f)));
@@ -130,6 +154,19 @@ public static partial class Scenes
 	// a line piece's path from its base: one Bezier curve (a straight one through `to` when given one point)
 	static BezierSpline LinePath(GameObject item, params Vector3[] to) =>
 		SceneKit.Add<BezierSpline>(item, b => b.points = to.Length == 1 ? new[] { Vector3.zero, to[0] / 3f, to[0] * 2f / 3f, to[0] } : new[] { Vector3.zero }.Concat(to).ToArray());
+
+	// a stretch of water whose current carries the ball to the right while it is in it
+	static GameObject Current()
+	{
+		var go = Item<LevelItemOcean>("current-right", 4f, null);
+		var flow = SceneKit.Make("current", go.transform);
+		flow.transform.localPosition = new Vector3(0f, 2f, 0f);
+		var box = flow.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(8f, 4f);
+		flow.AddComponent<TriggerSwitchCurrent>().slideSpeed = 2f;
+		return go;
+	}
 
 	// where the level turns: a pad at its base that turns the ball's gravity to the piece's down
 	static GameObject GravityTurn()

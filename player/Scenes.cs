@@ -8,7 +8,7 @@ public static partial class Scenes
 	{
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
 		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
-		foreach (var m in new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost, AppModel.Mode.DeepOcean }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
+		foreach (var m in new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost, AppModel.Mode.DeepOcean, AppModel.Mode.Summer }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		Host.Scenes[AppModel.HomeScene] = BuildHome;
 		Host.Scenes[AppModel.PrizeWheelScene] = BuildPrizeWheel;
 		Host.Scenes[AppModel.StoreScene] = BuildStore;

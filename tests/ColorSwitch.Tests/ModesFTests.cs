@@ -120,4 +120,44 @@ public class ModesFTests
 		Assert.True(overlay.transform.localScale.x < sight);
 		Assert.True(overlay.GetComponent<SpriteRenderer>().color.a < dark);
 	}
+
+	// taps beside the ball, on the side that brings it back to the middle, until done
+	static void KickUntil(GameControllerColorSwitch game, Func<bool> done)
+	{
+		var ball = game.gameMode.activeBall.transform;
+		for (int i = 0; i < 200 && !game.gameMode.gameDone && !done(); i++)
+		{
+			if (i % 3 == 0) Program.Run(ball.position.x > 0 ? "tap 0 400" : "tap 2000 400");
+			Program.Run("wait 0.1");
+		}
+	}
+
+	[Fact]
+	public void SummerTapsKickTheBallUpAndToTheSideTappedThroughItsColoursToTheEnd()
+	{
+		var game = Play(AppModel.Mode.Summer);
+		var ball = game.gameMode.activeBall.transform;
+		Program.Run("tap 0 400");
+		Program.Run("wait 0.3");
+		Assert.True(ball.position.x < -0.3f && ball.position.y > -3f);
+
+		KickUntil(game, () => false);
+
+		Assert.True(LevelDone(AppModel.Mode.Summer));
+		Assert.Equal(ColorModel.Preset.Pink, game.gameMode.activeBall.colorType);
+	}
+
+	[Fact]
+	public void SummerACurrentCarriesTheBallSidewaysOnlyWhileItIsInIt()
+	{
+		var game = Play(AppModel.Mode.Summer);
+		var ball = game.gameMode.activeBall;
+		KickUntil(game, () => ball.transform.position.y > 8f);
+		Program.Run("wait 0.3");
+		Assert.True(ball.mRB.velocity.x > 1.5f);
+
+		KickUntil(game, () => ball.transform.position.y > 12f);
+		Program.Run("wait 0.3");
+		Assert.True(Mathf.Abs(ball.mRB.velocity.x) < 0.5f);
+	}
 }

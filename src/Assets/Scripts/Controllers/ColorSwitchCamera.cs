@@ -247,4 +247,9 @@ public class ColorSwitchCamera : MonoBehaviour {
 	public static Color getBackgroundColor() {
 		return instance != null && instance.cam != null ? instance.cam.backgroundColor : Color.black;
 	}
+
+	// where a world point shows on the screen
+	public Vector3 WorldToScreen(Vector3 pos) {
+		return cam.WorldToScreenPoint(pos);
+	}
 }
