@@ -103,6 +103,10 @@ public static partial class Scenes
 	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
+		var own = new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost, AppModel.Mode.DeepOcean, AppModel.Mode.Summer };
+		if (!own.Contains(mode)) return;
+		// their endless runs are made of their own pieces only
+		entries.ForEach(e => e.prefab.GetComponent<LevelItem>().endlessAvailable = false);
 		if (mode == AppModel.Mode.Gravity)
 		{
 			c.prefabStart = Item<LevelItemStartGravity>("start-gravity", 4f, null);
@@ -139,7 +143,7 @@ public static partial class Scenes
 	// a piece with a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
 	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire, float barY = 3f, float switchY = 1.5f) where T : LevelItem
 	{
-		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessForceSwitch = color; wire?.Invoke(li); });
+		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; wire?.Invoke(li); });
 		var others = gameColors.Where(o => o != color).ToArray();
 		Part(go, others[0], new Vector2(-3f, barY), new Vector2(1.5f, 0.3f));
 		Part(go, others[1], new Vector2(-1.5f, barY), new Vector2(1.5f, 0.3f));
@@ -148,6 +152,7 @@ public static partial class Scenes
 		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
 		sw.transform.SetParent(go.transform, false);
 		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
+		if (go.GetComponent<LevelItemGravity>() != null) Pad(go);
 		return go;
 	}
 
@@ -168,15 +173,21 @@ public static partial class Scenes
 		return go;
 	}
 
-	// where the level turns: a pad at its base that turns the ball's gravity to the piece's down
+	// where the level turns: a piece with only its gravity pad
 	static GameObject GravityTurn()
 	{
 		var go = Item<LevelItemGravity>("gravity-turn", 3f, null);
-		var pad = SceneKit.Make("gravity pad", go.transform);
+		Pad(go);
+		return go;
+	}
+
+	// a pad at a gravity piece's base that turns the ball's gravity to the piece's down
+	static void Pad(GameObject item)
+	{
+		var pad = SceneKit.Make("gravity pad", item.transform);
 		var box = pad.AddComponent<BoxCollider2D>();
 		box.isTrigger = true;
 		box.size = new Vector2(2f, 1f);
 		pad.AddComponent<TriggerSwitchGravity>().slideSpeed = 0f; // no sideways pull once the way turns
-		return go;
 	}
 }
