@@ -160,4 +160,22 @@ public class ModesFTests
 		Program.Run("wait 0.3");
 		Assert.True(Mathf.Abs(ball.mRB.velocity.x) < 0.5f);
 	}
+
+	[Fact]
+	public void GravityEndlessTurnsWithItsTiltedPiecesAndTheirSwitchers()
+	{
+		var game = Play(AppModel.Mode.GravityEndless);
+		var ball = game.gameMode.activeBall;
+		var colors = new System.Collections.Generic.HashSet<ColorModel.Preset>();
+		float side = 0f;
+		TapUntil(game, () =>
+		{
+			colors.Add(ball.colorType);
+			side = Mathf.Max(side, Mathf.Abs(ball.transform.position.x));
+			return ball.transform.position.y > 20f;
+		});
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.True(side > 2f && colors.Count >= 3);
+	}
 }

@@ -20,6 +20,10 @@ public class TriggerSwitchGravity : MonoBehaviour {
 
 	void OnEnable() {
 		ActiveTriggers.Add(this);
+		// a pad spawned during an endless run takes the running mode
+		if (gameDelegate == null && GameControllerColorSwitch.instance != null) {
+			gameDelegate = GameControllerColorSwitch.instance.gameMode as IGravityGameDelegate;
+		}
 	}
 
 	void OnDisable() {
