@@ -54,9 +54,59 @@ public static partial class Scenes
 		});
 	}
 
+	static GameModeController DeepOceanMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeDeepOcean");
+		var audio = SceneKit.Add<ModeAudioModelSummer>(prefab, a => a.tapBall = Sound(a, "tap"));
+		// the dark of the cave around the ball, the window of sight in it, and the submarine in the ball's colour
+		var overlay = SceneKit.Make("cave overlay", prefab.transform);
+		overlay.AddComponent<SpriteRenderer>().sprite = SceneKit.BlankSprite("cave overlay");
+		overlay.transform.localScale = Vector3.one * 15f;
+		var sub = SceneKit.Make("submarine", prefab.transform);
+		var subSprite = sub.AddComponent<SpriteRenderer>();
+		subSprite.sprite = SceneKit.BlankSprite("submarine");
+		SceneKit.Add<SpriteRecolor>(sub, r => r.sprite = subSprite);
+		var bubbles = GameObject.CreatePrefab("bubbles");
+		bubbles.AddComponent<ParticleSystem>();
+		bubbles.AddComponent<FollowTrackedObject>();
+		return SceneKit.Add<GameModeControllerDeepOcean>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.DeepOcean);
+			m.audioModel = audio;
+			m.backgroundOverlay = overlay;
+			m.submarine = sub;
+			m.updateSubColor = true;
+			m.jumpFXDefault = bubbles;
+			m.updateBubbleColors = true;
+			// holding drives the ball down; let go, it floats back up
+			m.ballPrefab = TunedBall(b => { b.tapState = ColorBall.BallState.Thrusting; b.reverseThrustDirection = true; b.thrustUpPerFrame = 30f; b.thrustSpeedMin = -4f; b.thrustSpeedMax = 2f; b.thrustWalkSpeed = 0f; b.gravityUp = b.gravityDown = 0.5f; });
+		});
+	}
+
+	static GameModeController SummerMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeSummer");
+		var audio = SceneKit.Add<ModeAudioModelSummer>(prefab, a => a.tapBall = Sound(a, "tap"));
+		var splash = GameObject.CreatePrefab("splash");
+		splash.AddComponent<FollowTrackedObject>();
+		return SceneKit.Add<GameModeControllerSummer>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Summer);
+			m.audioModel = audio;
+			m.jumpFXDefault = splash;
+			m.ballDefaultJumpUpSideDecay = new Vector3(8f, 3f, 0.1667f);
+			// a tap kicks the ball up and to the side of it the tap was on; it sinks slowly between kicks
+			m.ballPrefab = TunedBall(b => b.tapState = ColorBall.BallState.Floating);
+		});
+	}
+
 	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
+		var own = new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost, AppModel.Mode.DeepOcean, AppModel.Mode.Summer };
+		if (!own.Contains(mode)) return;
+		// their endless runs are made of their own pieces only
+		entries.ForEach(e => e.prefab.GetComponent<LevelItem>().endlessAvailable = false);
 		if (mode == AppModel.Mode.Gravity)
 		{
 			c.prefabStart = Item<LevelItemStartGravity>("start-gravity", 4f, null);
@@ -64,6 +114,15 @@ public static partial class Scenes
 			foreach (var color in gameColors) entries.Add(Entry("gravity-" + color.ToString().ToLower(), ColourBar<LevelItemGravity>("gravity-", color, null)));
 			entries.Add(Entry("gravity-turn", GravityTurn()));
 		}
+		if (mode == AppModel.Mode.Summer)
+		{
+			c.prefabStart = Item<LevelItemStartSummer>("start-summer", 4f, null);
+			entries.Add(Entry("start-summer", c.prefabStart));
+			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null)));
+			entries.Add(Entry("current-right", Current()));
+		}
+		if (mode == AppModel.Mode.DeepOcean)
+			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null, 1.5f, 3.5f)));
 		if (mode == AppModel.Mode.Ghost)
 		{
 			c.prefabStart = Item<LevelItemStartGhost>("start-ghost", 4f, s => { s.path = LinePath(s.gameObject, Vector3.up * 4f); s.ballOffset = Vector3.up * 2f; });
@@ -82,17 +141,18 @@ public static partial class Scenes
 	}
 
 	// a piece with a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
-	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire) where T : LevelItem
+	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire, float barY = 3f, float switchY = 1.5f) where T : LevelItem
 	{
-		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessForceSwitch = color; wire?.Invoke(li); });
+		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; wire?.Invoke(li); });
 		var others = gameColors.Where(o => o != color).ToArray();
-		Part(go, others[0], new Vector2(-3f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, others[1], new Vector2(-1.5f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, color, new Vector2(0f, 3f), new Vector2(1.5f, 0.3f));
-		Part(go, others[2], new Vector2(1.5f, 3f), new Vector2(1.5f, 0.3f));
+		Part(go, others[0], new Vector2(-3f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, others[1], new Vector2(-1.5f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, color, new Vector2(0f, barY), new Vector2(1.5f, 0.3f));
+		Part(go, others[2], new Vector2(1.5f, barY), new Vector2(1.5f, 0.3f));
 		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
 		sw.transform.SetParent(go.transform, false);
-		sw.transform.localPosition = new Vector3(0f, 1.5f, 0f);
+		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
+		if (go.GetComponent<LevelItemGravity>() != null) Pad(go);
 		return go;
 	}
 
@@ -100,15 +160,34 @@ public static partial class Scenes
 	static BezierSpline LinePath(GameObject item, params Vector3[] to) =>
 		SceneKit.Add<BezierSpline>(item, b => b.points = to.Length == 1 ? new[] { Vector3.zero, to[0] / 3f, to[0] * 2f / 3f, to[0] } : new[] { Vector3.zero }.Concat(to).ToArray());
 
-	// where the level turns: a pad at its base that turns the ball's gravity to the piece's down
+	// a stretch of water whose current carries the ball to the right while it is in it
+	static GameObject Current()
+	{
+		var go = Item<LevelItemOcean>("current-right", 4f, null);
+		var flow = SceneKit.Make("current", go.transform);
+		flow.transform.localPosition = new Vector3(0f, 2f, 0f);
+		var box = flow.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(8f, 4f);
+		flow.AddComponent<TriggerSwitchCurrent>().slideSpeed = 2f;
+		return go;
+	}
+
+	// where the level turns: a piece with only its gravity pad
 	static GameObject GravityTurn()
 	{
 		var go = Item<LevelItemGravity>("gravity-turn", 3f, null);
-		var pad = SceneKit.Make("gravity pad", go.transform);
+		Pad(go);
+		return go;
+	}
+
+	// a pad at a gravity piece's base that turns the ball's gravity to the piece's down
+	static void Pad(GameObject item)
+	{
+		var pad = SceneKit.Make("gravity pad", item.transform);
 		var box = pad.AddComponent<BoxCollider2D>();
 		box.isTrigger = true;
 		box.size = new Vector2(2f, 1f);
 		pad.AddComponent<TriggerSwitchGravity>().slideSpeed = 0f; // no sideways pull once the way turns
-		return go;
 	}
 }
