@@ -146,7 +146,8 @@ public static partial class Scenes
 		add(bw);
 
 		// Tower and Dungeon: a start that puts the ball on the first floor, and floors of each colour
-		add(Item<LevelItemStart>("start-tower", 3f, s => s.ballOffset = new Vector3(-3.5f, 3.4f, 0f)));
+		var towerStart = Item<LevelItemStart>("start-tower", 3f, s => s.ballOffset = new Vector3(-3.5f, 3.4f, 0f));
+		add(towerStart);
 		add(Item<LevelItemStart>("start-dungeon", 3f, s => s.ballOffset = new Vector3(-3.5f, -2.6f, 0f)));
 		foreach (var color in gameColors)
 		{
@@ -155,6 +156,16 @@ public static partial class Scenes
 				t.ballStartPosition = new Vector3(-3.5f, 0.4f, 0f);
 				t.ballHeightTransferLimit = 0.4f;
 			}));
+		}
+		// a Tower scene's endless is its floors from its own start (each mode's Unity scene has a catalog of its own)
+		if (AppModel.BaseMode(AppModel.ActiveMode) == AppModel.Mode.Tower)
+		{
+			foreach (var e in entries)
+			{
+				var li = e.prefab.GetComponent<LevelItem>();
+				if (li != null) li.endlessAvailable = e.name.StartsWith("tower-floor");
+			}
+			c.prefabStart = towerStart;
 		}
 
 		// Lucky: its start (the ball's speed), bars whose way through is at the left, a leaf and the clover

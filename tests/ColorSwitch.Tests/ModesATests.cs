@@ -131,6 +131,17 @@ public class ModesATests
 	}
 
 	[Fact]
+	public void TowerEndlessIsFloorAfterFloorOfItsOwn()
+	{
+		var game = Play(AppModel.Mode.TowerEndless);
+		Assert.All(LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Skip(1), i => Assert.IsType<LevelItemTower>(i));
+
+		var colours = WalkTheFloors(game);
+
+		Assert.True(colours.Length >= 4);
+	}
+
+	[Fact]
 	public void TowerHurdleOfAnotherColourKillsTheWalkingBall()
 	{
 		var game = Play(AppModel.Mode.Tower);
