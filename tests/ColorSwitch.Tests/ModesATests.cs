@@ -141,6 +141,36 @@ public class ModesATests
 		Assert.True(colours.Length >= 4);
 	}
 
+	static T Zone<T>(Vector3 at) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.transform.position = at;
+		go.AddComponent<BoxCollider2D>().isTrigger = true;
+		return go.AddComponent<T>();
+	}
+
+	[Fact]
+	public void TowerBouncerThrowsTheWalkingBallUpAndABoostPowersItsNextJumpOnce()
+	{
+		var game = Play(AppModel.Mode.Tower);
+		var ball = game.gameMode.activeBall;
+		Program.Run("tap");
+		Program.Run("wait 0.1");
+
+		Zone<TriggerBoostPower>(ball.transform.position);
+		Host.Frame();
+		Assert.True(ball.isBoostActive());
+		ball.clearBoost();
+		Host.Frame();
+		Assert.False(ball.isBoostActive());
+
+		Zone<TriggerForcedBounce>(ball.transform.position + Vector3.right * 0.3f);
+		Host.Frame();
+		Host.Frame();
+		Assert.Equal(0f, ball.mRB.velocity.x);
+		Assert.True(ball.mRB.velocity.y > 10f);
+	}
+
 	[Fact]
 	public void TowerHurdleOfAnotherColourKillsTheWalkingBall()
 	{
