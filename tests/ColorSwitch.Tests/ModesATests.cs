@@ -223,7 +223,7 @@ public class ModesATests
 		TouchAt(-3f);
 		while (ball.transform.position.y < barY) Host.Frame();
 		Assert.InRange(ball.transform.position.x, -3.5f, -2.5f);
-		Program.Run("wait 0.3");
+		Program.Run("wait 0.15");
 		TouchAt(0f);
 		Program.Run("wait 3");
 
