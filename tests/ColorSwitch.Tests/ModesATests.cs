@@ -11,6 +11,7 @@ public class ModesATests
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
 		AppModel.ActiveLevel = level;
+		AppModel.ActiveDisplayLevel = level;
 		Scenes.RegisterAll();
 		Host.LoadNow(AppModel.GameSceneForMode(mode));
 		Host.Frame();
