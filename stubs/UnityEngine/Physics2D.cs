@@ -194,6 +194,24 @@ namespace UnityEngine
 				}
 			foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) { touching.Remove(p); Notify(p, false); }
 			foreach (var p in now.Where(p => !touching.Contains(p)).ToList()) { touching.Add(p); Notify(p, true); }
+			foreach (var (a, b) in now.Where(p => !p.Item1.isTrigger && !p.Item2.isTrigger))
+			{
+				Separate(a, b);
+				Separate(b, a);
+			}
+		}
+
+		// a dynamic body's circle overlapping a solid without a body: out along the solid's normal
+		static void Separate(Collider2D mover, Collider2D solid)
+		{
+			var body = mover.attachedRigidbody;
+			if (!(mover is CircleCollider2D c) || body == null || body.bodyType != RigidbodyType2D.Dynamic || solid.attachedRigidbody != null || mover.destroyed || solid.destroyed) return;
+			float d = Distance(solid, c.center, c.worldRadius);
+			if (d >= 0) return;
+			Vector2 n = Normal(solid, c.center);
+			body.position += n * -d;
+			float into = Vector2.Dot(body.velocity, n);
+			if (into < 0) body.velocity -= n * into;
 		}
 
 		static void Notify((Collider2D a, Collider2D b) p, bool enter)
