@@ -211,7 +211,7 @@ namespace UnityEngine
 			Vector2 n = Normal(solid, c.center);
 			body.position += n * -d;
 			float into = Vector2.Dot(body.velocity, n);
-			if (into < 0) body.velocity -= n * into;
+			if (into < 0) body.velocity -= n * into * (1 + solid.bounciness);
 		}
 
 		static void Notify((Collider2D a, Collider2D b) p, bool enter)
