@@ -11,6 +11,7 @@ public class ModesATests
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
 		AppModel.ActiveLevel = level;
+		AppModel.ActiveDisplayLevel = level;
 		Scenes.RegisterAll();
 		Host.LoadNow(AppModel.GameSceneForMode(mode));
 		Host.Frame();
@@ -131,6 +132,47 @@ public class ModesATests
 	}
 
 	[Fact]
+	public void TowerEndlessIsFloorAfterFloorOfItsOwn()
+	{
+		var game = Play(AppModel.Mode.TowerEndless);
+		Assert.All(LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Skip(1), i => Assert.IsType<LevelItemTower>(i));
+
+		var colours = WalkTheFloors(game);
+
+		Assert.True(colours.Length >= 4);
+	}
+
+	static T Zone<T>(Vector3 at) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.transform.position = at;
+		go.AddComponent<BoxCollider2D>().isTrigger = true;
+		return go.AddComponent<T>();
+	}
+
+	[Fact]
+	public void TowerBouncerThrowsTheWalkingBallUpAndABoostPowersItsNextJumpOnce()
+	{
+		var game = Play(AppModel.Mode.Tower);
+		var ball = game.gameMode.activeBall;
+		Program.Run("tap");
+		Program.Run("wait 0.1");
+
+		Zone<TriggerBoostPower>(ball.transform.position);
+		Host.Frame();
+		Assert.True(ball.isBoostActive());
+		ball.clearBoost();
+		Host.Frame();
+		Assert.False(ball.isBoostActive());
+
+		Zone<TriggerForcedBounce>(ball.transform.position + Vector3.right * 0.3f);
+		Host.Frame();
+		Host.Frame();
+		Assert.Equal(0f, ball.mRB.velocity.x);
+		Assert.True(ball.mRB.velocity.y > 10f);
+	}
+
+	[Fact]
 	public void TowerHurdleOfAnotherColourKillsTheWalkingBall()
 	{
 		var game = Play(AppModel.Mode.Tower);
@@ -182,7 +224,7 @@ public class ModesATests
 		TouchAt(-3f);
 		while (ball.transform.position.y < barY) Host.Frame();
 		Assert.InRange(ball.transform.position.x, -3.5f, -2.5f);
-		Program.Run("wait 0.3");
+		Program.Run("wait 0.15");
 		TouchAt(0f);
 		Program.Run("wait 3");
 
