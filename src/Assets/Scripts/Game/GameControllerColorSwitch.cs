@@ -297,6 +297,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	// a death: the continue offer when the mode allows one, else the game is lost
 	void gameOver(LevelItem obstacle)
 	{
+		AchieveStats.Instance.increment(AchieveStatsKey.Die, 1);
 		gameMode.endGame();
 		inputPause();
 		play(audioModel != null ? audioModel.gameDoneFailed : null);
@@ -356,8 +357,20 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		inputStart();
 	}
 
+	// what a played game adds to the stats: games, points, best score, time played
+	void countGame()
+	{
+		AchieveStats stats = AchieveStats.Instance;
+		stats.increment(AchieveStatsKey.GamePlayed, 1);
+		stats.increment(AchieveStatsKey.TotalPoints, game.score);
+		stats.increment(GameModeModel.isEndless(AppModel.ActiveMode) ? AchieveStatsKey.TotalPointsEndless : AchieveStatsKey.TotalPointsChallenge, game.score);
+		stats.setValue(AchieveStatsKey.HighScore, Mathf.Max(stats.getInt(AchieveStatsKey.HighScore), game.score));
+		stats.increment(AchieveStatsKey.TimePlayed, Time.timeSinceLevelLoad);
+	}
+
 	void gameLost()
 	{
+		countGame();
 		AppSession.Instance.levelLost();
 		int stars = Inventory.Instance.starMultiplier(game.score);
 		showSummary();
@@ -391,6 +404,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
+		countGame();
+		AchieveStats.Instance.increment(AchieveStatsKey.LevelCompleted, 1);
 		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
 		if (ChallengeModel.Instance.isChallengeLevelActive())
 		{
