@@ -106,15 +106,11 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	IEnumerator beginWhenSpawned()
 	{
 		yield return null;
-		// the mode's effects, then its own set-up for a new game (spawners and the like), then its start item
+		// the mode's effects and its start item, then the mode's own set-up for a new game
+		// (its spawners, and the level's items take it as their delegate; the layout is not reset before a game starts)
 		gameMode.spawnFXPrefabs();
-		gameMode.reset();
 		gameMode.setupStartItem(LevelLayoutModel.Instance.gameObject);
-		// a level's items are all there: the mode resets them and takes their triggers (an endless reset would clear its items)
-		if (!GameModeModel.isEndless(AppModel.ActiveMode))
-		{
-			gameMode.reset();
-		}
+		gameMode.reset();
 		gameMode.beginGame();
 		if (gameMode.activeBall != null)
 		{
