@@ -308,6 +308,7 @@ namespace UnityEngine
 			sceneToLoad = null;
 			ActiveScene = null;
 			Time.Reset();
+			Random.InitState(1);
 			Input.EndFrame();
 		}
 	}
