@@ -294,6 +294,7 @@ namespace UnityEngine
 		{
 			if (!Scenes.TryGetValue(name, out var build)) { MissingScene(name); return; }
 			foreach (var g in Roots().Where(g => !g.keepOnLoad).ToList()) DestroyNow(g);
+			objects.RemoveAll(g => g.isAsset); // the old scene's prefabs are no longer tracked (they never run)
 			pendingDestroy.Clear();
 			ActiveScene = name;
 			Time.SceneLoaded();
@@ -304,6 +305,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var g in Roots().Where(g => !g.keepOnLoad).ToList()) DestroyNow(g);
+			objects.RemoveAll(g => g.isAsset);
 			pendingDestroy.Clear();
 			sceneToLoad = null;
 			ActiveScene = null;
