@@ -68,14 +68,14 @@ public class ModesDTests
 		Assert.False(mode.gameDone);
 	}
 
-	[Fact(Skip = "Brick2's lost ball: fails since the physics stand-in keeps moving balls out of solid colliders (walking modes need it); see the closing note")]
+	[Fact]
 	public void TheBallPassingThePaddleIsLostAndEndsTheGame()
 	{
 		var mode = Play(AppModel.Mode.Brick2);
 		Assert.IsType<GameModeControllerBrick2>(mode);
 
 		Program.Run("tap 750 300");
-		Program.Run("wait 3");
+		Program.Run("wait 5");
 
 		Assert.True(mode.gameDone);
 		Assert.Empty(mode.activeBalls);
