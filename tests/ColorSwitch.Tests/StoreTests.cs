@@ -22,6 +22,7 @@ public class StoreTests
 		Inventory.Instance.earn(Inventory.Currency.Stars, 150);
 		int before = Stars;
 		OpenStore();
+		Assert.DoesNotContain(AchievementsModel.Instance.evaluate(), d => d.id == "ball_buy_1");
 
 		Program.Click("ball_eye/Buy");
 		Program.Click("ConfirmDialog/Yes");
@@ -30,6 +31,7 @@ public class StoreTests
 		Assert.True(Inventory.Instance.checkItemOwned("ball_eye"));
 		Assert.Equal("ball_eye", CustomBallModel.Instance.getActiveBall().itemID);
 		Assert.Equal(Stars.ToString(), GameObject.Find("Stars").GetComponent<Text>().text);
+		Assert.Contains(AchievementsModel.Instance.evaluate(), d => d.id == "ball_buy_1");
 	}
 
 	[Fact]

@@ -245,7 +245,7 @@ namespace Tether
 		}
 
 		private bool evalBallBuy1() {
-			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true);
+			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true).Where(CustomBallModel.Instance.isOwned);
 			return balls.Count() >= 2;
 		}
 		private bool evalUnlockAd1() {
@@ -307,18 +307,18 @@ namespace Tether
 		}
 
 		private bool evalBall100() {
-			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true);
+			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true).Where(CustomBallModel.Instance.isOwned);
 			return balls.Count() >= 100;
 		}
 		
 		private bool evalBallSpecial10() {
-			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true);
+			var balls = CustomBallModel.Instance.getBalls(Availability.Store, useShuffles: true).Where(CustomBallModel.Instance.isOwned);
 			int count = balls.Where(b => b.isSpecial).Count();
 			return count >= 10;
 		}
 
 		private bool evalBallPrize10() {
-			var balls = CustomBallModel.Instance.getBalls(Availability.Prize, useShuffles: true);
+			var balls = CustomBallModel.Instance.getBalls(Availability.Prize, useShuffles: true).Where(CustomBallModel.Instance.isOwned);
 			int count = balls.Count();
 			return count >= 10;
 		}
