@@ -77,7 +77,7 @@ public static partial class Scenes
 			g.gameCamera = gameCamera;
 			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
 			g.dragInput = drag;
-			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), GravityMode(), GhostMode(), DeepOceanMode(), SummerMode() }
+			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), EscapeMode(), GravityMode(), GhostMode(), DeepOceanMode(), SummerMode() }
 				.Concat(ModesA())
 				.Concat(ModesD())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
@@ -142,6 +142,7 @@ public static partial class Scenes
 		FillCatalogModesE(c, entries);
 		FillCatalogModesF(c, entries);
 		FillCatalogModesB(c, entries);
+		FillCatalogEscape(c, entries);
 		c.obstacles = entries.ToArray();
 	}
 

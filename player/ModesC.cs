@@ -108,15 +108,81 @@ public static partial class Scenes
 		if (mode == AppModel.Mode.Easter) entries.Add(Entry("easter-block", EasterBlock()));
 	}
 
+	static GameModeController EscapeMode()
+	{
+		var prefab = GameObject.CreatePrefab("GameModeEscape");
+		return SceneKit.Add<GameModeControllerEscape>(prefab, m =>
+		{
+			m.supportedModes = Family(AppModel.Mode.Escape);
+			m.audioModel = ClassicAudio(prefab);
+			m.ballPrefab = BallPrefab();
+		});
+	}
+
+	// Escape's pieces, stacked upward: a start on a floor the ball sticks to, rings of one colour turning round a
+	// gap, each with its colour's switcher in the middle, and a finish just above the last ring
+	static void FillCatalogEscape(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	{
+		if (AppModel.BaseMode(AppModel.ActiveMode) != AppModel.Mode.Escape) return;
+		entries.ForEach(e => e.prefab.GetComponent<LevelItem>().endlessAvailable = false);
+		c.prefabStart = Item<LevelItemStart>("start-escape", 0.5f, s => s.ballOffset = Vector3.zero);
+		Ground(c.prefabStart, -2f, 2f, -0.25f).AddComponent<LevelItemCollider>();
+		c.prefabEnd = Item<LevelItemEnd>("end-escape", 1f, null);
+		var line = SceneKit.Make("finish line", c.prefabEnd.transform);
+		line.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+		var box = line.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(8f, 0.2f);
+		line.AddComponent<TriggerEndGoal>();
+		c.prefabEnd.GetComponent<LevelItemEnd>().finishLine = line.transform;
+		entries.Add(Entry("start-escape", c.prefabStart));
+		entries.Add(Entry("end-escape", c.prefabEnd));
+		foreach (var color in gameColors)
+			entries.Add(Entry("ring-" + color.ToString().ToLower(), EscapeRing(color)));
+	}
+
+	// a ring round the way up (radius 0.7) of twelve parts less the three at its bottom, turning once in 3.5 s;
+	// the ball sticks to its parts, inside or on top, and jumps through its gap; a star just over its top
+	static GameObject EscapeRing(ColorModel.Preset color)
+	{
+		string name = "ring-" + color.ToString().ToLower();
+		var go = Item<LevelItemEscape>(name, 3f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; li.kind = EscapeModeObstacleKind.Outside; });
+		var ring = SceneKit.Make("ring", go.transform);
+		SceneKit.Add<AnimAutoSpin>(ring, a => a.spinSpeed = new Vector3(0f, 0f, -360f / 3.5f));
+		for (int k = 0; k < 12; k++)
+		{
+			if (k >= 8 && k <= 10) continue;
+			float at = k * 30f * Mathf.Deg2Rad;
+			var part = SceneKit.Make(color + " " + k, ring.transform);
+			part.layer = (int)LayerModel.Presets.Obstacles;
+			part.transform.localPosition = new Vector3(Mathf.Cos(at), Mathf.Sin(at), 0f) * 0.7f;
+			part.transform.localEulerAngles = new Vector3(0f, 0f, k * 30f + 90f);
+			var col = part.AddComponent<BoxCollider2D>();
+			col.size = new Vector2(0.4f, 0.2f);
+			col.isTrigger = true;
+			var sprite = part.AddComponent<SpriteRenderer>();
+			sprite.sprite = SceneKit.BlankSprite(name);
+			SceneKit.Add<ColorObstacle>(part, o => { o.colorType = color; o.sprite = sprite; });
+			SceneKit.Add<LevelItemCollider>(part, l => l.parent = go.GetComponent<LevelItem>());
+		}
+		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
+		sw.transform.SetParent(go.transform, false);
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(0f, 1.3f, 0f);
+		return go;
+	}
+
 	static ObstacleCatalog.Entry Entry(string name, GameObject prefab) => new ObstacleCatalog.Entry { name = name, prefab = prefab };
 
 	// solid ground (no colour, it doesn't kill) from x0 to x1 of its item, its top at y (a ceiling: its bottom at y-0.5)
-	static void Ground(GameObject item, float x0, float x1, float y, string name = "ground")
+	static GameObject Ground(GameObject item, float x0, float x1, float y, string name = "ground")
 	{
 		var g = SceneKit.Make(name, item.transform);
 		g.layer = (int)LayerModel.Presets.Obstacles;
 		g.transform.localPosition = new Vector3((x0 + x1) / 2f, y - 0.25f, 0f);
 		g.AddComponent<BoxCollider2D>().size = new Vector2(x1 - x0, 0.5f);
+		return g;
 	}
 
 	static void Part(GameObject item, ColorModel.Preset color, Vector2 at, Vector2 size)

@@ -9,7 +9,7 @@ public static partial class Scenes
 		Host.Scenes[AppModel.GameSceneForMode(AppModel.Mode.Classic)] = () => BuildGame(AppModel.Mode.Classic);
 		foreach (var mode in new[] { AppModel.Mode.Star, AppModel.Mode.Tower, AppModel.Mode.Dungeon, AppModel.Mode.BlackWhite, AppModel.Mode.Control, AppModel.Mode.Lucky })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
-		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown, AppModel.Mode.Easter }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
+		foreach (var m in new[] { AppModel.Mode.Autumn, AppModel.Mode.Ice, AppModel.Mode.UpDown, AppModel.Mode.Easter, AppModel.Mode.Escape }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);
 		foreach (var mode in new[] { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Ricochet, AppModel.Mode.Rebound })
 			Host.Scenes[AppModel.GameSceneForMode(mode)] = () => BuildGame(mode);
 		foreach (var m in new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup }) Host.Scenes[AppModel.GameSceneForMode(m)] = () => BuildGame(m);

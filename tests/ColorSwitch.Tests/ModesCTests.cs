@@ -1,3 +1,4 @@
+using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
@@ -127,5 +128,73 @@ public class ModesCTests
 
 		Assert.False(brick.activeInHierarchy);
 		Assert.Equal(score + 1, game.game.score);
+	}
+
+	// Escape's rings, lowest first, and how far each has turned: its gap is at its bottom at 0°, at its top at 180°
+	static LevelItemEscape[] Rings() => Object.FindObjectsOfType<LevelItemEscape>().OrderBy(r => r.transform.position.y).ToArray();
+	static float Turn(LevelItemEscape ring) => (ring.transform.Find("ring").eulerAngles.z + 360f) % 360f;
+
+	// once the ball stands still and the ring has turned into the span, one tap
+	static void TapWhen(ColorBall ball, LevelItemEscape ring, float from, float to)
+	{
+		for (int i = 0; i < 300 && !(ball.getState() == ColorBall.BallState.EscapeContact && Turn(ring) > from && Turn(ring) < to); i++)
+			Program.Run("wait 0.02");
+		Program.Run("tap");
+		Program.Run("wait 0.6");
+	}
+
+	[Fact]
+	public void EscapeJumpsIntoEachRingThroughItsGapAndOutOfItsTopToTheEnd()
+	{
+		var game = Play(AppModel.Mode.Escape);
+		var ball = game.gameMode.activeBall;
+		Program.Run("tap");
+		foreach (var ring in Rings())
+		{
+			TapWhen(ball, ring, 10f, 20f);
+			Assert.Equal(ring.endlessForceSwitch, ball.colorType);
+			TapWhen(ball, ring, 185f, 200f);
+		}
+
+		Assert.True(LevelDone(AppModel.Mode.Escape));
+		Assert.Equal(2, game.game.score);
+	}
+
+	[Fact]
+	public void EscapeFirstTapDropsTheBallAJumpIntoTheRingFallsBackAndATapInTheAirJumpsOnLanding()
+	{
+		var game = Play(AppModel.Mode.Escape);
+		var ball = game.gameMode.activeBall;
+		float start = ball.getPosition().y;
+		Program.Run("tap");
+		Program.Run("wait 0.2");
+		Assert.Equal(ColorBall.BallState.EscapeContact, ball.getState());
+		Assert.InRange(ball.getPosition().y, start - 0.1f, start + 0.1f);
+
+		TapWhen(ball, Rings()[0], 150f, 200f);
+		Assert.InRange(ball.getPosition().y, start - 0.1f, start + 0.1f);
+		Program.Run("tap");
+		Program.Run("wait 0.1");
+		for (int i = 0; i < 50 && ball.getPosition().y > start + 0.15f; i++)
+			Program.Run("wait 0.01");
+		Program.Run("tap");
+		Program.Run("wait 0.1");
+
+		Assert.True(ball.getPosition().y > start + 0.3f);
+		Assert.False(game.gameMode.gameDone);
+	}
+
+	[Fact]
+	public void EscapeRingOfAnotherColourEndsTheGame()
+	{
+		var game = Play(AppModel.Mode.Escape);
+		var ball = game.gameMode.activeBall;
+		Program.Run("tap");
+		ball.setColor(ColorModel.Preset.Pink);
+
+		TapWhen(ball, Rings()[0], 150f, 200f);
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.True(ball.getPosition().y < Rings()[0].transform.position.y);
 	}
 }
