@@ -166,7 +166,9 @@ public static partial class Scenes
 	}
 
 	// a star or a switcher: its blank visual, and the trigger the ball collects it by
-	static GameObject Collect(string name, Collectible.Type type, params ColorModel.Preset[] colors)
+	static GameObject Collect(string name, Collectible.Type type, params ColorModel.Preset[] colors) => Collect<Collectible>(name, type, colors, null);
+
+	static GameObject Collect<T>(string name, Collectible.Type type, ColorModel.Preset[] colors, Action<T> wire) where T : Collectible
 	{
 		var go = GameObject.CreatePrefab(name);
 		var col = go.AddComponent<CircleCollider2D>();
@@ -175,7 +177,7 @@ public static partial class Scenes
 		var visual = SceneKit.Make(name + " art", go.transform);
 		var sprite = visual.AddComponent<SpriteRenderer>();
 		sprite.sprite = SceneKit.BlankSprite(name);
-		SceneKit.Add<Collectible>(go, c =>
+		SceneKit.Add<T>(go, c =>
 		{
 			c.spawnName = name;
 			c.size = 2f;
@@ -186,6 +188,7 @@ public static partial class Scenes
 			c.activeParticles = new ParticleSystem[0];
 			c.colorTypes = colors;
 			c.endlessAvailable = false;
+			wire?.Invoke(c);
 		});
 		return go;
 	}

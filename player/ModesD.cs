@@ -25,16 +25,63 @@ public static partial class Scenes
 		{
 			m.supportedModes = Family(mode);
 			m.ballPrefab = BallPrefab();
+			m.ballPrefab.AddComponent<PhoenixBall>();
 			m.paddlePrefab = PaddlePrefab();
 			m.audioModel = audio;
 			m.ballSpeedupSteps = new[] { 2f, 4f };
 			m.paddleWidthGrow = new[] { 2.5f };
 			m.paddleWidthShrink = new[] { 1.2f };
 			m.paddleWidth = 2f;
-			m.randomPowerups = new Collectible.Type[0];
-			m.randomWeights = new float[0];
+			BrickPowerups(m);
 		};
 		return mode == AppModel.Mode.Brick2 ? SceneKit.Add<GameModeControllerBrick2>(prefab, wire) : SceneKit.Add<GameModeControllerBrick>(prefab, wire);
+	}
+
+	// what the mode lets fall from a broken brick: a powerup of each kind, drawn at random, that the paddle catches; the
+	// rocket, bomb and lasers some set off; blank effects
+	static void BrickPowerups(GameModeControllerBrick m)
+	{
+		var kinds = new List<Collectible.Type>();
+		foreach (FieldInfo f in typeof(GameModeControllerBrick).GetFields().Where(f => f.Name.StartsWith("powerupPrefab")))
+		{
+			var kind = (Collectible.Type)Enum.Parse(typeof(Collectible.Type), "BrickPowerup" + f.Name.Substring("powerupPrefab".Length));
+			f.SetValue(m, Powerup(kind));
+			kinds.Add(kind);
+		}
+		m.randomPowerups = kinds.ToArray();
+		m.randomWeights = new float[0];
+		m.rocketPrefab = GameObject.CreatePrefab("rocket");
+		var rocket = m.rocketPrefab.AddComponent<BoxCollider2D>();
+		rocket.size = new Vector2(0.3f, 0.6f);
+		rocket.isTrigger = true;
+		m.rocketPrefab.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+		SceneKit.Add<ObstacleDamageModel>(m.rocketPrefab, d => d.forceKill = true);
+		m.rocketPrefab.AddComponent<ColorRocket>();
+		m.bombPrefab = GameObject.CreatePrefab("bomb");
+		m.bombPrefab.AddComponent<ColorBomb>();
+		GameObject Laser(string name, bool horizontal, bool vertical)
+		{
+			var laser = GameObject.CreatePrefab(name);
+			SceneKit.Add<ColorLaser>(laser, l => { l.horizontal = horizontal; l.vertical = vertical; });
+			return laser;
+		}
+		m.laserCrossPrefab = Laser("laser cross", true, true);
+		m.laserHorizontalPrefab = Laser("laser horizontal", true, false);
+		m.laserVerticalPrefab = Laser("laser vertical", false, true);
+		foreach (FieldInfo f in typeof(GameModeControllerBrick).GetFields().Where(f => f.DeclaringType == typeof(GameModeControllerBrick) && f.FieldType == typeof(GameObject) && f.GetValue(m) == null && f.Name != "modeTutorialPrefab"))
+		{
+			var fx = GameObject.CreatePrefab(f.Name);
+			fx.AddComponent<ParticleSystem>();
+			f.SetValue(m, fx);
+		}
+	}
+
+	// a powerup: it falls slowly and the paddle catches it
+	static GameObject Powerup(Collectible.Type kind)
+	{
+		var go = Collect<CollectiblePowerup>(kind.ToString(), kind, new ColorModel.Preset[0], p => p.collectMode = Collectible.CollectMode.Paddle);
+		go.AddComponent<Rigidbody2D>().gravityScale = 0.3f;
+		return go;
 	}
 
 	static GameModeController RicochetMode()

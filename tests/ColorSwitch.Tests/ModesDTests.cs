@@ -7,12 +7,12 @@ using Xunit;
 public class ModesDTests
 {
 	// Ricochet, a mode of the debug builds, has one hard level
-	static GameModeController Play(AppModel.Mode mode)
+	static GameModeController Play(AppModel.Mode mode, int level = 0)
 	{
 		Host.Reset();
 		AppModel.ActiveMode = mode;
 		AppModel.ActiveDifficulty = mode == AppModel.Mode.Ricochet ? GameModeModel.LevelDifficulty.Hard : GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = 0;
+		AppModel.ActiveLevel = level;
 		Scenes.RegisterAll();
 		Host.LoadNow(AppModel.GameSceneForMode(mode));
 		Host.Frame();
@@ -142,5 +142,23 @@ public class ModesDTests
 		Assert.True(mode.gameDone);
 		Assert.True(mode.activeBall.getPosition().y < mode.activePaddle.mTransform.position.y);
 		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Rebound, GameModeModel.LevelDifficulty.Easy, 0));
+	}
+
+	// level 3: a gold brick over the paddle holds a rocket, the blue brick over it a multiball
+	[Fact]
+	public void APowerupFallsFromItsBrickAndThePaddleCatchingItSetsItOff()
+	{
+		var mode = (GameModeControllerBrick)Play(AppModel.Mode.Brick, 2);
+		var ball = mode.activeBall;
+		var rocketBrick = LevelItemBrick.ActiveBricks.First(b => b.forcePowerup && b.getColorType() == ColorModel.Preset.Gold);
+		ball.setColor(ColorModel.Preset.Gold);
+
+		mode.ballHitBrick(ball, rocketBrick);
+		Program.Run("wait 3");
+		Assert.Equal(2, BricksLeft());
+		Assert.DoesNotContain(LevelItemBrick.ActiveBricks, b => b.getColorType() == ColorModel.Preset.Blue && b.sprite.gameObject.activeSelf);
+
+		Program.Run("wait 1.7");
+		Assert.Equal(3, mode.activeBalls.Count);
 	}
 }

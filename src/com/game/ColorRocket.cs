@@ -1,7 +1,7 @@
 using UnityEngine;
 using Tether;
 
-// A rocket powerup: flies up from where it is launched and explodes on the first brick it meets.
+// A rocket powerup: flies up from where it is launched and explodes on the first brick it meets, doing it its damage.
 public class ColorRocket : MonoBehaviour {
 	public float speed = 12f;
 	public float lifeTime = 3f;
@@ -24,10 +24,12 @@ public class ColorRocket : MonoBehaviour {
 	}
 
 	void OnTriggerEnter2D(Collider2D other) {
-		if (other.GetComponentInParent<LevelItemBrick>() == null) {
+		LevelItemBrick brick = other.GetComponentInParent<LevelItemBrick>();
+		if (brick == null) {
 			return;
 		}
 		if (gameDelegate != null) {
+			gameDelegate.brickDamaged(brick, GetComponent<ObstacleDamageModel>());
 			gameDelegate.rocketExploded(this);
 		}
 		gameObject.Deactivate();
