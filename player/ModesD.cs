@@ -32,48 +32,52 @@ public static partial class Scenes
 			m.paddleWidthGrow = new[] { 2.5f };
 			m.paddleWidthShrink = new[] { 1.2f };
 			m.paddleWidth = 2f;
-			BrickPowerups(m);
+			m.randomPowerups = Powerups(m);
+			m.randomWeights = new float[0];
 		};
 		return mode == AppModel.Mode.Brick2 ? SceneKit.Add<GameModeControllerBrick2>(prefab, wire) : SceneKit.Add<GameModeControllerBrick>(prefab, wire);
 	}
 
-	// what the mode lets fall from a broken brick: a powerup of each kind, drawn at random, that the paddle catches; the
-	// rocket, bomb and lasers some set off; blank effects
-	static void BrickPowerups(GameModeControllerBrick m)
+	// what a paddle mode lets fall from a broken brick: a powerup of each kind it has (they are returned), that the
+	// paddle catches; the rocket, bomb and lasers some set off; blank effects
+	static Collectible.Type[] Powerups(GameModeController m)
 	{
+		var fields = m.GetType().GetFields();
+		void Set(string name, object value) => fields.FirstOrDefault(f => f.Name == name)?.SetValue(m, value);
 		var kinds = new List<Collectible.Type>();
-		foreach (FieldInfo f in typeof(GameModeControllerBrick).GetFields().Where(f => f.Name.StartsWith("powerupPrefab")))
+		foreach (FieldInfo f in fields.Where(f => f.Name.StartsWith("powerupPrefab")))
 		{
 			var kind = (Collectible.Type)Enum.Parse(typeof(Collectible.Type), "BrickPowerup" + f.Name.Substring("powerupPrefab".Length));
 			f.SetValue(m, Powerup(kind));
 			kinds.Add(kind);
 		}
-		m.randomPowerups = kinds.ToArray();
-		m.randomWeights = new float[0];
-		m.rocketPrefab = GameObject.CreatePrefab("rocket");
-		var rocket = m.rocketPrefab.AddComponent<BoxCollider2D>();
-		rocket.size = new Vector2(0.3f, 0.6f);
-		rocket.isTrigger = true;
-		m.rocketPrefab.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-		SceneKit.Add<ObstacleDamageModel>(m.rocketPrefab, d => d.forceKill = true);
-		m.rocketPrefab.AddComponent<ColorRocket>();
-		m.bombPrefab = GameObject.CreatePrefab("bomb");
-		m.bombPrefab.AddComponent<ColorBomb>();
+		var rocket = GameObject.CreatePrefab("rocket");
+		var box = rocket.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(0.3f, 0.6f);
+		box.isTrigger = true;
+		rocket.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+		SceneKit.Add<ObstacleDamageModel>(rocket, d => d.forceKill = true);
+		rocket.AddComponent<ColorRocket>();
+		Set("rocketPrefab", rocket);
+		var bomb = GameObject.CreatePrefab("bomb");
+		bomb.AddComponent<ColorBomb>();
+		Set("bombPrefab", bomb);
 		GameObject Laser(string name, bool horizontal, bool vertical)
 		{
 			var laser = GameObject.CreatePrefab(name);
 			SceneKit.Add<ColorLaser>(laser, l => { l.horizontal = horizontal; l.vertical = vertical; });
 			return laser;
 		}
-		m.laserCrossPrefab = Laser("laser cross", true, true);
-		m.laserHorizontalPrefab = Laser("laser horizontal", true, false);
-		m.laserVerticalPrefab = Laser("laser vertical", false, true);
-		foreach (FieldInfo f in typeof(GameModeControllerBrick).GetFields().Where(f => f.DeclaringType == typeof(GameModeControllerBrick) && f.FieldType == typeof(GameObject) && f.GetValue(m) == null && f.Name != "modeTutorialPrefab"))
+		Set("laserCrossPrefab", Laser("laser cross", true, true));
+		Set("laserHorizontalPrefab", Laser("laser horizontal", true, false));
+		Set("laserVerticalPrefab", Laser("laser vertical", false, true));
+		foreach (string name in new[] { "spikeBallPrefab", "brickContainsPowerupPrefab", "brickContainsRocketPrefab", "brickContainsBombPrefab", "brickBreakPrefab", "powerupLostPrefab", "phoenixEffectPrefab" })
 		{
-			var fx = GameObject.CreatePrefab(f.Name);
+			var fx = GameObject.CreatePrefab(name);
 			fx.AddComponent<ParticleSystem>();
-			f.SetValue(m, fx);
+			Set(name, fx);
 		}
+		return kinds.ToArray();
 	}
 
 	// a powerup: it falls slowly and the paddle catches it
@@ -98,6 +102,7 @@ public static partial class Scenes
 			m.activePaddle = paddle;
 			m.audioModel = audio;
 			m.ballSpeedupSteps = new[] { 2f, 4f };
+			Powerups(m);
 			m.randomPowerups = new Collectible.Type[0];
 			m.randomWeights = new float[0];
 			paddle.gameDelegate = m;
@@ -124,6 +129,7 @@ public static partial class Scenes
 			m.paddleWidth = 2f;
 			m.paddleWidthGrow = new[] { 2.5f };
 			m.paddleWidthShrink = new[] { 1.2f };
+			Powerups(m);
 			m.randomPowerups = new Collectible.Type[0];
 		});
 	}
