@@ -6,18 +6,7 @@ using Xunit;
 
 public class GameTests
 {
-	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0)
-	{
-		Host.Reset();
-		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = level;
-		Scenes.RegisterAll();
-		Host.LoadNow(AppModel.GameSceneForMode(mode));
-		Host.Frame();
-		Host.Frame();
-		return GameControllerColorSwitch.instance;
-	}
+	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0) => GameScene.Play(mode, level);
 
 	static LevelItem FirstBar() =>
 		LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Where(i => i.name.StartsWith("bar")).OrderBy(i => i.transform.position.y).First();

@@ -5,19 +5,7 @@ using Xunit;
 
 public class ModesATests
 {
-	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0)
-	{
-		Host.Reset();
-		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = level;
-		AppModel.ActiveDisplayLevel = level;
-		Scenes.RegisterAll();
-		Host.LoadNow(AppModel.GameSceneForMode(mode));
-		Host.Frame();
-		Host.Frame();
-		return GameControllerColorSwitch.instance;
-	}
+	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0) => GameScene.Play(mode, level);
 
 	static T[] Items<T>(string prefix) where T : Component =>
 		LevelLayoutModel.Instance.GetComponentsInChildren<T>().Where(i => i.name.StartsWith(prefix)).OrderBy(i => i.transform.position.y).ToArray();

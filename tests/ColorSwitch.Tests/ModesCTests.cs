@@ -5,18 +5,7 @@ using Xunit;
 
 public class ModesCTests
 {
-	static GameControllerColorSwitch Play(AppModel.Mode mode)
-	{
-		Host.Reset();
-		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = 0;
-		Scenes.RegisterAll();
-		Host.LoadNow(AppModel.GameSceneForMode(mode));
-		Host.Frame();
-		Host.Frame();
-		return GameControllerColorSwitch.instance;
-	}
+	static GameControllerColorSwitch Play(AppModel.Mode mode) => GameScene.Play(mode);
 
 	static bool LevelDone(AppModel.Mode mode) => ProgressModel.Instance.getLevelDone(mode, GameModeModel.LevelDifficulty.Easy, 0);
 

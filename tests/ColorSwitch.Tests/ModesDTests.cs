@@ -7,17 +7,8 @@ using Xunit;
 public class ModesDTests
 {
 	// Ricochet, a mode of the debug builds, has one hard level
-	static GameModeController Play(AppModel.Mode mode, int level = 0)
-	{
-		Host.Reset();
-		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = mode == AppModel.Mode.Ricochet ? GameModeModel.LevelDifficulty.Hard : GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = level;
-		Scenes.RegisterAll();
-		Host.LoadNow(AppModel.GameSceneForMode(mode));
-		Host.Frame();
-		return GameControllerColorSwitch.instance.gameMode;
-	}
+	static GameModeController Play(AppModel.Mode mode, int level = 0) =>
+		GameScene.Play(mode, level, mode == AppModel.Mode.Ricochet ? GameModeModel.LevelDifficulty.Hard : GameModeModel.LevelDifficulty.Easy, 1).gameMode;
 
 	// a tap under the ball (or aside by offset) moves the paddle there (the first one serves the ball)
 	static void FollowBall(GameModeController mode, int taps, float offset = 0f)

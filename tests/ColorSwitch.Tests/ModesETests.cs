@@ -5,18 +5,7 @@ using Xunit;
 
 public class ModesETests
 {
-	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0)
-	{
-		Host.Reset();
-		AppModel.ActiveMode = mode;
-		AppModel.ActiveDifficulty = GameModeModel.LevelDifficulty.Easy;
-		AppModel.ActiveLevel = level;
-		Scenes.RegisterAll();
-		Host.LoadNow(AppModel.GameSceneForMode(mode));
-		Host.Frame();
-		Host.Frame();
-		return GameControllerColorSwitch.instance;
-	}
+	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0) => GameScene.Play(mode, level);
 
 	static void Taps(int n, float wait = 1.5f)
 	{

@@ -16,3 +16,20 @@ static class TestSetup
 		Environment.SetEnvironmentVariable("COLORSWITCH_DATA", dir);
 	}
 }
+
+// a level of a mode in its game scene as the player builds it, after a fresh start
+static class GameScene
+{
+	public static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0, GameModeModel.LevelDifficulty difficulty = GameModeModel.LevelDifficulty.Easy, int frames = 2)
+	{
+		UnityEngine.Host.Reset();
+		AppModel.ActiveMode = mode;
+		AppModel.ActiveDifficulty = difficulty;
+		AppModel.ActiveLevel = level;
+		AppModel.ActiveDisplayLevel = level;
+		Scenes.RegisterAll();
+		UnityEngine.Host.LoadNow(AppModel.GameSceneForMode(mode));
+		for (int i = 0; i < frames; i++) UnityEngine.Host.Frame();
+		return GameControllerColorSwitch.instance;
+	}
+}
