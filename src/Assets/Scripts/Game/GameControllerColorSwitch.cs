@@ -31,13 +31,6 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	public GameSessionColorSwitch game;
 
 
-	// one set of JSON settings for the game, which the level loader adds its own to
-	static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
-	static GameControllerColorSwitch()
-	{
-		Newtonsoft.Json.JsonConvert.DefaultSettings ??= () => jsonSettings;
-	}
-
 	void OnEnable()
 	{
 		instance = this;

@@ -16,13 +16,6 @@ public class TestControllerColorSwitch : GameController, ITapGameController, ICo
 	public GameModeController gameMode;
 	public GameSessionColorSwitch game;
 
-	// one set of JSON settings for the program, which the level loader adds its own to
-	static TestControllerColorSwitch()
-	{
-		Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
-		Newtonsoft.Json.JsonConvert.DefaultSettings ??= () => jsonSettings;
-	}
-
 	void OnEnable()
 	{
 		instance = this;

@@ -13,23 +13,7 @@ public class LevelItemStartGhost : LevelItemStart, ILevelItemLineDelegate {
 		return this;
 	}
 
-	public float getLineLength() {
-		return path.getLength();
-	}
-
-	public Vector3 getLineAtDistance(float dist) {
-		return getLineAtPercent(dist / getLineLength());
-	}
-
-	public Vector3 getLineDirAtDistance(float dist) {
-		return getLineDirAtPercent(dist / getLineLength());
-	}
-
-	public Vector3 getLineAtPercent(float pct) {
-		return path.GetPoint(pct, true, false);
-	}
-
-	public Vector3 getLineDirAtPercent(float pct) {
-		return (path.GetPoint(pct + 0.01f, true, false) - path.GetPoint(pct - 0.01f, true, false)).normalized;
+	public BezierSpline getPath() {
+		return path;
 	}
 }
