@@ -24,7 +24,7 @@ public static partial class Scenes
 		Action<GameModeControllerBrick> wire = m =>
 		{
 			m.supportedModes = Family(mode);
-			m.ballPrefab = BallPrefab();
+			m.ballPrefab = SlidingBall();
 			m.ballPrefab.AddComponent<PhoenixBall>();
 			m.paddlePrefab = PaddlePrefab();
 			m.audioModel = audio;
@@ -36,6 +36,14 @@ public static partial class Scenes
 			m.randomWeights = new float[0];
 		};
 		return mode == AppModel.Mode.Brick2 ? SceneKit.Add<GameModeControllerBrick2>(prefab, wire) : SceneKit.Add<GameModeControllerBrick>(prefab, wire);
+	}
+
+	// the paddle modes' ball slides and bounces off what it meets as it came
+	static GameObject SlidingBall()
+	{
+		var ball = BallPrefab();
+		ball.GetComponent<CircleCollider2D>().bounciness = 1f;
+		return ball;
 	}
 
 	// what a paddle mode lets fall from a broken brick: a powerup of each kind it has (they are returned), that the
@@ -98,7 +106,7 @@ public static partial class Scenes
 		return SceneKit.Add<GameModeControllerRicochet>(prefab, m =>
 		{
 			m.supportedModes = Family(AppModel.Mode.Ricochet);
-			m.ballPrefab = BallPrefab();
+			m.ballPrefab = SlidingBall();
 			m.activePaddle = paddle;
 			m.audioModel = audio;
 			m.ballSpeedupSteps = new[] { 2f, 4f };
@@ -119,7 +127,7 @@ public static partial class Scenes
 		return SceneKit.Add<GameModeControllerRebound>(prefab, m =>
 		{
 			m.supportedModes = Family(AppModel.Mode.Rebound);
-			m.ballPrefab = BallPrefab();
+			m.ballPrefab = SlidingBall();
 			m.paddlePrefab = PaddlePrefab();
 			m.paddleAIPrefab = ai;
 			m.audioModel = audio;

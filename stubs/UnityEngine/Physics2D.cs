@@ -201,7 +201,8 @@ namespace UnityEngine
 			}
 		}
 
-		// a dynamic body's circle overlapping a solid without a body: out along the solid's normal
+		// a dynamic body's circle overlapping a solid without a body: out along the solid's normal, bouncing as the
+		// bouncier of the two
 		static void Separate(Collider2D mover, Collider2D solid)
 		{
 			var body = mover.attachedRigidbody;
@@ -211,7 +212,7 @@ namespace UnityEngine
 			Vector2 n = Normal(solid, c.center);
 			body.position += n * -d;
 			float into = Vector2.Dot(body.velocity, n);
-			if (into < 0) body.velocity -= n * into * (1 + solid.bounciness);
+			if (into < 0) body.velocity -= n * into * (1 + Math.Max(mover.bounciness, solid.bounciness));
 		}
 
 		static void Notify((Collider2D a, Collider2D b) p, bool enter)

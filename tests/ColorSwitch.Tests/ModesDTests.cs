@@ -60,6 +60,23 @@ public class ModesDTests
 	}
 
 	[Fact]
+	public void ABallHittingABrickFromBelowBouncesBackDownAndBreaksItsColour()
+	{
+		var mode = Play(AppModel.Mode.Brick);
+		var ball = mode.activeBall;
+		var blue = LevelItemBrick.ActiveBricks.First(b => b.getColorType() == ColorModel.Preset.Blue);
+		ball.setColor(ColorModel.Preset.Blue);
+		Program.Run("tap");
+		ball.teleport(blue.transform.position + Vector3.down * 2f);
+		ball.slideTo(Vector3.up);
+
+		Program.Run("wait 0.5");
+
+		Assert.True(ball.mRB.velocity.y < -5f);
+		Assert.False(blue.sprite.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void TheBallPassingThePaddleIsLostAndEndsTheGame()
 	{
 		var mode = Play(AppModel.Mode.Brick2);
@@ -121,7 +138,7 @@ public class ModesDTests
 		var mode = Play(AppModel.Mode.Rebound);
 		var ai = Object.FindObjectOfType<ColorPaddleAI>().GetComponent<ColorPaddle>();
 
-		Program.Run("tap");
+		Program.Run("tap 0 300");
 		Program.Run("wait 0.8");
 		Assert.InRange(ai.mTransform.position.x - mode.activeBall.getPosition().x, -1.5f, 1.5f);
 		for (int i = 0; i < 40 && !mode.gameDone; i++)
@@ -135,7 +152,7 @@ public class ModesDTests
 		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Rebound, GameModeModel.LevelDifficulty.Easy, 0));
 	}
 
-	// level 3: a gold brick over the paddle holds a rocket, the blue brick over it a multiball
+	// level 3: the gold brick over the paddle holds a rocket, the blue brick over it a multiball
 	[Fact]
 	public void APowerupFallsFromItsBrickAndThePaddleCatchingItSetsItOff()
 	{
@@ -143,10 +160,11 @@ public class ModesDTests
 		var ball = mode.activeBall;
 		var rocketBrick = LevelItemBrick.ActiveBricks.First(b => b.forcePowerup && b.getColorType() == ColorModel.Preset.Gold);
 		ball.setColor(ColorModel.Preset.Gold);
+		int bricks = BricksLeft();
 
 		mode.ballHitBrick(ball, rocketBrick);
 		Program.Run("wait 3");
-		Assert.Equal(2, BricksLeft());
+		Assert.Equal(bricks - 2, BricksLeft());
 		Assert.DoesNotContain(LevelItemBrick.ActiveBricks, b => b.getColorType() == ColorModel.Preset.Blue && b.sprite.gameObject.activeSelf);
 
 		Program.Run("wait 1.7");
