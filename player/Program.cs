@@ -10,6 +10,8 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		// the build's environment (Unity's comes with the build): COLORSWITCH_ENV=Development, else Production
+		if (Enum.TryParse(Environment.GetEnvironmentVariable("COLORSWITCH_ENV"), out AppModel.Environment env)) AppModel.ActiveEnv = env;
 		Scenes.RegisterAll();
 		Host.LoadNow(args.Length > 0 ? args[0] : AppModel.HomeScene);
 		Host.Frame();
@@ -102,7 +104,7 @@ public static class Program
 		return true;
 	}
 
-	/// <summary>The active objects of the scene, indented by depth, with the text of each Text and the buttons marked.</summary>
+	/// <summary>The active objects of the scene, indented by depth, with the text of each Text, the buttons marked and the sounds playing.</summary>
 	public static string Show()
 	{
 		var sb = new System.Text.StringBuilder($"[scene {Host.ActiveScene}]\n");
@@ -113,6 +115,7 @@ public static class Program
 			if (t.GetComponent<Button>() is Button b) sb.Append(b.interactable ? " [button]" : " [button, off]");
 			if (t.GetComponent<Text>() is Text txt) sb.Append($" \"{txt.text}\"");
 			if (t.GetComponent<Slider>() is Slider sl) sb.Append($" [{sl.value:0.##} of {sl.maxValue:0.##}]");
+			if (t.GetComponent<AudioSource>() is AudioSource a && a.isPlaying) sb.Append($" [playing {a.clip.name}]");
 			sb.Append('\n');
 			foreach (Transform c in t) Walk(c, depth + 1);
 		}

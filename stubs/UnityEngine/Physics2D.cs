@@ -189,7 +189,8 @@ namespace UnityEngine
 					Collider2D a = cols[i], b = cols[j];
 					var ra = a.attachedRigidbody;
 					var rb = b.attachedRigidbody;
-					if (ra == null && rb == null || ra != null && ra == rb) continue;
+					// a body that is not simulated is out of the physics world
+					if (ra == null && rb == null || ra != null && ra == rb || ra?.simulated == false || rb?.simulated == false) continue;
 					if (Overlap(a, b)) now.Add((a, b));
 				}
 			foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) { touching.Remove(p); Notify(p, false); }

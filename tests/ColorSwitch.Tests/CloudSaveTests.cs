@@ -65,6 +65,41 @@ public class CloudSaveTests
 		Assert.Equal(played + 3, AchieveStats.Instance.getInt(AchieveStatsKey.GamePlayed));
 	}
 
+	[Fact]
+	public void TheStarBalanceSurvivesALevelLoadAndANewRun()
+	{
+		GameScene.Play(AppModel.Mode.ClassicChallenge); // the level loader adds its JSON settings
+		Inventory.Instance.earn(Inventory.Currency.Stars, 7);
+		int stars = Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+
+		typeof(Inventory).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		PlayerPrefs.Reload();
+
+		Assert.Equal(stars, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
+	}
+
+	[Fact]
+	public void TheCloudInventoryMergesIntoAnotherInstallAndStaysInTheCloud()
+	{
+		var services = GameServicesModel.Instance;
+		int stars = Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+		var csd = new CloudSaveData();
+		csd.getMetadata();
+		var inventory = new Inventory.InventorySaveData();
+		inventory.currencies["Stars"] = 40;
+		inventory.items.Add("item from the cloud");
+		csd.addChunk("inventory", inventory);
+		PlatformGameServices.WriteSavedGame(CloudSaveData.save(csd));
+
+		services.trySignIn();
+
+		Assert.Equal(stars + 40, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
+		Assert.True(Inventory.Instance.checkItemOwned("item from the cloud"));
+		var cloud = CloudSaveData.load(PlatformGameServices.ReadSavedGame()).getChunk<Inventory.InventorySaveData>("inventory");
+		Assert.Equal(stars + 40, cloud.currencies["Stars"]);
+		Assert.Contains("item from the cloud", cloud.items);
+	}
+
 	// the home scene's services, as in a new run of the game
 	static PushNotifController startHome()
 	{

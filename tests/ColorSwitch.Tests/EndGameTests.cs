@@ -128,4 +128,41 @@ public class EndGameTests : IDisposable
 		Assert.True(game.summaryView.gameObject.activeSelf);
 		Assert.Equal("COMPLETED", game.summaryView.didWinLabel.text);
 	}
+
+	[Fact]
+	public void OneFallEndsTheGameOnce()
+	{
+		var game = GameScene.Play(AppModel.Mode.Autumn);
+		int played = AchieveStats.Instance.getInt(AchieveStatsKey.GamePlayed);
+		Program.Run("tap");
+		Program.Run("wait 4");
+
+		Assert.True(game.gameMode.gameDone);
+		Assert.Equal(played + 1, AchieveStats.Instance.getInt(AchieveStatsKey.GamePlayed));
+	}
+
+	[Fact]
+	public void NoHitAfterTheGamesEnd()
+	{
+		var game = GameScene.Play(AppModel.Mode.Lava);
+		int deaths = AchieveStats.Instance.getInt(AchieveStatsKey.Die);
+		Program.Run("tap");
+		Program.Run("wait 8");
+
+		Assert.Equal("COMPLETED", game.summaryView.didWinLabel.text);
+		Assert.Equal(deaths, AchieveStats.Instance.getInt(AchieveStatsKey.Die));
+	}
+
+	[Fact]
+	public void NextPlaysTheNextLevelUnderItsDisplayNumber()
+	{
+		int easy = GameModeModel.Instance.getLevelsForGroup(AppModel.Mode.ClassicChallenge, GameModeModel.LevelDifficulty.Easy);
+		var game = GameScene.Play(AppModel.Mode.ClassicChallenge, easy - 1);
+		game.nextLevel();
+		Program.Run("wait 0.1");
+
+		Assert.Equal(GameModeModel.LevelDifficulty.Medium, AppModel.ActiveDifficulty);
+		Assert.Equal(0, AppModel.ActiveLevel);
+		Assert.Equal(easy, AppModel.ActiveDisplayLevel);
+	}
 }

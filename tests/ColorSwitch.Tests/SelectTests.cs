@@ -57,4 +57,33 @@ public class SelectTests
 		Assert.Equal(AppModel.Mode.ClassicEndless, AppModel.ActiveMode);
 		Assert.Equal(AppModel.GameSceneForMode(AppModel.Mode.Classic), Host.ActiveScene);
 	}
+
+	[Fact]
+	public void ADevelopmentBuildOffersTheDebugModesAndPlaysThem()
+	{
+		OpenLevelSelect("CLASSIC");
+		Assert.False(Program.Click("VALENTINES"));
+		try
+		{
+			AppModel.ActiveEnv = AppModel.Environment.Development;
+			SettingsModel.reload();
+			OpenLevelSelect("VALENTINES");
+			Assert.True(Program.Click("Level#1"));
+			Program.Run("wait 1");
+			var game = GameControllerColorSwitch.instance;
+			for (int i = 0; i < 2; i++)
+			{
+				Program.Run("tap");
+				Program.Run("wait 1.5");
+			}
+
+			Assert.IsType<GameModeControllerValentines>(game.gameMode);
+			Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Valentines, GameModeModel.LevelDifficulty.Easy, 0));
+		}
+		finally
+		{
+			AppModel.ActiveEnv = AppModel.Environment.Production;
+			SettingsModel.reload();
+		}
+	}
 }

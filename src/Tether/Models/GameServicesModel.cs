@@ -77,7 +77,7 @@ namespace Tether {
 			PlatformGameServices.DeleteSavedGame();
 		}
 
-		// a cloud save not yet merged on this install is merged in (progress and stats); one newer than this
+		// a cloud save not yet merged on this install is merged in (progress, stats and inventory); one newer than this
 		// install's progress brings its progress in again (its stats were merged here once already). Then the
 		// progress is saved to the cloud, unless the cloud save is already merged here and not newer, and
 		// locally after it, so the local save is not the older.
@@ -90,6 +90,7 @@ namespace Tether {
 				if (metadata.shouldMerge(getSaveId())) {
 					ProgressModel.Instance.mergeFromCloudSave(csd);
 					AchieveStats.Instance.mergeFromCloudSave(csd);
+					Inventory.Instance.mergeFromCloudSave(csd);
 				} else if (metadata.shouldOverwrite(ProgressModel.Instance.getProgressTimestamp())) {
 					ProgressModel.Instance.mergeFromCloudSave(csd);
 				} else {

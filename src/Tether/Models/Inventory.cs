@@ -36,6 +36,8 @@ namespace Tether {
 		}
 
 		InventorySaveData data = new InventorySaveData();
+		// as written, whatever resolver the level loader gives the shared JSON settings (a camel-case one would rename the currencies)
+		static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver() };
 
 		void load() {
 			string json = PlayerPrefs.GetString(prefsKey, "");
@@ -45,11 +47,24 @@ namespace Tether {
 		}
 
 		public void save(bool toCloud) {
-			PlayerPrefs.SetString(prefsKey, Newtonsoft.Json.JsonConvert.SerializeObject(data));
+			PlayerPrefs.SetString(prefsKey, Newtonsoft.Json.JsonConvert.SerializeObject(data, jsonSettings));
 		}
 
 		public void saveToCloud(CloudSaveData csd) {
 			csd.addChunk("inventory", data);
+		}
+
+		// the cloud's items joined to these and its stars added, as the stars earned are merged
+		public void mergeFromCloudSave(CloudSaveData csd) {
+			InventorySaveData cloud = csd.getChunk<InventorySaveData>("inventory");
+			if (cloud == null) return;
+			foreach (var pair in cloud.currencies) {
+				data.currencies[pair.Key] = (data.currencies.TryGetValue(pair.Key, out int value) ? value : 0) + pair.Value;
+			}
+			foreach (string itemID in cloud.items) {
+				if (!data.items.Contains(itemID)) data.items.Add(itemID);
+			}
+			save(false);
 		}
 
 		public int getCurrency(Currency currency) {

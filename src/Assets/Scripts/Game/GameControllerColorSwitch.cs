@@ -254,7 +254,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	#region Game end
 	public override void hitObstacle(ColorBall ball, LevelItem obstacle)
 	{
-		if (gameMode == null || !gameMode.shouldObstacleKill(ball, obstacle))
+		if (gameMode == null || gameMode.gameDone || !gameMode.shouldObstacleKill(ball, obstacle))
 		{
 			return;
 		}
@@ -265,7 +265,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 
 	public override void hitKill(ColorBall ball, GameObject killObject)
 	{
-		if (gameMode == null || !gameMode.shouldKillTriggerDeath(ball, killObject))
+		if (gameMode == null || gameMode.gameDone || !gameMode.shouldKillTriggerDeath(ball, killObject))
 		{
 			return;
 		}
@@ -466,6 +466,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			AppModel.ActiveLevel = 0;
 			AppModel.ActiveDifficulty += 1;
 		}
+		AppModel.ActiveDisplayLevel = GameModeModel.Instance.getDisplayLevel(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		restartGame();
 	}
 	#endregion
