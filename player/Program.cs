@@ -102,7 +102,7 @@ public static class Program
 		return true;
 	}
 
-	/// <summary>The active objects of the scene, indented by depth, with the text of each Text and the buttons marked.</summary>
+	/// <summary>The active objects of the scene, indented by depth, with the text of each Text, the buttons marked and each sprite's colour.</summary>
 	public static string Show()
 	{
 		var sb = new System.Text.StringBuilder($"[scene {Host.ActiveScene}]\n");
@@ -113,6 +113,7 @@ public static class Program
 			if (t.GetComponent<Button>() is Button b) sb.Append(b.interactable ? " [button]" : " [button, off]");
 			if (t.GetComponent<Text>() is Text txt) sb.Append($" \"{txt.text}\"");
 			if (t.GetComponent<Slider>() is Slider sl) sb.Append($" [{sl.value:0.##} of {sl.maxValue:0.##}]");
+			if (t.GetComponent<SpriteRenderer>() is SpriteRenderer sr) sb.Append($" [colour {sr.color.r:0.##} {sr.color.g:0.##} {sr.color.b:0.##}]");
 			sb.Append('\n');
 			foreach (Transform c in t) Walk(c, depth + 1);
 		}

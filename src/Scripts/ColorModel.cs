@@ -26,12 +26,13 @@ public class ColorModel {
 	public class Colors : Tether.Colors { }
 
 	static readonly Preset[] gameColors = { Preset.Blue, Preset.Pink, Preset.Purple, Preset.Gold };
-	static readonly Color[] palette = {
+	// the four game colours are the active scheme's
+	static Color[] palette(SchemeModel.SchemeItem s) => new[] {
 		Colors.white(),
-		Colors.switchBlue(),
-		Colors.switchPink(),
-		Colors.switchPurple(),
-		Colors.switchGold(),
+		s.blueColor,
+		s.pinkColor,
+		s.purpleColor,
+		s.goldColor,
 		Colors.gray(),
 		Colors.black(),
 		Colors.red(),
@@ -66,7 +67,8 @@ public class ColorModel {
 
 	public static Color getUnscrambledColor(Preset type) {
 		int i = (int)type;
-		return i >= 0 && i < palette.Length ? palette[i] : Color.white;
+		Color[] p = palette(SchemeModel.Instance.getActiveScheme());
+		return i >= 0 && i < p.Length ? p[i] : Color.white;
 	}
 
 	Preset scramble(Preset type) {

@@ -37,6 +37,19 @@ public class GameTests
 	}
 
 	[Fact]
+	public void TheActiveSchemeColoursTheBallAndBars()
+	{
+		var pastel = SchemeModel.Instance.getItem("Pastel");
+		SchemeModel.Instance.setActiveScheme(pastel);
+		var game = Play(AppModel.Mode.ClassicEndless);
+		SchemeModel.Instance.setActiveScheme(SchemeModel.Instance.getItem("Classic"));
+
+		var colours = new[] { pastel.blueColor, pastel.pinkColor, pastel.purpleColor, pastel.goldColor };
+		Assert.Contains(game.gameMode.activeBall.sprite.color, colours);
+		Assert.All(FirstBar().GetComponentsInChildren<SpriteRenderer>(), s => Assert.Contains(s.color, colours));
+	}
+
+	[Fact]
 	public void TheRightColourPassesStarsScoreAndSwitchersRecolourTheBall()
 	{
 		var game = Play(AppModel.Mode.ClassicEndless);
