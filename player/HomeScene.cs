@@ -16,6 +16,7 @@ public static partial class Scenes
 		SceneKit.Add<AudioController>(audio, c => c.audioModel = master);
 
 		SceneKit.Add<AnalyticsController>(SceneKit.Make("Analytics"), a => a.autoInit = true);
+		SceneKit.Make("IAP").AddComponent<IAPController>();
 
 		var canvas = SceneKit.Make("Canvas");
 		canvas.AddComponent<Canvas>();
@@ -90,6 +91,7 @@ public static partial class Scenes
 		var achieve = HomeDialog("AchievementsDialog", ui, "ACHIEVEMENTS");
 		SceneKit.Button("CloseAchievements", achieve.transform, () => home.hideAchievements());
 		var iap = HomeDialog("IAPDialog", ui, "REMOVE ADS");
+		IAPButtons(iap.transform, IAPItem.NoAds);
 		SceneKit.Button("CloseIAP", iap.transform, () => iap.hide(true));
 		var feature = HomeDialog("NewFeatureDialog", ui, "NEW MODE!");
 		SceneKit.Button("CloseNewFeature", feature.transform, () => feature.hide(true));
@@ -140,6 +142,13 @@ public static partial class Scenes
 		d.gameObject.AddComponent<CanvasGroup>();
 		SceneKit.Label(name + "Title", d.transform, title);
 		return d;
+	}
+
+	// an IAP dialog's buy button for its product and restore button
+	static void IAPButtons(Transform dialog, IAPItem item)
+	{
+		SceneKit.Button("Buy", dialog, () => IAPController.instance.BuyProduct(item, null, null, null));
+		SceneKit.Button("Restore", dialog, () => IAPController.instance.RestorePurchases(null, null));
 	}
 
 	// a setting's switch: a button and the label of its value

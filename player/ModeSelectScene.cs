@@ -13,6 +13,7 @@ public static partial class Scenes
 	static void BuildModeSelect()
 	{
 		AddAutoTest();
+		SceneKit.Make("IAP").AddComponent<IAPController>();
 		var ui = UiCanvas();
 		var select = SceneKit.Add<GameModeSelectController>(SceneKit.Make("ModeSelect", ui));
 		SceneKit.Label("Title", select.transform, "MODES");
@@ -36,6 +37,7 @@ public static partial class Scenes
 		SceneKit.Button("Watch", unlock.transform, () => unlock.watchVideo());
 		SceneKit.Button("Cancel", unlock.transform, () => unlock.cancel());
 		var iap = HomeDialog("UnlockAllDialog", levels.transform, "UNLOCK ALL LEVELS");
+		IAPButtons(iap.transform, IAPItem.UnlockLevels);
 		SceneKit.Button("CloseUnlockAll", iap.transform, () => iap.hide(true));
 
 		var endlessRows = ModesListed(true).Select(m => EndlessRow("PlayEndless", pool.transform, m, row => GameModeEndlessSelectController.playMode(row.mode))).ToArray();

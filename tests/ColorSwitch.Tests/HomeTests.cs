@@ -31,6 +31,18 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void RemoveAdsPurchaseIsDeclinedAndGrantsNothing()
+	{
+		StartHome();
+		Program.Click("RemoveAds");
+
+		Assert.True(Program.Click("IAPDialog/Buy"));
+
+		Assert.Equal("PaymentDeclined", IAPController.instance.GetFailureInfo());
+		Assert.False(Inventory.Instance.checkItemOwned(IAPItem.NoAds.ToString()));
+	}
+
+	[Fact]
 	public void TheSwitchesSurviveAReloadOfTheModels()
 	{
 		StartHome();
