@@ -108,7 +108,8 @@ namespace UnityEngine
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = 60;
 		public static string version => "1.0";
-		public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+		// a device with a network
+		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		/// <summary>Opens nothing: prints the address.</summary>
 		public static void OpenURL(string url) => Console.WriteLine($"[open url] {url}");
 		public static void Quit() => Console.WriteLine("[quit]");

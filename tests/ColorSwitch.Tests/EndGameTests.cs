@@ -112,8 +112,10 @@ public class EndGameTests : IDisposable
 	}
 
 	[Fact]
-	public void ALevelsEndShowsItsOutroThenTheSummary()
+	public void ALevelsEndShowsItsOutroThenTheSummaryWhichOffersStarsForAVideo()
 	{
+		// no rewarded video in the last games (another test may have watched one)
+		typeof(AdModel).GetField("gamesSinceReward", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 4);
 		var game = Play(AppModel.Mode.ClassicChallenge, 0);
 		for (int i = 0; i < 20 && !game.gameMode.gameDone; i++)
 		{
@@ -127,5 +129,10 @@ public class EndGameTests : IDisposable
 		Program.Run("wait 4");
 		Assert.True(game.summaryView.gameObject.activeSelf);
 		Assert.Equal("COMPLETED", game.summaryView.didWinLabel.text);
+
+		int stars = Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+		Assert.True(Program.Click("EarnStars"));
+		Program.Run("wait 1");
+		Assert.Equal(stars + 30, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
 	}
 }
