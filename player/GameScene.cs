@@ -61,6 +61,7 @@ public static partial class Scenes
 			t.scoreSprites = new Image[0];
 			t.fxParent = hud.transform;
 			t.spriteParent = hud.transform;
+			t.pauseBtn = SceneKit.Button("Pause", hud.transform, null).gameObject;
 		});
 
 		var modePrefab = GameObject.CreatePrefab("GameModeClassic");
