@@ -104,7 +104,7 @@ public static class Program
 		return true;
 	}
 
-	/// <summary>The active objects of the scene, indented by depth, with the text of each Text, the buttons marked and the sounds playing.</summary>
+	/// <summary>The active objects of the scene, indented by depth, with the text of each Text, the buttons marked, each sprite's colour and the sounds playing.</summary>
 	public static string Show()
 	{
 		var sb = new System.Text.StringBuilder($"[scene {Host.ActiveScene}]\n");
@@ -116,6 +116,7 @@ public static class Program
 			if (t.GetComponent<Text>() is Text txt) sb.Append($" \"{txt.text}\"");
 			if (t.GetComponent<Slider>() is Slider sl) sb.Append($" [{sl.value:0.##} of {sl.maxValue:0.##}]");
 			if (t.GetComponent<AudioSource>() is AudioSource a && a.isPlaying) sb.Append($" [playing {a.clip.name}]");
+			if (t.GetComponent<SpriteRenderer>() is SpriteRenderer sr) sb.Append($" [colour {sr.color.r:0.##} {sr.color.g:0.##} {sr.color.b:0.##}]");
 			sb.Append('\n');
 			foreach (Transform c in t) Walk(c, depth + 1);
 		}
