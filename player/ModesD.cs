@@ -34,6 +34,7 @@ public static partial class Scenes
 			m.paddleWidth = 2f;
 			m.randomPowerups = Powerups(m);
 			m.randomWeights = new float[0];
+			m.starSchedule = new[] { new StarScheduleEntry { prefab = Powerup(Collectible.Type.Star) } };
 		};
 		return mode == AppModel.Mode.Brick2 ? SceneKit.Add<GameModeControllerBrick2>(prefab, wire) : SceneKit.Add<GameModeControllerBrick>(prefab, wire);
 	}
@@ -113,6 +114,7 @@ public static partial class Scenes
 			Powerups(m);
 			m.randomPowerups = new Collectible.Type[0];
 			m.randomWeights = new float[0];
+			m.starSchedule = new[] { new StarScheduleEntry { prefab = Powerup(Collectible.Type.Star) } };
 			paddle.gameDelegate = m;
 		});
 	}

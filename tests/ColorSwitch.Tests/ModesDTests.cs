@@ -60,6 +60,20 @@ public class ModesDTests
 	}
 
 	[Fact]
+	public void ABrokenBrickDropsAStarThatThePaddleCatchesForAPoint()
+	{
+		var mode = (GameModeControllerBrick)Play(AppModel.Mode.Brick);
+		var blue = LevelItemBrick.ActiveBricks.First(b => b.getColorType() == ColorModel.Preset.Blue);
+		mode.activeBall.setColor(ColorModel.Preset.Blue);
+
+		mode.ballHitBrick(mode.activeBall, blue);
+		Program.Tap(new Vector2(Camera.main.WorldToScreenPoint(blue.transform.position).x, 300f));
+		Program.Run("wait 3");
+
+		Assert.Equal(1, GameControllerColorSwitch.instance.game.score);
+	}
+
+	[Fact]
 	public void ABallHittingABrickFromBelowBouncesBackDownAndBreaksItsColour()
 	{
 		var mode = Play(AppModel.Mode.Brick);
