@@ -195,7 +195,7 @@ public static partial class Scenes
 		}
 	}
 
-	// a floor of the tower: ground to walk, a hurdle of another colour to jump, and the teleport at its far end
+	// a floor of the tower: ground to walk, a hurdle of another colour to jump, a star past it, and the teleport at its far end
 	static GameObject TowerFloor<T>(string name, ColorModel.Preset color, Action<T> wire) where T : LevelItem
 	{
 		var go = Item<T>(name, 3f, li => { li.endlessForceSwitch = color; wire(li); });
@@ -205,6 +205,9 @@ public static partial class Scenes
 		var hurdle = Array.Find(gameColors, x => x != color);
 		Parts(go.transform, 0.45f, name, (hurdle, 0f));
 		go.transform.Find(hurdle.ToString()).GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.6f);
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(2f, 0.5f, 0f);
 		var teleport = SceneKit.Make("teleport", go.transform);
 		teleport.transform.localPosition = new Vector3(3.6f, 1f, 0f);
 		var box = teleport.AddComponent<BoxCollider2D>();

@@ -141,6 +141,7 @@ public static partial class Scenes
 	}
 
 	// a piece with a bar across its way in four coloured parts, the middle one of its colour, a switcher before it
+	// (and a gravity piece: its pad, and a star past the bar)
 	static GameObject ColourBar<T>(string kind, ColorModel.Preset color, Action<T> wire, float barY = 3f, float switchY = 1.5f) where T : LevelItem
 	{
 		var go = Item<T>(kind + color.ToString().ToLower(), 5f, li => { li.endlessAvailable = true; li.endlessForceSwitch = color; wire?.Invoke(li); });
@@ -152,7 +153,11 @@ public static partial class Scenes
 		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
 		sw.transform.SetParent(go.transform, false);
 		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
-		if (go.GetComponent<LevelItemGravity>() != null) Pad(go);
+		if (go.GetComponent<LevelItemGravity>() == null) return go;
+		Pad(go);
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(0f, 4f, 0f);
 		return go;
 	}
 

@@ -117,13 +117,14 @@ public class ModesATests
 
 		Assert.Equal(new[] { ColorModel.Preset.Blue, ColorModel.Preset.Pink }, colours.Take(2));
 		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Tower, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.Equal(2, game.game.score);
 	}
 
 	[Fact]
 	public void TowerEndlessIsFloorAfterFloorOfItsOwn()
 	{
 		var game = Play(AppModel.Mode.TowerEndless);
-		Assert.All(LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Skip(1), i => Assert.IsType<LevelItemTower>(i));
+		Assert.All(LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Skip(1).Where(i => !(i is Collectible)), i => Assert.IsType<LevelItemTower>(i));
 
 		var colours = WalkTheFloors(game);
 
@@ -184,14 +185,12 @@ public class ModesATests
 
 		Assert.Equal(new[] { ColorModel.Preset.Blue, ColorModel.Preset.Pink }, colours.Take(2));
 		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Dungeon, GameModeModel.LevelDifficulty.Easy, 0));
+		Assert.Equal(2, game.game.score);
 		Assert.True(game.gameMode.activeBall.transform.position.y < start - 5f);
 		Assert.Equal((Vector2)game.gameMode.activeBall.transform.position, (Vector2)overlay.position);
+		Assert.True(overlay.localScale.x > dungeon.minMaxSightRadius.x);
+		Program.Run("wait 3");
 		Assert.Equal(dungeon.minMaxSightRadius.x, overlay.localScale.x);
-
-		var star = Object.Instantiate(Object.FindObjectOfType<ObstacleCatalog>().prefabCollectStar).GetComponent<Collectible>();
-		dungeon.itemCollected(star, game.gameMode.activeBall, null);
-		Host.Frame();
-		Assert.Equal(dungeon.minMaxSightRadius.x + dungeon.starScaleIncrease, overlay.localScale.x);
 	}
 
 	// a touch where the world point x (at the ball's height) shows on screen

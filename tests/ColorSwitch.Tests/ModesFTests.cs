@@ -26,6 +26,7 @@ public class ModesFTests
 		var ball = game.gameMode.activeBall.transform;
 		TapUntil(game, () => false);
 
+		Assert.Equal(2, game.game.score);
 		Assert.True(LevelDone(AppModel.Mode.Gravity));
 		Assert.True(ball.position.x < -7f && Mathf.Abs(ball.position.y - 6f) < 0.1f);
 	}
