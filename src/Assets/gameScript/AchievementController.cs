@@ -86,6 +86,7 @@ public class AchievementController : MonoBehaviour
 				if(line != null)
 				{
 					line.showLifetime(entry.Value);
+					if(line.iconDone.activeSelf) done++;
 					activeRows.Add(lifetimeRow);
 					total++;
 				}
@@ -109,6 +110,7 @@ public class AchievementController : MonoBehaviour
 				if(line != null)
 				{
 					line.showSession(entry.Value);
+					if(line.iconDone.activeSelf) done++;
 					activeRows.Add(sessionRow);
 					total++;
 				}
