@@ -25,6 +25,7 @@ public class EndGameTests : IDisposable
 	static void NewRun()
 	{
 		typeof(ProgressModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(AchieveProgress).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		PlayerPrefs.Reload();
 	}
 
@@ -127,5 +128,21 @@ public class EndGameTests : IDisposable
 		Program.Run("wait 4");
 		Assert.True(game.summaryView.gameObject.activeSelf);
 		Assert.Equal("COMPLETED", game.summaryView.didWinLabel.text);
+	}
+
+	[Fact]
+	public void TheAchievementBannerLeavesOutWhatEarlierGamesEarned()
+	{
+		var game = DieWithContinueOffer();
+		Program.Click("ContinueVideo");
+		Program.Run("tap");
+		Program.Run("wait 3");
+		Assert.True(Program.Click("NoThanks"));
+		Assert.True(game.achievementView.gameObject.activeSelf);
+		while (game.achievementView.gameObject.activeSelf) Program.Run("wait 1");
+
+		game = DieWithContinueOffer();
+		Assert.True(Program.Click("NoThanks"));
+		Assert.False(game.achievementView.gameObject.activeSelf);
 	}
 }

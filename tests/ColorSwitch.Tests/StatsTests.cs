@@ -109,7 +109,9 @@ public class StatsTests
 		CountOneGame();
 		TransitionView.saveIfNeeded();
 
+		// a new run: new stats, and a new achievements model that follows them
 		typeof(AchieveStats).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(AchievementsModel).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
 		Assert.Equal(1, AchieveStats.Instance.getGamesPlayed());
 		Assert.Equal(3, AchieveStats.Instance.getStarsEarned());

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using Tether;
 
@@ -439,12 +440,22 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			timerView.hide();
 		}
 		summaryView.gameObject.Activate();
-		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) =>
+		// the model hands over every achievement earned so far; the banner shows those this game earned
+		List<AchievementsModel.Def> earned = AchievementsModel.Instance.evaluate();
+		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) => StartCoroutine(showAchievement(entry, earned.Contains(entry), onComplete)));
+	}
+
+	// the banner of a new achievement, a few seconds each, one after another
+	IEnumerator showAchievement(AchievementsModel.Def entry, bool isNew, System.Action<bool> onComplete)
+	{
+		if (isNew)
 		{
 			achievementView.updateView(entry);
 			achievementView.gameObject.Activate();
-			onComplete(true);
-		});
+			yield return new WaitForSeconds(3f);
+			achievementView.gameObject.Deactivate();
+		}
+		onComplete(true);
 	}
 
 	// the summary's next: the level after this one
