@@ -1,6 +1,5 @@
 // The achievements panel (AchievementController's list of lifetime and session goals, with its reset dialog),
-// as a dialog any scene's builder can place; it also registers the goal tables Achievements reads.
-using System.IO;
+// as a dialog any scene's builder can place.
 using Tether;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,12 +8,6 @@ public static partial class Scenes
 {
 	public static AlertDialog AchievementsPanel(Transform parent)
 	{
-		foreach (string name in new[] { "achieveSession", "achieveLifetime" })
-		{
-			using var reader = new StreamReader(typeof(Scenes).Assembly.GetManifestResourceStream(name));
-			Resources.Assets[name] = new TextAsset(reader.ReadToEnd());
-		}
-
 		var panel = StatsDialog("AchievementsPanel", parent);
 		var view = SceneKit.Make("Achievements", panel.transform);
 		SceneKit.Button("Close", panel.transform, () => panel.hide());

@@ -1,5 +1,6 @@
-// The scene builders, by scene name, as the Unity project's scenes would lay them out.
+// The scene builders, by scene name, as the Unity project's scenes would lay them out, and the Resources the game reads.
 using System;
+using System.IO;
 using UnityEngine;
 
 public static partial class Scenes
@@ -25,5 +26,11 @@ public static partial class Scenes
 		Host.Scenes[AppModel.StatsScene] = BuildStats;
 		Host.Scenes[LevelEditorScene] = BuildEditor;
 		Host.Scenes[AppModel.PhysicsTestScene] = BuildPhysicsTest;
+		// the goal tables Achievements reads from Resources: the goals panel lists them, a game's end evaluates them
+		foreach (string name in new[] { "achieveSession", "achieveLifetime" })
+		{
+			using var reader = new StreamReader(typeof(Scenes).Assembly.GetManifestResourceStream(name));
+			Resources.Assets[name] = new TextAsset(reader.ReadToEnd());
+		}
 	}
 }

@@ -46,10 +46,10 @@ public class EndGameTests : IDisposable
 	}
 
 	// enough stars for the continue offer, then the ball falls off
-	static GameControllerColorSwitch DieWithContinueOffer()
+	static GameControllerColorSwitch DieWithContinueOffer(int score = 6)
 	{
 		var game = Play(AppModel.Mode.ClassicEndless, 0);
-		game.game.score = 6;
+		game.game.score = score;
 		Program.Run("tap");
 		Program.Run("wait 3");
 		Assert.True(game.continueView.gameObject.activeSelf);
@@ -144,5 +144,21 @@ public class EndGameTests : IDisposable
 		game = DieWithContinueOffer();
 		Assert.True(Program.Click("NoThanks"));
 		Assert.False(game.achievementView.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ASessionGoalIsEarnedAndPaidOnce()
+	{
+		AchieveStats.Instance.deleteAllData();
+		int stars = Inventory.Instance.getCurrency(Inventory.Currency.Stars);
+		DieWithContinueOffer(10);
+		Program.Click("NoThanks");
+		Assert.True(AchieveProgress.Instance.isComplete("101"));
+		// High Scorer's 10 stars, and First Game's 5
+		Assert.Equal(stars + 15, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
+
+		DieWithContinueOffer(10);
+		Program.Click("NoThanks");
+		Assert.Equal(stars + 15, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
 	}
 }

@@ -20,9 +20,11 @@ public class StatsTests
 	static List<Transform> Rows() => At("AchievementsPanel/Achievements/LifetimeList").Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name == "LifetimeRow").ToList();
 	static Transform Row(string title) => Rows().First(r => r.Find("Title").GetComponent<Text>().text == title);
 
-	// what a game counts into the stats, as the game's code counts it
+	// no goal done yet, and what a game counts into the stats, as the game's code counts it
 	static void CountOneGame()
 	{
+		AchieveProgress.Instance.deleteAllData();
+		typeof(AchieveProgress).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		AchieveStats.Instance.deleteAllData();
 		AchieveStats.Instance.increment(AchieveStatsKey.GamePlayed, 1);
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, 3);

@@ -347,7 +347,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		inputStart();
 	}
 
-	// what a played game adds to the stats: games, points, best score, time played
+	// what a played game adds to the stats: games, points, best score, time played; and the goals it reached, done and paid
 	void countGame()
 	{
 		AchieveStats stats = AchieveStats.Instance;
@@ -356,6 +356,15 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		stats.increment(GameModeModel.isEndless(AppModel.ActiveMode) ? AchieveStatsKey.TotalPointsEndless : AchieveStatsKey.TotalPointsChallenge, game.score);
 		stats.setValue(AchieveStatsKey.HighScore, Mathf.Max(stats.getInt(AchieveStatsKey.HighScore), game.score));
 		stats.increment(AchieveStatsKey.TimePlayed, Time.timeSinceLevelLoad);
+		foreach (List<Achievements.Entry> reached in new[] { Achievements.Instance.evaluateSession(game), Achievements.Instance.evaluateLifetime() })
+		{
+			foreach (Achievements.Entry goal in reached ?? new List<Achievements.Entry>())
+			{
+				Debug.LogFormat("Goal reached: {0} ({1} stars)", goal.groupName, goal.earnStars);
+				AchieveProgress.Instance.setComplete(goal.id + "", true);
+				Inventory.Instance.earn(Inventory.Currency.Stars, goal.earnStars);
+			}
+		}
 	}
 
 	void gameLost()
@@ -394,6 +403,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
+		game.solved = true;
 		countGame();
 		AchieveStats.Instance.increment(AchieveStatsKey.LevelCompleted, 1);
 		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
