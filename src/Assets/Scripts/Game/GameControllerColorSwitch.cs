@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using Tether;
 
@@ -346,7 +347,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		inputStart();
 	}
 
-	// what a played game adds to the stats: games, points, best score, time played
+	// what a played game adds to the stats: games, points, best score, time played; and the goals it reached, done and paid
 	void countGame()
 	{
 		AchieveStats stats = AchieveStats.Instance;
@@ -355,6 +356,15 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		stats.increment(GameModeModel.isEndless(AppModel.ActiveMode) ? AchieveStatsKey.TotalPointsEndless : AchieveStatsKey.TotalPointsChallenge, game.score);
 		stats.setValue(AchieveStatsKey.HighScore, Mathf.Max(stats.getInt(AchieveStatsKey.HighScore), game.score));
 		stats.increment(AchieveStatsKey.TimePlayed, Time.timeSinceLevelLoad);
+		foreach (List<Achievements.Entry> reached in new[] { Achievements.Instance.evaluateSession(game), Achievements.Instance.evaluateLifetime() })
+		{
+			foreach (Achievements.Entry goal in reached ?? new List<Achievements.Entry>())
+			{
+				Debug.LogFormat("Goal reached: {0} ({1} stars)", goal.groupName, goal.earnStars);
+				AchieveProgress.Instance.setComplete(goal.id + "", true);
+				Inventory.Instance.earn(Inventory.Currency.Stars, goal.earnStars);
+			}
+		}
 	}
 
 	void gameLost()
@@ -393,6 +403,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		play(audioModel != null ? gameMode.getModeFinishSound(audioModel.gameDoneComplete) : null);
 		ProgressModel.Instance.setLevelDone(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
 		ProgressModel.Instance.save();
+		game.solved = true;
 		countGame();
 		AchieveStats.Instance.increment(AchieveStatsKey.LevelCompleted, 1);
 		AppSession.Instance.levelWon(AppModel.ActiveDifficulty == GameModeModel.LevelDifficulty.Hard);
@@ -439,12 +450,22 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			timerView.hide();
 		}
 		summaryView.gameObject.Activate();
-		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) =>
+		// the model hands over every achievement earned so far; the banner shows those this game earned
+		List<AchievementsModel.Def> earned = AchievementsModel.Instance.evaluate();
+		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) => StartCoroutine(showAchievement(entry, earned.Contains(entry), onComplete)));
+	}
+
+	// the banner of a new achievement, a few seconds each, one after another
+	IEnumerator showAchievement(AchievementsModel.Def entry, bool isNew, System.Action<bool> onComplete)
+	{
+		if (isNew)
 		{
 			achievementView.updateView(entry);
 			achievementView.gameObject.Activate();
-			onComplete(true);
-		});
+			yield return new WaitForSeconds(3f);
+			achievementView.gameObject.Deactivate();
+		}
+		onComplete(true);
 	}
 
 	// the summary's next: the level after this one
