@@ -267,7 +267,7 @@ public static partial class Scenes
 	}
 
 	// a floor and a ceiling; on the floor a block of another colour, under the ceiling one of the piece's colour:
-	// the ball gets by on the ceiling
+	// the ball gets by on the ceiling, to a star just past it
 	static GameObject UpDownWall(ColorModel.Preset color)
 	{
 		string name = "updown-" + color.ToString().ToLower();
@@ -276,6 +276,9 @@ public static partial class Scenes
 		Ground(go, 0f, 6f, 3f, "ceiling");
 		Part(go, gameColors.First(c => c != color), new Vector2(3f, 0f), new Vector2(0.3f, 1f));
 		Part(go, color, new Vector2(3f, 2f), new Vector2(0.3f, 1f));
+		var star = Collect("star", Collectible.Type.Star);
+		star.transform.SetParent(go.transform, false);
+		star.transform.localPosition = new Vector3(3.5f, 2f, 0f);
 		return go;
 	}
 }

@@ -90,6 +90,17 @@ public class ModesCTests
 	}
 
 	[Fact]
+	public void UpDownEndlessBallStartsInItsStartPiecesColourAndGetsPastTheFirstWallToItsStar()
+	{
+		var game = Play(AppModel.Mode.UpDownEndless);
+		Program.Run("tap");
+		Program.Run("wait 3");
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.Equal(1, game.game.score);
+	}
+
+	[Fact]
 	public void EasterWalksAndJumpsItsWayToTheEnd()
 	{
 		var game = Play(AppModel.Mode.Easter);

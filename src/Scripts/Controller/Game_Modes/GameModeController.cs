@@ -247,7 +247,6 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	public virtual void reset()
 	{
 		gameDone = false;
-		startColor = ColorModel.Preset.None;
 		// a freshly spawned level needs no reset, only one played before
 		if (gameStarted && LevelLayoutModel.Instance != null)
 		{
