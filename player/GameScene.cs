@@ -49,6 +49,8 @@ public static partial class Scenes
 
 		var ui = SceneKit.Make("Smart Canvas");
 		ui.tag = "UI Parent";
+		ui.AddComponent<RectTransform>();
+		ui.AddComponent<SmartCanvas>();
 		var hud = SceneKit.Make("HUD", ui.transform);
 		var scoreParent = SceneKit.Make("Score", hud.transform);
 		var scoreLabel = SceneKit.Label("Stars", scoreParent.transform, "0");

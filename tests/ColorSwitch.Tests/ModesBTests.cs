@@ -145,6 +145,14 @@ public class ModesBTests
 	}
 
 	[Fact]
+	public void PhoenixMeterIsOnTheGameCanvas()
+	{
+		GameScene.Play(AppModel.Mode.Phoenix);
+
+		Assert.Equal("Smart Canvas", Object.FindObjectOfType<GameTimerViewPhoenix>().transform.parent?.name);
+	}
+
+	[Fact]
 	public void PhoenixThrowsFireballsOverTheMiddleOnceTheBallClimbs()
 	{
 		var game = Play(AppModel.Mode.Phoenix);
