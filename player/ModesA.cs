@@ -64,6 +64,7 @@ public static partial class Scenes
 			m.supportedModes = Family(AppModel.Mode.BlackWhite);
 			m.ballPrefab = BallPrefab();
 			m.audioModel = audio;
+			m.endlessStartColor = ColorModel.Preset.Blue; // the colour of the first bar, whose switcher is hidden
 		});
 	}
 
@@ -136,13 +137,13 @@ public static partial class Scenes
 			art.sprite = SceneKit.BlankSprite("start-bw");
 			s.sprites = new[] { art };
 		}));
-		add(Collect("switch-bw", Collectible.Type.ColorSwitch, ColorModel.Preset.Blue, ColorModel.Preset.Gold));
 		var bw = Item<LevelItemBlackWhite>("bw-bar", 3f, li =>
 		{
 			li.endlessForceSwitch = ColorModel.Preset.Blue;
 			li.flipColorsBySpawnLocation = true;
 		});
 		Parts(bw.transform, 1.5f, "bw-bar", (ColorModel.Preset.Gold, -3f), (ColorModel.Preset.Gold, -1.5f), (ColorModel.Preset.Blue, 0f), (ColorModel.Preset.Gold, 1.5f));
+		Hold(bw, Collect("switch-bw", Collectible.Type.ColorSwitch, ColorModel.Preset.Blue, ColorModel.Preset.Gold), 0.5f);
 		add(bw);
 
 		// Tower and Dungeon: a start that puts the ball on the first floor, and floors of each colour
@@ -157,17 +158,6 @@ public static partial class Scenes
 				t.ballHeightTransferLimit = 0.4f;
 			}));
 		}
-		// a Tower scene's endless is its floors from its own start (each mode's Unity scene has a catalog of its own)
-		if (AppModel.BaseMode(AppModel.ActiveMode) == AppModel.Mode.Tower)
-		{
-			foreach (var e in entries)
-			{
-				var li = e.prefab.GetComponent<LevelItem>();
-				if (li != null) li.endlessAvailable = e.name.StartsWith("tower-floor");
-			}
-			c.prefabStart = towerStart;
-		}
-
 		// Lucky: its start (the ball's speed), bars whose way through is at the left, a leaf and the clover
 		add(Item<LevelItemStartLucky>("start-lucky", 4f, s => s.ballSpeed = 4f));
 		foreach (var color in gameColors)
@@ -181,18 +171,41 @@ public static partial class Scenes
 		add(Collect("leaf", Collectible.Type.KeyPiece));
 		add(Clover());
 
-		// Control: a bar whose parts grow and shrink only while the player taps
+		// Control: a bar that moves only while the player taps, a part's width a tap, two parts right and back again:
+		// its colour is in the ball's way after an odd number of taps; its switcher below it, a star above
 		foreach (var color in gameColors)
 		{
 			string name = "control-bar-" + color.ToString().ToLower();
 			var go = Item<LevelItemControl>(name, 3f, li => li.endlessForceSwitch = color);
 			var mover = SceneKit.Make("mover", go.transform);
-			mover.transform.localPosition = new Vector3(0f, 1.5f, 0f);
-			SceneKit.Add<ObstacleAnimScale>(mover, a => { a.animMin = new Vector3(0.5f, 1f, 1f); a.animMax = Vector3.one; });
+			SceneKit.Add<ObstacleAnimMove>(mover, a => { a.animMin = new Vector3(0f, 1.5f, 0f); a.animMax = new Vector3(3f, 1.5f, 0f); a.startingOffset = 0f; a.cycleTimeEasy = a.cycleTimeMed = a.cycleTimeHard = Vector2.one; });
 			var others = Array.FindAll(gameColors, x => x != color);
-			Parts(mover.transform, 0f, name, (others[0], -3f), (others[1], -1.5f), (color, 0f), (others[2], 1.5f));
+			Parts(mover.transform, 0f, name, (others[0], -3f), (color, -1.5f), (others[1], 0f), (others[2], 1.5f));
+			Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), 0.5f);
+			Hold(go, Collect("star", Collectible.Type.Star), 2.5f);
 			add(go);
 		}
+
+		// a Tower, BlackWhite or Control scene's endless is its own pieces, Tower's from its own start (each mode's Unity scene has a catalog of its own)
+		var own = AppModel.BaseMode(AppModel.ActiveMode) switch { AppModel.Mode.Tower => "tower-floor", AppModel.Mode.BlackWhite => "bw-bar", AppModel.Mode.Control => "control-bar", _ => null };
+		if (own != null)
+		{
+			foreach (var e in entries)
+			{
+				var li = e.prefab.GetComponent<LevelItem>();
+				if (li != null) li.endlessAvailable = e.name.StartsWith(own);
+			}
+			if (own == "tower-floor") c.prefabStart = towerStart;
+			// BlackWhite's has no one-colour switchers: the layout then draws its one bar again and again
+			if (own == "bw-bar") c.prefabSwitchBlue = c.prefabSwitchGold = null;
+		}
+	}
+
+	// a collectible a piece carries, at height y in it
+	static void Hold(GameObject piece, GameObject collectible, float y)
+	{
+		collectible.transform.SetParent(piece.transform, false);
+		collectible.transform.localPosition = new Vector3(0f, y, 0f);
 	}
 
 	// a floor of the tower: ground to walk, a hurdle of another colour to jump, and the teleport at its far end

@@ -75,21 +75,36 @@ public class ModesATests
 	{
 		var game = Play(AppModel.Mode.Control);
 		var ball = game.gameMode.activeBall;
-		var mover = LevelLayoutModel.Instance.GetComponentsInChildren<ObstacleAnimScale>()[0].transform;
-		var still = mover.localScale;
+		var mover = LevelLayoutModel.Instance.GetComponentsInChildren<ObstacleAnimMove>()[0].transform;
+		var still = mover.localPosition;
 
 		Program.Run("wait 1");
-		Assert.Equal(still, mover.localScale);
+		Assert.Equal(still, mover.localPosition);
 
 		Program.Run("tap");
 		Program.Run("wait 1");
-		var moved = mover.localScale;
+		var moved = mover.localPosition;
 		Assert.NotEqual(still, moved);
 		float y = ball.transform.position.y;
 		Program.Run("wait 0.5");
-		Assert.Equal(moved, mover.localScale);
+		Assert.Equal(moved, mover.localPosition);
 		Assert.True(ball.transform.position.y > y + 1f);
 		Assert.False(game.gameMode.gameDone);
+	}
+
+	[Fact]
+	public void ControlBarsMeetTheBallInItsColourAfterTheFirstTapAndNotAfterAnother()
+	{
+		var game = Play(AppModel.Mode.Control);
+		Taps(game, 2, 0.5f);
+		Program.Run("wait 3");
+		Assert.True(game.gameMode.gameDone);
+		Assert.False(ProgressModel.Instance.getLevelDone(AppModel.Mode.Control, GameModeModel.LevelDifficulty.Easy, 0));
+
+		game = Play(AppModel.Mode.Control);
+		Taps(game, 1);
+		Program.Run("wait 4");
+		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.Control, GameModeModel.LevelDifficulty.Easy, 0));
 	}
 
 	// walks the floors, jumping each hurdle; the colours the ball takes on the way

@@ -46,6 +46,20 @@ public class ModesBTests
 		Assert.Equal(4f, bat.velocity.magnitude, 3);
 	}
 
+	[Fact]
+	public void HalloweenEndlessBarsCarryTheirColoursSwitcherTheBallTakesOnItsWayToTheStars()
+	{
+		var game = GameScene.Play(AppModel.Mode.HalloweenEndless);
+		var ball = game.gameMode.activeBall;
+		var first = ball.colorType;
+
+		Taps(game, 10);
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.NotEqual(first, ball.colorType);
+		Assert.True(game.game.score > 1);
+	}
+
 	[Theory]
 	[InlineData(FireAngle.Left, 1, 0)]
 	[InlineData(FireAngle.Top, 0, -1)]
