@@ -12,6 +12,8 @@ public static partial class Scenes
 
 	static void BuildEditor()
 	{
+		// the editor's mode (LevelEditorController.targetMode), before its catalog is made, as a game scene's is
+		AppModel.ActiveMode = AppModel.Mode.ClassicChallenge;
 		var (camera, gameCamera, input, catalog) = EditorBasics();
 		SceneKit.Add<ModeLevelCatalog>(SceneKit.Make("Classic Levels"), c =>
 		{

@@ -143,7 +143,8 @@ public static partial class Scenes
 			li.flipColorsBySpawnLocation = true;
 		});
 		Parts(bw.transform, 1.5f, "bw-bar", (ColorModel.Preset.Gold, -3f), (ColorModel.Preset.Gold, -1.5f), (ColorModel.Preset.Blue, 0f), (ColorModel.Preset.Gold, 1.5f));
-		Hold(bw, Collect("switch-bw", Collectible.Type.ColorSwitch, ColorModel.Preset.Blue, ColorModel.Preset.Gold), 0.5f);
+		Hold(bw, Collect("switch-bw", Collectible.Type.ColorSwitch, ColorModel.Preset.Blue, ColorModel.Preset.Gold), new Vector3(0f, 0.5f, 0f));
+		Hold(bw, Collect("star", Collectible.Type.Star), new Vector3(0f, 2.5f, 0f));
 		add(bw);
 
 		// Tower and Dungeon: a start that puts the ball on the first floor, and floors of each colour
@@ -181,8 +182,8 @@ public static partial class Scenes
 			SceneKit.Add<ObstacleAnimMove>(mover, a => { a.animMin = new Vector3(0f, 1.5f, 0f); a.animMax = new Vector3(3f, 1.5f, 0f); a.startingOffset = 0f; a.cycleTimeEasy = a.cycleTimeMed = a.cycleTimeHard = Vector2.one; });
 			var others = Array.FindAll(gameColors, x => x != color);
 			Parts(mover.transform, 0f, name, (others[0], -3f), (color, -1.5f), (others[1], 0f), (others[2], 1.5f));
-			Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), 0.5f);
-			Hold(go, Collect("star", Collectible.Type.Star), 2.5f);
+			Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), new Vector3(0f, 0.5f, 0f));
+			Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 2.5f, 0f));
 			add(go);
 		}
 
@@ -201,11 +202,11 @@ public static partial class Scenes
 		}
 	}
 
-	// a collectible a piece carries, at height y in it
-	static void Hold(GameObject piece, GameObject collectible, float y)
+	// a collectible a piece carries, at that place in it
+	static void Hold(GameObject piece, GameObject collectible, Vector3 at)
 	{
 		collectible.transform.SetParent(piece.transform, false);
-		collectible.transform.localPosition = new Vector3(0f, y, 0f);
+		collectible.transform.localPosition = at;
 	}
 
 	// a floor of the tower: ground to walk, a hurdle of another colour to jump, a star past it, and the teleport at its far end
@@ -218,9 +219,7 @@ public static partial class Scenes
 		var hurdle = Array.Find(gameColors, x => x != color);
 		Parts(go.transform, 0.45f, name, (hurdle, 0f));
 		go.transform.Find(hurdle.ToString()).GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.6f);
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(2f, 0.5f, 0f);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(2f, 0.5f, 0f));
 		var teleport = SceneKit.Make("teleport", go.transform);
 		teleport.transform.localPosition = new Vector3(3.6f, 1f, 0f);
 		var box = teleport.AddComponent<BoxCollider2D>();

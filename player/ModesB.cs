@@ -17,7 +17,7 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "start-phoenix", prefab = Item<LevelItemStartPhoenix>("start-phoenix", 4f, s => s.fireballsToPhoenix = 2) });
 		// a Halloween scene's bars carry their colour's switcher below them (its layout places none)
 		if (AppModel.BaseMode(AppModel.ActiveMode) == AppModel.Mode.Halloween)
-			foreach (var color in gameColors) Hold(entries.Find(e => e.name == "bar-" + color.ToString().ToLower()).prefab, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), -1.2f);
+			foreach (var color in gameColors) Hold(entries.Find(e => e.name == "bar-" + color.ToString().ToLower()).prefab, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), new Vector3(0f, -1.2f, 0f));
 	}
 
 	// the mode's prefab, its ball, and the modes it plays (itself and its endless twin)

@@ -276,9 +276,7 @@ public static partial class Scenes
 		Ground(go, 0f, 6f, 3f, "ceiling");
 		Part(go, gameColors.First(c => c != color), new Vector2(3f, 0f), new Vector2(0.3f, 1f));
 		Part(go, color, new Vector2(3f, 2f), new Vector2(0.3f, 1f));
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(3.5f, 2f, 0f);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(3.5f, 2f, 0f));
 		return go;
 	}
 }

@@ -155,9 +155,7 @@ public static partial class Scenes
 		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
 		if (go.GetComponent<LevelItemGravity>() == null) return go;
 		Pad(go);
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(0f, 4f, 0f);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 4f, 0f));
 		return go;
 	}
 

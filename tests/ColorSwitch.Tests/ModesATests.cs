@@ -51,7 +51,7 @@ public class ModesATests
 	}
 
 	[Fact]
-	public void BlackWhiteSwapsItsColoursEveryOtherBarTheBackgroundFollowsTheBallAndStarsDontScore()
+	public void BlackWhiteSwapsItsColoursEveryOtherBarTheBackgroundFollowsTheBallAndItsStarsScore()
 	{
 		var game = Play(AppModel.Mode.BlackWhite);
 		var bars = Items<LevelItemBlackWhite>("bw-bar");
@@ -67,7 +67,7 @@ public class ModesATests
 		Assert.Equal(ColorModel.getColor(ColorModel.Preset.Gold), cam.backgroundColor);
 		Taps(game, 20);
 		Assert.True(ProgressModel.Instance.getLevelDone(AppModel.Mode.BlackWhite, GameModeModel.LevelDifficulty.Easy, 0));
-		Assert.Equal(0, game.game.score);
+		Assert.Equal(4, game.game.score);
 	}
 
 	[Fact]

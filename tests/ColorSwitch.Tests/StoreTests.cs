@@ -37,9 +37,9 @@ public class StoreTests
 	[Fact]
 	public void TooFewStarsIsRefused()
 	{
+		Inventory.Instance.buyItem(new Inventory.InventoryItem { itemID = "spent", cost = Stars }, Inventory.Currency.Stars, "test", false); // fewer stars than the ball costs
 		OpenStore();
 		int before = Stars;
-		Assert.True(before < 500);
 
 		Program.Click("ball_planet/Buy");
 

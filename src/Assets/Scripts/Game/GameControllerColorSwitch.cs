@@ -205,29 +205,27 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		{
 			return;
 		}
-		// the mode sees the item as it was collected (an override type or item is cleared on consuming)
+		// the mode sees the item as it was collected (an override type or item is cleared on consuming);
+		// false: the mode plays the item's effects itself (BlackWhite's stars, Launch's bonus stars and silent switchers)
 		bool standard = gameMode.collectItem(game, item, withBall, withPaddle);
 		item.consumeItem();
-		if (standard)
+		switch (item.type)
 		{
-			switch (item.type)
+		case Collectible.Type.Star:
+			collectStar(item, gameMode.getCollectibleCount(item), !standard);
+			break;
+		case Collectible.Type.ColorSwitch:
+			if (withBall != null)
 			{
-			case Collectible.Type.Star:
-				collectStar(item, gameMode.getCollectibleCount(item), false);
-				break;
-			case Collectible.Type.ColorSwitch:
-				if (withBall != null)
-				{
-					switchBallColor(item, withBall);
-				}
-				break;
+				switchBallColor(item, withBall, standard);
 			}
+			break;
 		}
 		gameMode.itemCollected(item, withBall, withPaddle);
 	}
 
 	// the switcher gives the colour the obstacles ahead need, or another of its colours
-	void switchBallColor(Collectible item, ColorBall ball)
+	void switchBallColor(Collectible item, ColorBall ball, bool withSound)
 	{
 		ColorModel.Preset kind = LevelLayoutModel.Instance.getNextColor(item);
 		if (kind == ColorModel.Preset.None)
@@ -235,7 +233,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			kind = ColorModel.Preset.Random;
 		}
 		ball.switchColor(ColorModel.instance.getRandomType(kind, item.colorTypes, ball.colorType));
-		play(audioModel != null ? audioModel.collectSwitch : null);
+		play(audioModel != null && withSound ? audioModel.collectSwitch : null);
 		ballSwitchedColor(ball);
 	}
 
@@ -244,7 +242,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		game.score += count;
 		AchieveStats.Instance.increment(AchieveStatsKey.StarsEarned, count);
 		Inventory.Instance.earn(Inventory.Currency.Stars, Inventory.Instance.starMultiplier(count));
-		play(audioModel != null ? audioModel.collectStar : null);
+		// a star the mode collects has its own sound
+		play(audioModel != null && !fromMode ? audioModel.collectStar : null);
 		if (timerView != null)
 		{
 			timerView.setScore(game.score, true);
