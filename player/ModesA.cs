@@ -179,7 +179,7 @@ public static partial class Scenes
 			string name = "control-bar-" + color.ToString().ToLower();
 			var go = Item<LevelItemControl>(name, 3f, li => li.endlessForceSwitch = color);
 			var mover = SceneKit.Make("mover", go.transform);
-			SceneKit.Add<ObstacleAnimMove>(mover, a => { a.animMin = new Vector3(0f, 1.5f, 0f); a.animMax = new Vector3(3f, 1.5f, 0f); a.startingOffset = 0f; a.cycleTimeEasy = a.cycleTimeMed = a.cycleTimeHard = Vector2.one; });
+			SceneKit.Add<ObstacleAnimMove>(mover, a => { a.animMin = new Vector3(0f, 1.5f, 0f); a.animMax = new Vector3(3f, 1.5f, 0f); a.startingOffset = 0f; a.cycleTimeEasy = a.cycleTimeMed = a.cycleTimeHard = Vector2.one; a.obstacleTargets = new ObstacleAnimBase[0]; a.animatorTargets = new Animator[0]; });
 			var others = Array.FindAll(gameColors, x => x != color);
 			Parts(mover.transform, 0f, name, (others[0], -3f), (color, -1.5f), (others[1], 0f), (others[2], 1.5f));
 			Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), new Vector3(0f, 0.5f, 0f));
