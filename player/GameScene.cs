@@ -152,7 +152,7 @@ public static partial class Scenes
 	static GameObject Item<T>(string name, float size, Action<T> wire) where T : LevelItem
 	{
 		var go = GameObject.CreatePrefab(name);
-		SceneKit.Add<T>(go, li => { li.spawnName = name; li.size = size; wire?.Invoke(li); });
+		SceneKit.Add<T>(go, li => { li.spawnName = name; li.size = size; li.isSafe = li is LevelItemStart; wire?.Invoke(li); });
 		return go;
 	}
 
@@ -168,7 +168,7 @@ public static partial class Scenes
 		return go;
 	}
 
-	// a star or a switcher: its blank visual, and the trigger the ball collects it by
+	// a star or a switcher: its blank visual, and the trigger the ball collects it by; a switcher, like a start, is safe (a continue sets the ball down at it)
 	static GameObject Collect(string name, Collectible.Type type, params ColorModel.Preset[] colors) => Collect<Collectible>(name, type, colors, null);
 
 	static GameObject Collect<T>(string name, Collectible.Type type, ColorModel.Preset[] colors, Action<T> wire) where T : Collectible
@@ -185,6 +185,7 @@ public static partial class Scenes
 			c.spawnName = name;
 			c.size = 2f;
 			c.type = type;
+			c.isSafe = type == Collectible.Type.ColorSwitch;
 			c.item = visual;
 			c.sprite = sprite;
 			c.sprites = new[] { sprite };

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Tether;
 using UnityEngine;
@@ -97,6 +98,38 @@ public class EndGameTests : IDisposable
 	}
 
 	[Fact]
+	public void AContinueSetsTheBallDownAtTheLastSwitcherAndPlayGoesOnPastTheBarItHit()
+	{
+		var game = Play(AppModel.Mode.ClassicEndless, 0);
+		game.game.score = 6;
+		Inventory.Instance.earn(Inventory.Currency.Stars, game.continueCost);
+		var ball = game.gameMode.activeBall;
+		// through the first bar and its switcher, then back down into the bar in the new colour
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Program.Run("wait 1.5");
+		Assert.True(game.continueView.gameObject.activeSelf);
+		var colour = ball.colorType;
+		float hitBar = LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Where(i => i.name.StartsWith("bar-")).Min(i => i.transform.position.y);
+
+		Assert.True(Program.Click("ContinueStars"));
+		Program.Run("wait 0.1");
+		Assert.Equal(colour, ball.colorType);
+		Assert.True(ball.transform.position.y > hitBar + 1f);
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.True(ball.transform.position.y > hitBar + 7f);
+	}
+
+	[Fact]
 	public void AContinueWithTooFewStarsIsRefusedAndTheOfferStays()
 	{
 		var game = DieWithContinueOffer();
@@ -175,8 +208,65 @@ public class EndGameTests : IDisposable
 	}
 
 	[Fact]
+	public void NextSkipsAGroupWithoutLevelsAndStartsNoneAfterTheModesLast()
+	{
+		try
+		{
+			AppModel.ActiveEnv = AppModel.Environment.Development;
+			SettingsModel.reload();
+			// Paper: 19 easy levels, no medium ones, 7 hard ones
+			var game = GameScene.Play(AppModel.Mode.Paper);
+			AppModel.ActiveLevel = 18;
+			game.nextLevel();
+			Assert.Equal(GameModeModel.LevelDifficulty.Hard, AppModel.ActiveDifficulty);
+			Assert.Equal(0, AppModel.ActiveLevel);
+			Assert.Equal(19, AppModel.ActiveDisplayLevel);
+
+			AppModel.ActiveLevel = 6;
+			game.nextLevel();
+			Program.Run("wait 1");
+			Assert.Equal(AppModel.HomeScene, Host.ActiveScene);
+		}
+		finally
+		{
+			AppModel.ActiveEnv = AppModel.Environment.Production;
+			SettingsModel.reload();
+		}
+	}
+
+	[Fact]
+	public void ABannerLeftUpIsShownByNoLaterSummary()
+	{
+		AchieveStats.Instance.deleteAllData();
+		var game = GameScene.Play(AppModel.Mode.ClassicChallenge);
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Program.Run("wait 2");
+		Assert.True(Program.Click("ContinueVideo"));
+		// the level won: FIRST WIN shows, I GOT THIS waits behind it
+		for (int i = 0; i < 60 && !game.achievementView.gameObject.activeSelf; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.3");
+		}
+		Assert.Equal("FIRST WIN", game.achievementView.title.text);
+
+		game = DieWithContinueOffer();
+		Assert.True(Program.Click("NoThanks"));
+		for (int i = 0; i < 8; i++)
+		{
+			Assert.False(game.achievementView.gameObject.activeSelf);
+			Program.Run("wait 1");
+		}
+	}
+
+	[Fact]
 	public void TheAchievementBannerLeavesOutWhatEarlierGamesEarned()
 	{
+		AchieveStats.Instance.deleteAllData();
 		var game = DieWithContinueOffer();
 		Program.Click("ContinueVideo");
 		Program.Run("tap");

@@ -21,6 +21,7 @@ public class StoreTests
 	{
 		Inventory.Instance.earn(Inventory.Currency.Stars, 150);
 		int before = Stars;
+		int spent = AchieveStats.Instance.getStarsSpent();
 		OpenStore();
 		Assert.DoesNotContain(AchievementsModel.Instance.evaluate(), d => d.id == "ball_buy_1");
 
@@ -28,6 +29,7 @@ public class StoreTests
 		Program.Click("ConfirmDialog/Yes");
 
 		Assert.Equal(before - 100, Stars);
+		Assert.Equal(spent + 100, AchieveStats.Instance.getStarsSpent());
 		Assert.True(Inventory.Instance.checkItemOwned("ball_eye"));
 		Assert.Equal("ball_eye", CustomBallModel.Instance.getActiveBall().itemID);
 		Assert.Equal(Stars.ToString(), GameObject.Find("Stars").GetComponent<Text>().text);

@@ -105,6 +105,9 @@ namespace Tether {
 				return false;
 			}
 			data.currencies[currency.ToString()] = getCurrency(currency) - item.cost;
+			if (currency == Currency.Stars) {
+				AchieveStats.Instance.increment(AchieveStatsKey.StarsSpent, item.cost);
+			}
 			if (keepItem && !data.items.Contains(item.itemID)) {
 				data.items.Add(item.itemID);
 			}

@@ -30,6 +30,8 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 
 	public GameModeController gameMode;
 	public GameSessionColorSwitch game;
+	// the achievements earned before this game and not yet presented
+	List<AchievementsModel.Def> earnedBefore;
 
 
 	void OnEnable()
@@ -49,6 +51,7 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 	{
 		setupAudio();
 		game = new GameSessionColorSwitch();
+		earnedBefore = AchievementsModel.Instance.evaluate();
 		// ready for a continue by video
 		AdModel.Instance.loadRewardVideo();
 
@@ -449,9 +452,10 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 			timerView.hide();
 		}
 		summaryView.gameObject.Activate();
-		// the model hands over every achievement earned so far; the banner shows those this game earned
+		// the model hands over every achievement earned so far (and what an earlier summary left queued); the banner shows each this game earned, once
 		List<AchievementsModel.Def> earned = AchievementsModel.Instance.evaluate();
-		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) => StartCoroutine(showAchievement(entry, earned.Contains(entry), onComplete)));
+		earned.RemoveAll(earnedBefore.Contains);
+		AchievementsModel.Instance.presentNewAchievements((entry, onComplete) => StartCoroutine(showAchievement(entry, earned.Remove(entry), onComplete)));
 	}
 
 	// the banner of a new achievement, a few seconds each, one after another
@@ -478,15 +482,19 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		TransitionView.LoadScene(AppModel.GameSceneForMode(AppModel.ActiveMode));
 	}
 
+	// the mode's next level counted over its groups; after its last, back out of the game
 	public override void nextLevel()
 	{
-		AppModel.ActiveLevel += 1;
-		if (AppModel.ActiveLevel >= GameModeModel.Instance.getLevelsForGroup(AppModel.ActiveMode, AppModel.ActiveDifficulty))
+		int next = GameModeModel.Instance.getDisplayLevel(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel) + 1;
+		GameModeModel.LevelDifficulty tier = GameModeModel.Instance.getTierLevel(AppModel.ActiveMode, next, out int level);
+		if (tier == GameModeModel.LevelDifficulty.BeyondLast)
 		{
-			AppModel.ActiveLevel = 0;
-			AppModel.ActiveDifficulty += 1;
+			exitGame(true);
+			return;
 		}
-		AppModel.ActiveDisplayLevel = GameModeModel.Instance.getDisplayLevel(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel);
+		AppModel.ActiveDifficulty = tier;
+		AppModel.ActiveLevel = level;
+		AppModel.ActiveDisplayLevel = next;
 		restartGame();
 	}
 	#endregion
