@@ -36,6 +36,8 @@ public static partial class Scenes
 			c.catalogs = new[] { catalog };
 			c.allLevelCatalogs = new[] { levels };
 			c.mCam = gameCamera;
+			// a sideways level runs to the right: a continue looks back along it for a safe piece
+			if (sidewaysModes.Contains(mode)) c.layoutDir = Vector3.right;
 		});
 
 		SceneKit.Add<FX>(SceneKit.Make("FX"), f => { f.starsPrefab = GameObject.CreatePrefab("stars fx"); f.levelDonePrefab = GameObject.CreatePrefab("level done fx"); f.starPoofPrefab = GameObject.CreatePrefab("star poof fx"); });

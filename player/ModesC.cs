@@ -96,6 +96,9 @@ public static partial class Scenes
 		c.prefabEnd = SideEnd();
 		entries.Add(new ObstacleCatalog.Entry { name = "start-side", prefab = c.prefabStart });
 		entries.Add(new ObstacleCatalog.Entry { name = "end-side", prefab = c.prefabEnd });
+		// on ground, an endless switcher takes no room: the layout sets it at the next wall, as the levels' switchers (Autumn flies, its switchers are pieces)
+		if (mode != AppModel.Mode.Autumn)
+			foreach (var sw in new[] { c.prefabSwitch4, c.prefabSwitchBlue, c.prefabSwitchPink, c.prefabSwitchPurple, c.prefabSwitchGold }) sw.GetComponent<Collectible>().size = 0f;
 		foreach (var color in gameColors)
 		{
 			string name = color.ToString().ToLower();

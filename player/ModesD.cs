@@ -141,6 +141,7 @@ public static partial class Scenes
 			m.paddleWidthShrink = new[] { 1.2f };
 			Powerups(m);
 			m.randomPowerups = new Collectible.Type[0];
+			m.starSchedule = new[] { new StarScheduleEntry { prefab = Powerup(Collectible.Type.Star) } };
 		});
 	}
 

@@ -118,11 +118,11 @@ public static partial class Scenes
 		{
 			c.prefabStart = Item<LevelItemStartSummer>("start-summer", 4f, null);
 			entries.Add(Entry("start-summer", c.prefabStart));
-			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null)));
+			OceanBars(entries, 3f, 1.5f, 4f);
 			entries.Add(Entry("current-right", Current()));
 		}
 		if (mode == AppModel.Mode.DeepOcean)
-			foreach (var color in gameColors) entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, null, 1.5f, 3.5f)));
+			OceanBars(entries, 1.5f, 3.5f, 0.5f);
 		if (mode == AppModel.Mode.Ghost)
 		{
 			c.prefabStart = Item<LevelItemStartGhost>("start-ghost", 4f, s => { s.path = LinePath(s.gameObject, Vector3.up * 4f); s.ballOffset = Vector3.up * 2f; });
@@ -157,6 +157,18 @@ public static partial class Scenes
 		Pad(go);
 		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 4f, 0f));
 		return go;
+	}
+
+	// the levels' ocean pieces, and their endless twins, which hold a star past their bar
+	static void OceanBars(List<ObstacleCatalog.Entry> entries, float barY, float switchY, float starY)
+	{
+		foreach (var color in gameColors)
+		{
+			entries.Add(Entry("ocean-" + color.ToString().ToLower(), ColourBar<LevelItemOcean>("ocean-", color, li => li.endlessAvailable = false, barY, switchY)));
+			var twin = ColourBar<LevelItemOcean>("ocean-star-", color, null, barY, switchY);
+			Hold(twin, Collect("star", Collectible.Type.Star), new Vector3(0f, starY, 0f));
+			entries.Add(Entry(twin.name, twin));
+		}
 	}
 
 	// a line piece's path from its base: one Bezier curve (a straight one through `to` when given one point)

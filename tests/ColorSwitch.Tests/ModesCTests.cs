@@ -101,6 +101,27 @@ public class ModesCTests
 	}
 
 	[Fact]
+	public void UpDownEndlessFlippedInRhythmPassesWallAfterWallAndEndsWhenItStops()
+	{
+		var game = Play(AppModel.Mode.UpDownEndless);
+		var ball = game.gameMode.activeBall.transform;
+		Program.Run("tap");
+		Program.Run("wait 0.4");
+		// a flip every three units: on the ceiling at each wall's block, on the floor at each switcher
+		for (int i = 0; i < 8; i++)
+		{
+			Program.Run("tap");
+			Program.Run("wait 0.95");
+		}
+		Assert.False(game.gameMode.gameDone);
+		Assert.True(game.game.score >= 3);
+		Assert.InRange(ball.position.y, -1f, 3f);
+
+		Program.Run("wait 4");
+		Assert.True(game.gameMode.gameDone);
+	}
+
+	[Fact]
 	public void EasterWalksAndJumpsItsWayToTheEnd()
 	{
 		var game = Play(AppModel.Mode.Easter);

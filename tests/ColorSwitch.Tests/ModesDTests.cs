@@ -74,6 +74,23 @@ public class ModesDTests
 	}
 
 	[Fact]
+	public void AStarStillFallingWhenTheLastBrickBreaksCountsForTheLevel()
+	{
+		var mode = (GameModeControllerBrick)Play(AppModel.Mode.Brick2);
+		var bricks = LevelItemBrick.ActiveBricks.Where(b => !b.isBoundary).ToArray();
+		mode.activeBall.setColor(bricks[0].getColorType());
+		mode.ballHitBrick(mode.activeBall, bricks[0]);
+		Host.Frame();
+		// its star falls; the last brick breaks before the star reaches the paddle
+		mode.activeBall.setColor(bricks[1].getColorType());
+		mode.ballHitBrick(mode.activeBall, bricks[1]);
+		Program.Run("wait 0.1");
+
+		Assert.True(mode.gameDone);
+		Assert.Equal(1, GameControllerColorSwitch.instance.game.score);
+	}
+
+	[Fact]
 	public void ABallHittingABrickFromBelowBouncesBackDownAndBreaksItsColour()
 	{
 		var mode = Play(AppModel.Mode.Brick);

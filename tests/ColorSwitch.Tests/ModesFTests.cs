@@ -138,6 +138,17 @@ public class ModesFTests
 	}
 
 	[Fact]
+	public void SummerEndlessPiecesHoldAStarPastTheirBar()
+	{
+		var game = Play(AppModel.Mode.SummerEndless);
+
+		KickUntil(game, () => game.game.score > 0);
+
+		Assert.False(game.gameMode.gameDone);
+		Assert.True(game.game.score > 0);
+	}
+
+	[Fact]
 	public void SummerACurrentCarriesTheBallSidewaysOnlyWhileItIsInIt()
 	{
 		var game = Play(AppModel.Mode.Summer);

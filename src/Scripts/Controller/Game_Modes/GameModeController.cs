@@ -513,9 +513,10 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	#endregion
 
 	#region Items
+	// once the game is done, only what a won level's end collects (a paddle mode's stars still falling)
 	public virtual bool canCollectItem(GameSessionColorSwitch game, Collectible item, ColorBall withBall, ColorPaddle withPaddle)
 	{
-		return !gameDone && item.isAvailable();
+		return (!gameDone || game.solved) && item.isAvailable();
 	}
 
 	// the mode's own part of a collect; false stops the standard part
