@@ -226,6 +226,13 @@ public class EndGameTests : IDisposable
 			game.nextLevel();
 			Program.Run("wait 1");
 			Assert.Equal(AppModel.HomeScene, Host.ActiveScene);
+
+			// Star's last hard level: its secret group stays shut without a key
+			game = GameScene.Play(AppModel.Mode.Star, 19, GameModeModel.LevelDifficulty.Hard);
+			Assert.False(GameModeModel.Instance.AreSecretsUnlocked(AppModel.Mode.Star));
+			game.nextLevel();
+			Program.Run("wait 1");
+			Assert.Equal(AppModel.HomeScene, Host.ActiveScene);
 		}
 		finally
 		{

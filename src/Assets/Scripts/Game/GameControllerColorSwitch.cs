@@ -482,12 +482,12 @@ public class GameControllerColorSwitch : GameController, ITapGameController, IDr
 		TransitionView.LoadScene(AppModel.GameSceneForMode(AppModel.ActiveMode));
 	}
 
-	// the mode's next level counted over its groups; after its last, back out of the game
+	// the mode's next level counted over its groups; after its last (or at its shut secret group), back out of the game
 	public override void nextLevel()
 	{
 		int next = GameModeModel.Instance.getDisplayLevel(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel) + 1;
 		GameModeModel.LevelDifficulty tier = GameModeModel.Instance.getTierLevel(AppModel.ActiveMode, next, out int level);
-		if (tier == GameModeModel.LevelDifficulty.BeyondLast)
+		if (tier == GameModeModel.LevelDifficulty.BeyondLast || (tier == GameModeModel.LevelDifficulty.Secret && !GameModeModel.Instance.AreSecretsUnlocked(AppModel.ActiveMode)))
 		{
 			exitGame(true);
 			return;
