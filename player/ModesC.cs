@@ -168,11 +168,8 @@ public static partial class Scenes
 			SceneKit.Add<ColorObstacle>(part, o => { o.colorType = color; o.sprite = sprite; });
 			SceneKit.Add<LevelItemCollider>(part, l => l.parent = go.GetComponent<LevelItem>());
 		}
-		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
-		sw.transform.SetParent(go.transform, false);
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(0f, 1.3f, 0f);
+		Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), Vector3.zero);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 1.3f, 0f));
 		return go;
 	}
 
@@ -236,9 +233,7 @@ public static partial class Scenes
 		Part(go, others[0], new Vector2(2f, low + 3.5f), new Vector2(0.3f, 2f));
 		Part(go, others[1], new Vector2(2f, low - 2f), new Vector2(0.3f, 3f));
 		Part(go, others[2], new Vector2(2f, low + 6f), new Vector2(0.3f, 3f));
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(2.5f, low + 1.25f, 0f);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(2.5f, low + 1.25f, 0f));
 		return go;
 	}
 

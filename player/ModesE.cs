@@ -170,9 +170,7 @@ public static partial class Scenes
 	{
 		var go = Item<LevelItem>("lava-step", 1.2f, li => li.endlessAvailable = true);
 		LavaBrick(ColorModel.Preset.None).transform.SetParent(go.transform, false);
-		var star = Collect("star", Collectible.Type.Star);
-		star.transform.SetParent(go.transform, false);
-		star.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 0.8f, 0f));
 		return go;
 	}
 

@@ -150,9 +150,7 @@ public static partial class Scenes
 		Part(go, others[1], new Vector2(-1.5f, barY), new Vector2(1.5f, 0.3f));
 		Part(go, color, new Vector2(0f, barY), new Vector2(1.5f, 0.3f));
 		Part(go, others[2], new Vector2(1.5f, barY), new Vector2(1.5f, 0.3f));
-		var sw = Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color);
-		sw.transform.SetParent(go.transform, false);
-		sw.transform.localPosition = new Vector3(0f, switchY, 0f);
+		Hold(go, Collect("switch-" + color.ToString().ToLower(), Collectible.Type.ColorSwitch, color), new Vector3(0f, switchY, 0f));
 		if (go.GetComponent<LevelItemGravity>() == null) return go;
 		Pad(go);
 		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(0f, 4f, 0f));
