@@ -231,7 +231,7 @@ public static partial class Scenes
 		var others = gameColors.Where(c => c != color).ToArray();
 		Part(go, color, new Vector2(2f, low + 1.25f), new Vector2(0.3f, 2.5f));
 		Part(go, others[0], new Vector2(2f, low + 3.5f), new Vector2(0.3f, 2f));
-		Part(go, others[1], new Vector2(2f, low - 2f), new Vector2(0.3f, 3f));
+		Part(go, others[1], new Vector2(2f, ground ? low - 2f : low - 1.5f), new Vector2(0.3f, 3f));
 		Part(go, others[2], new Vector2(2f, low + 6f), new Vector2(0.3f, 3f));
 		Hold(go, Collect("star", Collectible.Type.Star), new Vector3(2.5f, low + 1.25f, 0f));
 		return go;
