@@ -18,7 +18,8 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
-			if (!Run(line.Trim())) break;
+			try { if (!Run(line.Trim())) break; }
+			catch (FormatException e) { Console.WriteLine($"bad command: {line.Trim()} ({e.Message})"); }
 		}
 		return 0;
 	}

@@ -31,6 +31,21 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void TheStartReportsACommandWithABadNumberAndReadsOn()
+	{
+		Host.Reset();
+		var stdout = System.Console.Out;
+		var output = new System.IO.StringWriter();
+		System.Console.SetIn(new System.IO.StringReader("wait soon\nshow\nquit\n"));
+		System.Console.SetOut(output);
+		try { Program.Main(new string[0]); }
+		finally { System.Console.SetOut(stdout); }
+
+		Assert.Contains("bad command: wait soon", output.ToString());
+		Assert.Contains("[scene Home]", output.ToString());
+	}
+
+	[Fact]
 	public void RemoveAdsPurchaseIsDeclinedAndGrantsNothing()
 	{
 		StartHome();
