@@ -16,9 +16,11 @@ public class LevelLayoutLoader {
 			if (_instance == null) {
 				_instance = new LevelLayoutLoader();
 
-				JsonConvert.DefaultSettings().ContractResolver = new CamelCasePropertyNamesContractResolver();
-				JsonConvert.DefaultSettings().NullValueHandling = NullValueHandling.Ignore;
-				JsonConvert.DefaultSettings().Converters.Add(new Newtonsoft.Json.Converters.NullableVectorConverter());
+				JsonSerializerSettings settings = JsonConvert.DefaultSettings != null ? JsonConvert.DefaultSettings() : new JsonSerializerSettings();
+				settings.ContractResolver = new CamelCasePropertyNamesContractResolver();
+				settings.NullValueHandling = NullValueHandling.Ignore;
+				settings.Converters.Add(new Newtonsoft.Json.Converters.NullableVectorConverter());
+				JsonConvert.DefaultSettings = () => settings;
 			}
 
 			return _instance;
