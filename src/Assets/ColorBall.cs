@@ -1201,7 +1201,7 @@ public class ColorBall : MonoBehaviour, IManagedFixedUpdate
 	{
 		// If we are forced to chain another moveTo callback, the initial
 		// endState remains in effect.
-		BallState useEndState = state;
+		BallState useEndState = moveEndState;
 		if (state != BallState.MovingToPoint) {
 			useEndState = endState;
 		}
