@@ -58,6 +58,7 @@ public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager {
 	/// <param name="newDel">New layout delegate</param>
 	public void setExternalLayoutDelegate(LevelLayoutDelegate newDel) {
 		layout = newDel;
+		lastLayoutStyle = layoutStyle;
 
 		// Activate this layout by calling reflow... 
 		// this prevents having to press a button twice before getting the right layout.
