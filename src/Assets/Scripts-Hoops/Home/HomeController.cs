@@ -92,7 +92,7 @@ IManagedUpdate {
 
         disableDebugFeatures();
 
-        if (AppModel.ActiveEnv != AppModel.Env.Production) {
+        if (AppModel.ActiveEnv == AppModel.Env.Production) {
             DebugConsoleView.kill();
             debugConsole.Deactivate();
             debugConsole = null;
