@@ -29,6 +29,9 @@ namespace Tether {
       if (File.Exists(filename)) {
         File.Delete(filename);
       }
+      if (completedIDs != null) {
+        completedIDs.Clear();
+      }
     }
 
     private void load()
