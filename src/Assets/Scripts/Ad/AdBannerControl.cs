@@ -75,6 +75,7 @@ namespace Tether {
       hide();
       MoPubAndroid.DestroyBanner(activeAdUnit);
       activeAdUnit = string.Empty;
+      isLoaded = false;
     }
 
     public override void refresh() { 
