@@ -47,6 +47,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 	private bool allowBackOnce;
 	private System.Collections.Generic.List<Transform> secondaryTargets = new System.Collections.Generic.List<Transform>();
 	private float shakeTime;
+	private Vector3 shakeOffset;
 	private float targetAngle;
 	private float angle;
 	private float angleVelocity;
@@ -266,7 +267,7 @@ public class ColorSwitchCamera : MonoBehaviour {
 			}
 			target = (target + others / secondaryTargets.Count) * 0.5f;
 		}
-		Vector3 pos = transform.position;
+		Vector3 pos = transform.position - shakeOffset;
 		switch (trackingStyle) {
 		case TrackingStyle.Up:
 		case TrackingStyle.Absolute:
@@ -311,11 +312,12 @@ public class ColorSwitchCamera : MonoBehaviour {
 			}
 			break;
 		}
+		shakeOffset = Vector3.zero;
 		if (shakeTime > 0f) {
 			shakeTime -= Time.deltaTime;
-			pos += (Vector3)(Random.insideUnitCircle * shakeSize);
+			shakeOffset = (Vector3)(Random.insideUnitCircle * shakeSize);
 		}
-		transform.position = pos;
+		transform.position = pos + shakeOffset;
 		if (angle != targetAngle) {
 			angle = Mathf.SmoothDamp(angle, angle + Mathf.DeltaAngle(angle, targetAngle), ref angleVelocity, smoothTimeAng);
 			transform.eulerAngles = new Vector3(0f, 0f, angle);
