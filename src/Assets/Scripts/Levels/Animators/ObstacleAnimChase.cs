@@ -268,14 +268,15 @@ public class ObstacleAnimChase : ObstacleAnimBase {
 		}
 		else {
 			pos.z = 0;
-			var toGoal = ( pos - controlTransform.position );
+			var ct = controlTransform != null ? controlTransform : transform;
+			var toGoal = ( pos - ct.position );
 			var dist = toGoal.magnitude;
 			if( dist < frameSpeed ) {
-				controlTransform.position = pos;
+				ct.position = pos;
 				return true;
 			}
 			else {
-				controlTransform.position = controlTransform.position + toGoal.normalized * frameSpeed;
+				ct.position = ct.position + toGoal.normalized * frameSpeed;
 				return false;
 			}
 		}
