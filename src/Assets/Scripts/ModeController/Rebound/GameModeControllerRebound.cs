@@ -1502,6 +1502,8 @@ public class GameModeControllerRebound : GameModeController, ICollideGameDelegat
 
     void customizeBallRespawn ()
     {
+        if (ballRespawnEffect == null)
+            return;
         ballRespawnEffect.transform.position = getBallStartPosition();
         if (playerStarter)
         {
