@@ -278,6 +278,7 @@ public class ManagedUpdateController : MonoBehaviour
         if (Instance.updateActive)
         {
             Instance.updateListRemoved = true;
+            Instance.updateBehaviorsToAdd.Remove(ifc);
             Instance.updateBehaviorsToRemove.Add(ifc);
         }
         else
@@ -314,6 +315,7 @@ public class ManagedUpdateController : MonoBehaviour
         if (Instance.fixedUpdateActive)
         {
             Instance.fixedUpdateListRemoved = true;
+            Instance.fixedUpdateBehaviorstoAdd.Remove(ifc);
             Instance.fixedUpdateBehaviorstoRemove.Add(ifc);
         }
         else
@@ -350,6 +352,7 @@ public class ManagedUpdateController : MonoBehaviour
         if (Instance.lateUpdateActive)
         {
             Instance.lateUpdateListRemoved = true;
+            Instance.lateUpdateBehaviorsToAdd.Remove(ifc);
             Instance.lateUpdateBehaviorsToRemove.Add(ifc);
         }
         else
