@@ -343,8 +343,14 @@ public class GameModeControllerSummer : GameModeController, IGravityGameDelegate
 
 	private void setDefaultCurrent()
 	{
-		this.slideDir = this.startItemSummer.slideDirection;
-		this.slideSpeed = this.startItemSummer.slideSpeed;
+		if (this.startItemSummer != null) {
+			this.slideDir = this.startItemSummer.slideDirection;
+			this.slideSpeed = this.startItemSummer.slideSpeed;
+		}
+		else {
+			this.slideDir = Vector2.right;
+			this.slideSpeed = 0.0f;
+		}
 		this.activeFlow = null;
 
 		if (this.activeBall != null) {
