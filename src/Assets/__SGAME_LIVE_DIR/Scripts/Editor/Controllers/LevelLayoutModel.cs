@@ -113,6 +113,7 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
             ObstacleCatalog obs = cloned.GetComponent<ObstacleCatalog>();
             temp[newCount++] = obs;
         }
+        System.Array.Resize(ref temp, newCount);
         catalogs = temp;
     }
 
