@@ -425,6 +425,8 @@ public class GameTimerView : MonoBehaviour, IManagedUpdate {
 			stopCollecting();
 		}
 
-		this.score.text = Formatter.commaSep(Mathf.RoundToInt(this.displayScore));
+		if (!SettingsModel.Instance.screenshotMode) {
+			assignSpriteScore(Mathf.RoundToInt(this.displayScore));
+		}
 	}
 }
