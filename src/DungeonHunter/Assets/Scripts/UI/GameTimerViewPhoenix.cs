@@ -35,6 +35,13 @@ public class GameTimerViewPhoenix : MonoBehaviour {
 
 	private float sliderPos = 0f;		// (from 0 to 1)
 
+	private bool defaultLayoutSaved = false;
+	private float defaultSliderHeightMax;
+	private Vector3 defaultIconPosMin;
+	private Vector2 defaultPip1AnchorMin;
+	private Vector2 defaultPip1AnchorMax;
+	private Vector2 defaultOuterSize;
+
 	public float animTimeRaise = 0.5f;
 	public float animTimeLower = 0.2f;
 
@@ -42,6 +49,15 @@ public class GameTimerViewPhoenix : MonoBehaviour {
 	public Anim.Modes animModeLower = Tether.Anim.Modes.EaseIn;
 
 	public void configureSteps (int newSteps) {
+		if (!this.defaultLayoutSaved) {
+			this.defaultSliderHeightMax = this.sliderHeightMax;
+			this.defaultIconPosMin = this.iconPosMin;
+			this.defaultPip1AnchorMin = this.pip1.anchorMin;
+			this.defaultPip1AnchorMax = this.pip1.anchorMax;
+			this.defaultOuterSize = outerParent.sizeDelta;
+			this.defaultLayoutSaved = true;
+		}
+
 		if (newSteps <= 1) {
 			this.pip1.gameObject.Deactivate();
 			this.pip2.gameObject.Deactivate();
@@ -59,7 +75,17 @@ public class GameTimerViewPhoenix : MonoBehaviour {
 			this.sliderHeightMax = this.sliderHeightMax_2Ball;
 			this.iconPosMin = this.iconPosMin_2Ball;
 			outerParent.sizeDelta = new Vector2(stepWidth.y, stepHeight.y);
-		} // else don't change the layout because it's set up to go to 3
+		} else {	// restore the default layout, which is set up to go to 3
+			this.pip1.gameObject.Activate();
+			this.pip2.gameObject.Activate();
+
+			this.pip1.anchorMin = this.defaultPip1AnchorMin;
+			this.pip1.anchorMax = this.defaultPip1AnchorMax;
+
+			this.sliderHeightMax = this.defaultSliderHeightMax;
+			this.iconPosMin = this.defaultIconPosMin;
+			outerParent.sizeDelta = this.defaultOuterSize;
+		}
 
 		setSlidersToPos(0f);
 	}
