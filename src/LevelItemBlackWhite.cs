@@ -193,11 +193,11 @@ public class LevelItemBlackWhite : LevelItemBottomPivot
 		}
 		for(int i = 0; i < startBlueSwitchers.Count; i++)
 		{
-			startBlueSwitchers[i].colorTypes[0] = gold;
+			startBlueSwitchers[i].colorTypes[0] = blue;
 		}
 		for(int i = 0; i < startGoldSwitchers.Count; i++)
 		{
-			startGoldSwitchers[i].colorTypes[0] = blue;
+			startGoldSwitchers[i].colorTypes[0] = gold;
 		}
 	}
 
