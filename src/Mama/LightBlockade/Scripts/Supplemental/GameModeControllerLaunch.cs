@@ -300,7 +300,7 @@ public class GameModeControllerLaunch : GameModeController, IBallMoveDelegate, I
 				}
 
 				//Turn components off per tap
-				if (hideAimLineOnTap) {
+				if (hideAimLineOnTap && aimLine != null) {
 					aimLine.enabled = false;
 					aimLineTime = 0f;
 				}
@@ -526,7 +526,7 @@ public class GameModeControllerLaunch : GameModeController, IBallMoveDelegate, I
 		if (activeBall == null) {
 			return;
 		}
-		if (aimFXParent == null || activeBall.getState() == ColorBall.BallState.MovingToPoint) {
+		if (aimLine == null || activeBall.getState() == ColorBall.BallState.MovingToPoint) {
 			aimLineNeedsUpdate = true;
 			aimLineTime = 0f;
 			return;
