@@ -247,6 +247,7 @@ public class GameModeController : MonoBehaviour, IModeEventGameDelegate
 	public virtual void reset()
 	{
 		gameDone = false;
+		stopAutoTap();
 		// a freshly spawned level needs no reset, only one played before
 		if (gameStarted && LevelLayoutModel.Instance != null)
 		{
