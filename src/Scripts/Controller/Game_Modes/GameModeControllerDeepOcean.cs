@@ -444,7 +444,10 @@ public class GameModeControllerDeepOcean : GameModeController, IManagedUpdate
 	{
 		if (playBubblesFrame % bubblesFrequency == bubblesFrequency - 1)
         {
-			playBubblesEffect(obj);
+			if (activeBall != null)
+			{
+				playBubblesEffect(obj);
+			}
 			playBubblesFrame = 0;
 			// Spawn FX on Ball
 			if (activeBall != null)
@@ -496,7 +499,7 @@ public class GameModeControllerDeepOcean : GameModeController, IManagedUpdate
 				}
 				else
 				{
-					Transform trans = obj.transform;
+					Transform trans = spawnInstance.transform;
 					trans.SetParent(activeBall.mTransform, false);
 					trans.localPosition = Vector3.zero;
 
