@@ -204,6 +204,7 @@ public class ModesATests
 		Assert.True(game.gameMode.activeBall.transform.position.y < start - 5f);
 		Assert.Equal((Vector2)game.gameMode.activeBall.transform.position, (Vector2)overlay.position);
 		Assert.True(overlay.localScale.x > dungeon.minMaxSightRadius.x);
+		Assert.True(overlay.GetComponent<SpriteRenderer>().color.a > dungeon.caveDarknessPercentageStart);
 		Program.Run("wait 3");
 		Assert.Equal(dungeon.minMaxSightRadius.x, overlay.localScale.x);
 	}

@@ -51,7 +51,7 @@ public class GameModeControllerDungeon : GameModeControllerTower, IModeEventGame
 		}
 
 		Color color = sprite.color;
-		float ballPositionY = activeBall.mTransform.position.y > 0 ? Mathf.Abs(activeBall.mTransform.position.y) : 0;
+		float ballPositionY = activeBall.mTransform.position.y < 0 ? Mathf.Abs(activeBall.mTransform.position.y) : 0;
 
 		caveDarknessPercentage = Mathf.Min((darknessAlphaScaleRate * ballPositionY) + caveDarknessPercentageStart, 1.0f);
 
