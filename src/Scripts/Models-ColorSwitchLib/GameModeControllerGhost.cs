@@ -169,11 +169,13 @@ public class GameModeControllerGhost : GameModeController, IGravityGameDelegate,
 			triggerGrav.resetUses();
 		}
 
-		if (this.startItem != null && !((LevelItemStartGhost) this.startItemGhost).gameObject.activeSelf) {
+		if (this.startItem != null && !this.startItem.gameObject.activeSelf) {
 			this.startItem.gameObject.Activate();
 		}
 
-		this.saveLinePosition(this.startItemGhost, this.lineStartDistance);
+		if (this.startItemGhost != null) {
+			this.saveLinePosition(this.startItemGhost, this.lineStartDistance);
+		}
 		this.resetGhosts();
 		this.playerCaughtGhost = false;
 		this.ignoreKillTriggers = false;
@@ -693,11 +695,15 @@ public class GameModeControllerGhost : GameModeController, IGravityGameDelegate,
 				}
 				else if (searchItem is LevelItemEnd) {
 					var linePnt = lineItem.getLineAtDistance(lineLen);
-					this.lastLinePos = linePnt + (this.lastLineDir * (fromLinePos));
+					var endPos = linePnt + (this.lastLineDir * (fromLinePos));
 					fromLinePos += lineLen;
-					this.lastLineDist = fromLinePos;
 
-					return this.lastLinePos;
+					if (savePos == true) {
+						this.lastLinePos = endPos;
+						this.lastLineDist = fromLinePos;
+					}
+
+					return endPos;
 				}
 			} while (lineItem != null);
 		}
