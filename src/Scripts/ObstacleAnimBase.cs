@@ -291,7 +291,7 @@ public class ObstacleAnimBase : MonoBehaviour, IRangeControl, ISpeedControl {
       }
     }
 
-    if (inRange && deltaTime>0f) {
+    if (inRange && deltaTime!=0f) {
       // avoid triggering on full-reset
       bool hasCycled = (Mathf.Abs(curLocalTime-prevLocalTime)>0.0001f);
       if (freeMove && hasCycled) {
