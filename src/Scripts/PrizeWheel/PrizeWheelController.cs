@@ -101,7 +101,7 @@ public class PrizeWheelController : MonoBehaviour, IPrizeWheelControllerDelegate
 
 
   public void ManagedUpdate() {
-    if (Input.GetKeyDown(KeyCode.Escape)) {
+    if (Input.GetKeyDown(KeyCode.Escape) && (backButton == null || backButton.interactable)) {
       exit();
     }
 
