@@ -98,9 +98,9 @@ namespace Tether {
 
     protected Vector3 updateVector(float period, Anim.Modes mode, bool reflected, Vector3 minVec, Vector3 maxVec, float periodOffset = 0) {
       var animTimeModifier = Mathf.Abs(controlSpeed);
-      float adjustedPeriod = animTimeModifier * period;
+      float adjustedPeriod = period;
 
-      float timeSinceStart = TimeModel.Instance.timeSinceLoad(timeChannel) - startTime;
+      float timeSinceStart = getTimeDelta();
 
       float adjustedTimeSinceStart = animTimeModifier * (timeSinceStart + periodOffset);
       float pingPongLoopTimeSinceStart = (adjustedTimeSinceStart % adjustedPeriod);
