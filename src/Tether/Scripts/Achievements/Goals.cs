@@ -162,6 +162,8 @@ namespace Tether
 			case Rule.Moves:
 			case Rule.PlayGame:
 			case Rule.PlayDay:
+			case Rule.Earn:
+			case Rule.Spend:
 				exp.val1Number = Tools.getFloat("value", values, 1.0f);
 				break;
 			default:
@@ -360,7 +362,7 @@ namespace Tether
 
 		static bool evaluateLifetimeTime(IGoalLifetimeInterface del, Expression exp)
 		{
-			float secs = del.getTimePlayed() / 60.0f;
+			float secs = del.getTimePlayed();
 			return secs >= (exp.val1Number * 60.0f);
 		}
 
