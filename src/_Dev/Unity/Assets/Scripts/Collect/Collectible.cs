@@ -580,6 +580,16 @@ namespace Tether
 				itemOverride.transform.SetParent(null);
 				itemOverride = null;
 				itemOverrideSprite = null;
+				if (sprites != null)
+				{
+					foreach (SpriteRenderer spry in sprites)
+					{
+						if (spry != null)
+						{
+							spry.enabled = true;
+						}
+					}
+				}
 				if (sprite != null)
 				{
 					sprite.enabled = true;
