@@ -100,6 +100,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 
 	private List<LevelItemBrick> killBricks;
 	private List<LevelItemBrick> delayKillBricks;
+	private Dictionary<LevelItemBrick, Coroutine> delayKillRoutines = new Dictionary<LevelItemBrick, Coroutine> ();
 	private List<GameObject> activePowerups;
 	private Dictionary<GameObject, GameObject> brickGlows;
 	private LevelItemStartBrick startItemBrick;
@@ -763,7 +764,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 
 					if( !delayKillBricks.Contains( item ) ) {
 						delayKillBricks.Add (item);
-						StartCoroutine( destroyBrickOnDelay( item ) );
+						delayKillRoutines[item] = StartCoroutine( destroyBrickOnDelay( item ) );
 					}
 				}
 				// regular brick
@@ -1031,10 +1032,14 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 	private void clearDelayedBricks()
 	{
 		foreach (LevelItemBrick brick in delayKillBricks) {
-			StopCoroutine( destroyBrickOnDelay(brick) );
+			Coroutine routine;
+			if( delayKillRoutines.TryGetValue( brick, out routine ) && routine != null ) {
+				StopCoroutine( routine );
+			}
 			brick.reset ();
 		}
 		delayKillBricks.Clear ();
+		delayKillRoutines.Clear ();
 	}
 
 	private void failLevel()
@@ -1364,6 +1369,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 
     void activateSpikeBall( ColorBall ball )
     {
+		spikeActiveUntil = TimeModel.Instance.timeSinceLoad (TimeModel.Channel.Level) + spikePowerupTime;
 		ball.setInvincible( float.MaxValue );
 		ball.setAlpha (0f);
 		ball.setSlideSpeedStep (1, -1f, false);
