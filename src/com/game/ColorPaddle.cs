@@ -68,12 +68,11 @@ public class ColorPaddle : MonoBehaviour, IManagedFixedUpdate
     // Use this for initialization
     void Awake () 
     {
-        setState(PaddleState.Resting, true);
-    
         if (mRB == null)
         {
             mRB = GetComponent<Rigidbody2D>();
         }
+        setState(PaddleState.Resting, true);
         if (mTransform == null)
         {
             mTransform = transform;
@@ -268,7 +267,7 @@ public class ColorPaddle : MonoBehaviour, IManagedFixedUpdate
                 widthAnimTime = 0f;
             }
             
-            float widthAnimPct = Anim.getPct(widthAnimTimeMax - widthAnimTime, widthAnimTime, widthAnimMode, widthAnimCurve);
+            float widthAnimPct = Anim.getPct(widthAnimTimeMax - widthAnimTime, widthAnimTimeMax, widthAnimMode, widthAnimCurve);
             
             float newW = Mathf.LerpUnclamped(widthAnimStart, widthAnimEnd, widthAnimPct);
             applyNewSize(newW);
