@@ -946,6 +946,7 @@ public class GameModeControllerRicochet : GameModeController,
 	}
 
 	private void activateSpikeBall(ColorBall ball) {
+		spikeActiveUntil = TimeModel.Instance.timeSinceLoad(TimeModel.Channel.Level) + spikePowerupTime;
 		ball.setInvincible(float.MaxValue);
 		ball.setAlpha(0);
 		ball.setSlideSpeedStep(1, -1);

@@ -1233,6 +1233,7 @@ public class GameModeControllerRebound : GameModeController, ICollideGameDelegat
 
     void activateSpikeBall (ColorBall ball)
     {
+        spikeActiveUntil = TimeModel.Instance.timeSinceLoad(TimeModel.Channel.Level) + spikePowerupTime;
         ball.setInvincible(float.MaxValue);
         ball.setAlpha(0f);
         ball.setSlideSpeedStep(1, -1f, false);
