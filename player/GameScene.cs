@@ -80,13 +80,13 @@ public static partial class Scenes
 		var game = SceneKit.Add<GameControllerColorSwitch>(SceneKit.Make("Game"), g =>
 		{
 			g.gameCamera = gameCamera;
-			g.tapInput = PaddleMode(mode) || DragModeE(mode) ? null : input;
+			g.tapInput = PaddleMode(mode) || DragMode(mode) ? null : input;
 			g.dragInput = drag;
 			g.gameModes = new GameModeController[] { classic, AutumnMode(), IceMode(), UpDownMode(), EasterMode(), EscapeMode(), GravityMode(), GhostMode(), DeepOceanMode(), SummerMode() }
-				.Concat(ModesA())
-				.Concat(ModesD())
+				.Concat(FloorAndBarModes())
+				.Concat(PaddleModes())
 				.Append(LaunchMode()).Append(LavaMode()).Append(ValentinesMode()).Append(WorldCupMode())
-				.Concat(ModesB())
+				.Concat(ThemedModes())
 				.ToArray();
 			g.timerView = timer;
 			g.audioModel = audio;
@@ -141,12 +141,12 @@ public static partial class Scenes
 		entries.Add(new ObstacleCatalog.Entry { name = "end", prefab = c.prefabEnd });
 		entries.Add(new ObstacleCatalog.Entry { name = "star", prefab = c.prefabCollectStar });
 		entries.Add(new ObstacleCatalog.Entry { name = "switch", prefab = c.prefabSwitch4 });
-		FillCatalogModesA(c, entries);
-		FillCatalogModesC(c, entries);
-		FillCatalogModesD(c, entries);
-		FillCatalogModesE(c, entries);
-		FillCatalogModesF(c, entries);
-		FillCatalogModesB(c, entries);
+		FillCatalogFloorAndBarModes(c, entries);
+		FillCatalogSidewaysModes(c, entries);
+		FillCatalogPaddleModes(c, entries);
+		FillCatalogLaunchModes(c, entries);
+		FillCatalogGravityLineAndWaterModes(c, entries);
+		FillCatalogThemedModes(c, entries);
 		FillCatalogEscape(c, entries);
 		c.obstacles = entries.ToArray();
 	}

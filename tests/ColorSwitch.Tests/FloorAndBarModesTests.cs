@@ -3,7 +3,7 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-public class ModesATests
+public class FloorAndBarModesTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0) => GameScene.Play(mode, level);
 

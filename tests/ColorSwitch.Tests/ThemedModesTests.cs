@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // Halloween, Retro, Spring, Paper, LiteBrite, Holiday, Firefly and Phoenix, each in its game scene as the player builds it.
-public class ModesBTests
+public class ThemedModesTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode)
 	{

@@ -15,7 +15,7 @@ public static partial class Scenes
 	static readonly AppModel.Mode[] paddleModes = { AppModel.Mode.Brick, AppModel.Mode.Brick2, AppModel.Mode.Rebound, AppModel.Mode.Ricochet };
 	static bool PaddleMode(AppModel.Mode mode) => paddleModes.Contains(AppModel.BaseMode(mode));
 
-	static GameModeController[] ModesD() => new[] { BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode(), ReboundMode() };
+	static GameModeController[] PaddleModes() => new[] { BrickMode(AppModel.Mode.Brick), BrickMode(AppModel.Mode.Brick2), RicochetMode(), ReboundMode() };
 
 	static GameModeController BrickMode(AppModel.Mode mode)
 	{
@@ -198,7 +198,7 @@ public static partial class Scenes
 		return go;
 	}
 
-	static void FillCatalogModesD(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogPaddleModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		void Add(string name, GameObject prefab) => entries.Add(new ObstacleCatalog.Entry { name = name, prefab = prefab });
 		Add("start-brick", Item<LevelItemStartBrick>("start-brick", 1f, s => { s.ballOffset = new Vector3(0f, 0.5f, 0f); s.endlessForceSwitch = ColorModel.Preset.Blue; }));

@@ -1,4 +1,4 @@
-// The sideways modes (issue 8): Autumn (hold to fly), Ice (walk and double jump), UpDown (flip gravity),
+// The sideways modes: Autumn (hold to fly), Ice (walk and double jump), UpDown (flip gravity),
 // Escape (climb by air jumps). Each mode's controller prefab with its audio and its tuned ball, and the
 // level pieces their levels name: a start and a finish laid out left to right, ground, and coloured walls
 // whose part at the ball's height has the piece's colour.
@@ -87,7 +87,7 @@ public static partial class Scenes
 	}
 
 	// the pieces of the active sideways mode; its endless run starts on the sideways start and draws only its own walls
-	static void FillCatalogModesC(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogSidewaysModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
 		if (!sidewaysModes.Contains(mode)) return;

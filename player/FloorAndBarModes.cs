@@ -1,4 +1,4 @@
-// The modes of issue 7 (part A): Star, Tower, Dungeon, BlackWhite, Control and Lucky. Each mode's
+// The modes of floors and bars: Star, Tower, Dungeon, BlackWhite, Control and Lucky. Each mode's
 // controller prefab (with its audio model and ball), and the prefabs their levels name, with blank art.
 using System;
 using System.Collections.Generic;
@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static IEnumerable<GameModeController> ModesA() => new[] { StarMode(), TowerMode<GameModeControllerTower>(AppModel.Mode.Tower), TowerMode<GameModeControllerDungeon>(AppModel.Mode.Dungeon), BlackWhiteMode(), ControlMode(), LuckyMode() };
+	static IEnumerable<GameModeController> FloorAndBarModes() => new[] { StarMode(), TowerMode<GameModeControllerTower>(AppModel.Mode.Tower), TowerMode<GameModeControllerDungeon>(AppModel.Mode.Dungeon), BlackWhiteMode(), ControlMode(), LuckyMode() };
 
 	static GameModeController StarMode()
 	{
@@ -120,7 +120,7 @@ public static partial class Scenes
 		return go;
 	}
 
-	static void FillCatalogModesA(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogFloorAndBarModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		void add(GameObject prefab) => entries.Add(new ObstacleCatalog.Entry { name = prefab.name, prefab = prefab });
 

@@ -1,4 +1,4 @@
-// The modes of issue 11: Gravity (gravity turns where the level turns), Ghost (run a line, chase a ghost),
+// The modes of gravity, line and water: Gravity (gravity turns where the level turns), Ghost (run a line, chase a ghost),
 // DeepOcean (hold to sink a submarine ball), Summer (currents carry the ball). Each mode's controller
 // prefab with its audio and its tuned ball, and the level pieces their levels name, with blank art.
 using System;
@@ -100,7 +100,7 @@ public static partial class Scenes
 		});
 	}
 
-	static void FillCatalogModesF(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogGravityLineAndWaterModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var mode = AppModel.BaseMode(AppModel.ActiveMode);
 		var own = new[] { AppModel.Mode.Gravity, AppModel.Mode.Ghost, AppModel.Mode.DeepOcean, AppModel.Mode.Summer };

@@ -3,7 +3,7 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-public class ModesFTests
+public class GravityLineAndWaterModesTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode) => GameScene.Play(mode);
 

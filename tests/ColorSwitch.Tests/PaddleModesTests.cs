@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // The paddle modes: Brick, Brick2, Ricochet and Rebound, played through their game scenes with taps that drag the paddle.
-public class ModesDTests
+public class PaddleModesTests
 {
 	// Ricochet, a mode of the debug builds, has one hard level
 	static GameModeController Play(AppModel.Mode mode, int level = 0) =>

@@ -9,10 +9,10 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-	static GameModeController[] ModesB() =>
+	static GameModeController[] ThemedModes() =>
 		new[] { HalloweenMode(), RetroMode(), SpringMode(), PaperMode(), LiteBriteMode(), HolidayMode(), FireflyMode(), PhoenixMode() };
 
-	static void FillCatalogModesB(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogThemedModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		entries.Add(new ObstacleCatalog.Entry { name = "start-phoenix", prefab = Item<LevelItemStartPhoenix>("start-phoenix", 4f, s => s.fireballsToPhoenix = 2) });
 		// a Halloween scene's bars carry their colour's switcher below them (its layout places none)

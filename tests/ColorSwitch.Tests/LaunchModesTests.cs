@@ -3,7 +3,7 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-public class ModesETests
+public class LaunchModesTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode, int level = 0) => GameScene.Play(mode, level);
 

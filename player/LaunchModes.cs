@@ -1,4 +1,4 @@
-// Issue 10's modes in the game scene: Lava, Valentines, WorldCup and Launch, their controller prefabs
+// The modes whose ball is launched, in the game scene: Lava, Valentines, WorldCup and Launch, their controller prefabs
 // (audio model, ball) and the prefabs their levels name, with blank art.
 using System.Collections.Generic;
 using Tether;
@@ -175,10 +175,10 @@ public static partial class Scenes
 	}
 
 	// modes steered by drags only (a tap is a short drag)
-	static bool DragModeE(AppModel.Mode mode) => AppModel.BaseMode(mode) == AppModel.Mode.Lava;
+	static bool DragMode(AppModel.Mode mode) => AppModel.BaseMode(mode) == AppModel.Mode.Lava;
 
 	// a mode's scene has its own catalog: the common items and the mode's own (its endless draws from these only)
-	static void FillCatalogModesE(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
+	static void FillCatalogLaunchModes(ObstacleCatalog c, List<ObstacleCatalog.Entry> entries)
 	{
 		var own = new[] { AppModel.Mode.Launch, AppModel.Mode.Lava, AppModel.Mode.Valentines, AppModel.Mode.WorldCup };
 		if (System.Array.IndexOf(own, AppModel.BaseMode(AppModel.ActiveMode)) < 0)

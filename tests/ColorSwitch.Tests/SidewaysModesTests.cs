@@ -3,7 +3,7 @@ using Tether;
 using UnityEngine;
 using Xunit;
 
-public class ModesCTests
+public class SidewaysModesTests
 {
 	static GameControllerColorSwitch Play(AppModel.Mode mode) => GameScene.Play(mode);
 
