@@ -5,12 +5,6 @@ using Tether;
 public class GameController : MonoBehaviour, IGameControllerDelegate
 {
     public static GameController activeGameController;
-	// one set of JSON settings for the game and the editor's test play, which the level loader adds its own to
-	static readonly Newtonsoft.Json.JsonSerializerSettings jsonSettings = new Newtonsoft.Json.JsonSerializerSettings();
-	static GameController()
-	{
-		Newtonsoft.Json.JsonConvert.DefaultSettings ??= () => jsonSettings;
-	}
 	public AudioPanel audioPanel;
 
 
