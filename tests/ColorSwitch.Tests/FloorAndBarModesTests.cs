@@ -179,6 +179,8 @@ public class FloorAndBarModesTests
 	[Fact]
 	public void TowerHurdleOfAnotherColourKillsTheWalkingBall()
 	{
+		// progress is process-wide: another test may have won this level already
+		ProgressModel.Instance.deleteAllData();
 		var game = Play(AppModel.Mode.Tower);
 
 		WalkTheFloors(game, false);

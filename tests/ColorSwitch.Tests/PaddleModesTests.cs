@@ -166,6 +166,8 @@ public class PaddleModesTests
 	[Fact]
 	public void ReboundBallInThePlayersGoalLosesTheLevelAndTheOpponentFollowsTheBall()
 	{
+		// progress is process-wide: another test may have won this level already
+		ProgressModel.Instance.deleteAllData();
 		var mode = Play(AppModel.Mode.Rebound);
 		var ai = Object.FindObjectOfType<ColorPaddleAI>().GetComponent<ColorPaddle>();
 
