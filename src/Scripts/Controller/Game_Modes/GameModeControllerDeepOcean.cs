@@ -444,14 +444,11 @@ public class GameModeControllerDeepOcean : GameModeController, IManagedUpdate
 	{
 		if (playBubblesFrame % bubblesFrequency == bubblesFrequency - 1)
         {
-			if (activeBall != null)
-			{
-				playBubblesEffect(obj);
-			}
 			playBubblesFrame = 0;
 			// Spawn FX on Ball
 			if (activeBall != null)
 			{
+				playBubblesEffect(obj);
 				spawnTapFX(activeBall);
 			}
 			return true;
